@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+
+using Brivovo.HW.BootLoader.Engine.Protocol;
+using Brivovo.HW.BootLoader.Engine.Protocol.Formatter;
+
+namespace Brivovo.HW.BootLoader.Engine
+{
+    internal class Uploader : Loader, IUploaderControl, ILoaderControl, IDisposable
+    {
+        #region Constructor
+
+        internal Uploader(string portName, int baudrate)
+            : base(portName, baudrate) { }
+
+        internal Uploader(Stream streamOfPort)
+            : base(streamOfPort) { }
+
+        #endregion
+
+        #region Public methods
+
+        /// <summary>
+        /// LoaderExceptions pass through unchanged, and any other failure is wrapped as
+        /// UnexpectedException, so callers only ever see LoaderException.
+        /// </summary>
+        public void Upload(Stream streamFirmware)
+        {
+            try
+            {
+                UploadFirmwarePart(streamFirmware);
+            }
+            catch (LoaderException)
+            {
+                throw;
+            }
+            catch (Exception exception)
+            {
+                throw new LoaderException(LoaderException.ExceptionReason.UnexpectedException, exception);
+            }
+        }
+
+        #endregion
+
+        #region Private methods
+
+        private void UploadFirmwarePart(Stream streamFirmware)
+        {
+            ForwardProgressEvent(new LoaderProgressEventArgs(0));
+            CheckForLoadAbort();
+
+            MemoryStream streamFirmwarePart = CopyToMemStream(streamFirmware);
+            // GetBuffer returns the underlying array, which can be longer than the data, so the
+            // loop is bounded by the stream Length.
+            byte[] buffer1 = streamFirmwarePart.GetBuffer();
+
+            int retryCount = 0;
+            int firmwareOffset = 0;
+            while (firmwareOffset < streamFirmwarePart.Length)
+            {
+                CheckForLoadAbort();
+                // Discards stale bytes so the byte read next is the reply to this block.
+                SkipAnyReceivedBytes();
+
+                // Big-endian length prefix plus its own two bytes: a prefix of 0x00 0x10 sends 18
+                // bytes.
+                short commandLen = Convert.ToInt16(1 + 1 + (buffer1[firmwareOffset] << 8) + buffer1[firmwareOffset + 1]);
+                Write(buffer1, firmwareOffset, commandLen);
+
+                ResponseCode num6 = (ResponseCode)ReadByte();
+                switch (num6)
+                {
+                    case ResponseCode.Ok:
+                        retryCount = 0;
+                        // The offset advances only on Ok, so a rejected block is resent as it is.
+                        firmwareOffset += commandLen;
+                        ForwardProgressEvent(new LoaderProgressEventArgs((int)((firmwareOffset * 100) / streamFirmwarePart.Length)));
+                        break;
+
+                    case ResponseCode.Timeout:
+                        throw new LoaderException(LoaderException.ExceptionReason.NoResponse);
+
+                    case ResponseCode.BadCRC:
+                    default:
+                        // Unknown codes count as rejections, and a fourth failure on the same
+                        // block aborts with BadCRC.
+                        retryCount++;
+                        if (retryCount >= 4)
+                        {
+                            throw new LoaderException(LoaderException.ExceptionReason.BadCRC);
+                        }
+                        break;
+                }
+            }
+
+            // With no data the loop never reports, so completion is reported here.
+            if (buffer1.Length == 0)
+            {
+                ForwardProgressEvent(new LoaderProgressEventArgs(100));
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,128 @@
+using System;
+using Brivovo.HW.Shared.CommonLib;
+using System.Windows.Forms;
+using Brivovo.HW.Shared.GUICommonLib;
+using Brivovo.TiProg.Transport.Control;
+using Brivovo.TiProg.Transport.Interop;
+using TiProgApp.Properties;
+
+namespace TiProgApp.ModeForms.Transp
+{
+    /// <summary>
+    /// Mode form that switches the programmer into a pass-through mode for FBUS, MBUS or SIM and
+    /// then takes the application offline so another tool can use the port.
+    /// </summary>
+    public class TranspFormInterface : ModeFormInterface
+    {
+        readonly TranspFormUI m_form;
+
+        public override Form Form { get { return m_form; } }
+        public override void UpdateAllLanguageDependantTexts()
+        {
+            m_form.SafeUpdateUI(true);
+        }
+
+        internal TranspFormInterface(ModeSelector.ModeSelectorNodeKey mode)
+            : base(mode)
+        {
+            m_form = new TranspFormUI(this);
+
+            m_form.StartButton.Click += StartButton_Click;
+            m_form.StopButton.Click += StopButton_Click;
+
+            UpdateAllLanguageDependantTexts();
+
+            TransportSharedAccess transportAccess = Program.TransportContainer.GetSharedAccess();
+            transportAccess.ConnectionStateChanged += OnUpdateConnectionState;
+        }
+
+        public override bool CheckForAllowToClose()
+        {
+            return true;
+        }
+
+        public override void OnDisactivate()
+        {
+            m_form.Close();
+        }
+
+        void OnUpdateConnectionState(object sender, ConnectionStateChangedEventArgs connectionStateArgs)
+        {
+            m_form.SafeUpdateUI(false);
+        }
+
+
+        void StartButton_Click(object sender, EventArgs e)
+        {
+            using (new SscContextTracer(Program.Tracer))
+            {
+                // Uses the cached state, without locking, only to offer the upgrade dialog; the
+                // exclusive lock is taken after that.
+                TransportState.TypeOfConnectionState connectionState = Program.TransportContainer.GetCachedConnectionState();
+                if (connectionState == TransportState.TypeOfConnectionState.UpgradeFirmware)
+                {
+                    Program.ShowFirmwareUpgradeRequiredDialog();
+                    return;
+                }
+
+                try
+                {
+                    TransportExclusiveAccess transportAccess =
+                        Program.TransportContainer.GetExclusiveAccess(Program.GlobalAbortEvent, -1);
+                    if (null != transportAccess)
+                        using (transportAccess)
+                        {
+                            // FBUS and MBUS keep this default clock; only SIM mode takes the clock
+                            // from the mode selector.
+                            AVRStatus.Clock clock = AVRStatus.Clock.clock6059;
+                            AVRStatus.Mode mode = AVRStatus.Mode.TransparentMode_None;
+                            switch (ModeKey)
+                            {
+                                case ModeSelector.ModeSelectorNodeKey.Transparent_FBUS:
+                                    mode = AVRStatus.Mode.TransparentMode_FBUS;
+                                    break;
+                                case ModeSelector.ModeSelectorNodeKey.Transparent_MBUS:
+                                    mode = AVRStatus.Mode.TransparentMode_MBUS;
+                                    break;
+                                case ModeSelector.ModeSelectorNodeKey.Transparent_SIM:
+                                    mode = Program.MainFormControl.ModeSelector.Transparent_SIM_HighReset ?
+                                                AVRStatus.Mode.TransparentMode_SIM_HighReset :
+                                                AVRStatus.Mode.TransparentMode_SIM_LowReset;
+                                    clock = Program.MainFormControl.ModeSelector.Transparent_SIM_Clock;
+                                    break;
+                            }
+                            // The command is sent while holding the exclusive lock, so the ping
+                            // thread cannot poll the device in between.
+                            transportAccess.TransportState.IControl.SetTransparentMode(mode, clock);
+
+                            // Going offline afterwards stops the ping thread from polling a device
+                            // that is now in pass-through.
+                            Program.SwitchOnOffLine(false, transportAccess.TransportState.COMPortName);
+
+                            if (m_form.MinimizeCheckBox.Checked)
+                                Program.MainFormControl.Minimize();
+                        }
+                }
+                catch (ControlErrorException)
+                {
+                }
+                catch (ControlException)
+                {
+                }
+                catch
+                {
+                }
+            }
+        }
+
+        private void StopButton_Click(object sender, EventArgs e)
+        {
+            using (new SscContextTracer(Program.Tracer))
+            {
+                // Going back online reconnects on the cached port and restarts the normal firmware
+                // check.
+                Program.SwitchOnOffLine(true, Program.TransportContainer.GetCachedCOMPortName());
+            }
+        }
+    }
+}
