@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Brivovo.HW.BootLoader.Engine.Protocol;
-using Brivovo.HW.BootLoader.Engine.Protocol.Formatter;
+using static Brivovo.HW.BootLoader.Engine.Protocol.Formatter;
 
 namespace Brivovo.HW.BootLoader.Engine
 {

@@ -17,17 +17,4 @@ namespace TiProgApp
         /// </summary>
         System.IO.Stream GetStream();
     }
-
-    /// <summary>
-    /// Describes a programmer port, either a D2XX device (identified by serial number) or a COM
-    /// port.
-    /// </summary>
-    public interface IPortDescription
-    {
-        bool IsD2xxPort { get; }
-        string SerialNumber { get; }
-        string ComPortName { get; }
-        int ComPortNumber { get; }
-        string NameForUI { get; }
-    }
 }

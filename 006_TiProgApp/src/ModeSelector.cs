@@ -352,19 +352,19 @@ namespace TiProgApp
 				switch ((ModeSelectorNodeKey)node.Key)
 				{
 					case ModeSelectorNodeKey.Transparent_SIM_Frequency_3576:
-						m_transparent_SIM_Clock = AVRStatus.Clock._3579;
+						m_transparent_SIM_Clock = AVRStatus.Clock.Frequency3579KHz;
 						break;
 					case ModeSelectorNodeKey.Transparent_SIM_Frequency_6000:
-						m_transparent_SIM_Clock = AVRStatus.Clock._6000;
+						m_transparent_SIM_Clock = AVRStatus.Clock.Frequency6000KHz;
 						break;
 					case ModeSelectorNodeKey.Transparent_SIM_Frequency_7159:
-						m_transparent_SIM_Clock = AVRStatus.Clock._7159;
+						m_transparent_SIM_Clock = AVRStatus.Clock.Frequency7159KHz;
 						break;
 					case ModeSelectorNodeKey.Transparent_SIM_Frequency_12000:
-						m_transparent_SIM_Clock = AVRStatus.Clock._12000;
+						m_transparent_SIM_Clock = AVRStatus.Clock.Frequency12000KHz;
 						break;
 					case ModeSelectorNodeKey.Transparent_SIM_Frequency_14318:
-						m_transparent_SIM_Clock = AVRStatus.Clock._14318;
+						m_transparent_SIM_Clock = AVRStatus.Clock.Frequency14318KHz;
 						break;
 					default:
 						break;

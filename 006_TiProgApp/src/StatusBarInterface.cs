@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Brivovo.HW.Shared.CommonLib;
-using Brivovo.HW.Shared.BootLoader.Engine;
-using TiProg.Transport;
 
 
 namespace TiProgApp

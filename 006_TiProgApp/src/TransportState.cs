@@ -449,7 +449,7 @@ namespace TiProgApp
             {
                 // An incompatible protocol is treated as outdated firmware rather than a fault, so
                 // the user is offered an upgrade.
-                if (controlErrorException.Error == ControlErrorException.ErrorCode.UncompatibleProtocol)
+                if (controlErrorException.Error == ControlErrorException.ErrorCode.BadFormat)
                 {
                     Program.Tracer.Warning("Firmware protocol is uncompatible.");
                     m_stateOfConnection = TypeOfConnectionState.UpgradeFirmware;
@@ -464,7 +464,7 @@ namespace TiProgApp
             {
                 // Only a timeout gives NoResponse, which the ping loop retries; any other failure
                 // gives Error, which stays until a new command arrives.
-                if (controlException.Reason == ControlException.ReasonType.Timeout)
+                if (controlException.Reason == ControlException.ReasonType.NoResponse)
                 {
                     Program.Tracer.Warning("No responce from firmware protocol.");
                     m_stateOfConnection = TypeOfConnectionState.NoResponse;

@@ -17,7 +17,7 @@ namespace Brivovo.HW.BootLoader.Engine.Protocol
 		/// </summary>
 		/// <param name="records">Collection to initialle the frame with.</param>
       /// <param name="signature">Signature of a device on a bus.</param>
-		public Frame(long signature, IEnumerable<Record> records)
+		public Frame(long signature, IEnumerable<Record> records = null)
 		{
 			_signature = signature;
          if(null != records)

@@ -27,7 +27,7 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 				return new DeviceAlgorithmsForAVR(device);
 			case Interop.ProgramDevice.DeviceFamily.PIC:
 				return new DeviceAlgorithmsForPIC(device);
-			case Interop.ProgramDevice.DeviceFamily.CardsExtEE:
+			case Interop.ProgramDevice.DeviceFamily.CardsExtEE_24C:
 				return new DeviceAlgorithmsForCardsExtEE(device);
 			default:
 				throw new NotSupportedException(

@@ -15,8 +15,8 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 
 		public override void Read(IControl control, Interop.MemoryType memoryType, ListOfMemoryBlocks memoryBlocks) {
 			switch (memoryType) {
-			case Interop.MemoryType.Application:
-			case Interop.MemoryType.EEProm:
+			case Interop.MemoryType.Flash:
+			case Interop.MemoryType.Eeprom:
 				base.Read(control, memoryType, memoryBlocks);
 				break;
 			case Interop.MemoryType.Signature:
@@ -42,11 +42,10 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 				lockCommandAndBits = 0xE0AC;
 				break;
 			case Interop.ProgramDevice.DeviceIdAVR.AT90S2323:
-			case Interop.ProgramDevice.DeviceIdAVR.AT90S4433:
 			case Interop.ProgramDevice.DeviceIdAVR.AT90S8535:
 				lockCommandAndBits = 0xF9AC;
 				break;
-			case Interop.ProgramDevice.DeviceIdAVR.ATMEGA161:
+			case Interop.ProgramDevice.DeviceIdAVR.ATmega163:
 				lockCommandAndBits = 0xFC00E0AC;
 				break;
 			}
@@ -130,7 +129,7 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 				control.CreateDevice(0);
 
 				uint countOfBytesWritten = control.WriteDevice(
-					Interop.MemoryType.CommandTransport,
+					Interop.MemoryType.LockBits,
 					lockCommandAndBits,
 					null,
 					0,

@@ -31,7 +31,7 @@ namespace Brivovo.TiProg.Transport.Algorithms
             base.NormalizeMemoryBlocks(memoryBlocks, memoryType);
 
             // check that memory type is eeprom
-            if (memoryType == MemoryType.EEPROM)
+            if (memoryType == MemoryType.Eeprom)
             {
                 UInt32 pageSizeInWords = Device.GetPageSizeInWords(memoryType);
                 UInt32 nativeWordSize = Device.GetNativeWordSize(memoryType);

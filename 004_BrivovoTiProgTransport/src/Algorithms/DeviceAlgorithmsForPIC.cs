@@ -11,16 +11,15 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 		/// is written back unchanged.
 		/// </summary>
 		public override void FullLock(IControl control) {
-			AddressRange memoryRange = Device.GetAddressRange(Interop.MemoryType.ID);
+			AddressRange memoryRange = Device.GetAddressRange(Interop.MemoryType.FuseBits);
 			ListOfMemoryBlocks memoryBlocks = new ListOfMemoryBlocks();
 			memoryBlocks.Add(new MemoryBlock(memoryRange));
 
-			Read(control, Interop.MemoryType.ID, memoryBlocks);
+			Read(control, Interop.MemoryType.FuseBits, memoryBlocks);
 
 			// The single block covers the whole ID range, so the buffer has at least 2 bytes.
 			byte[] buffer = (memoryBlocks[0] as MemoryBlock).GetBuffer();
 			switch ((Interop.ProgramDevice.DeviceIdPIC)Device.DeviceType.Id) {
-			case Interop.ProgramDevice.DeviceIdPIC.PIC16F627:
 			case Interop.ProgramDevice.DeviceIdPIC.PIC16F628:
 				buffer[0] &= unchecked((byte)~0xF0);
 				buffer[1] &= unchecked((byte)~0x3F);
@@ -34,7 +33,7 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 				break;
 			}
 			// Write normalizes and checks the block again before sending it.
-			Write(control, Interop.MemoryType.ID, memoryBlocks);
+			Write(control, Interop.MemoryType.FuseBits, memoryBlocks);
 		}
 	}
 }

@@ -113,14 +113,14 @@ namespace Brivovo.TiProg.Transport.Control
             {
                 // Every operation follows the same pattern: send one request, then expect exactly
                 // one response with a matching id, type and data type.
-                AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.Version);
+                AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.GetHeader);
                 SendRequest(request);
 
                 // read data from device.
                 AVRCommand response = ReceiveResponse(true);
-                if (response.Id == AVRCommand.CmdId.Version
+                if (response.Id == AVRCommand.CmdId.GetHeader
                      && response.Type == AVRCommand.CmdType.Response
-                     && response.DataType == AVRCommand.CmdDataType.ByteArray)
+                     && response.DataType == AVRCommand.CmdDataType.Binary)
                 {
                     try
                     {
@@ -180,14 +180,14 @@ namespace Brivovo.TiProg.Transport.Control
         {
             try
             {
-                AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.Status);
+                AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.GetStatus);
                 SendRequest(request);
 
                 // read data from device.
                 AVRCommand response = ReceiveResponse(true);
-                if (response.Id == AVRCommand.CmdId.Status
+                if (response.Id == AVRCommand.CmdId.GetStatus
                      && response.Type == AVRCommand.CmdType.Response
-                     && response.DataType == AVRCommand.CmdDataType.ByteArray)
+                     && response.DataType == AVRCommand.CmdDataType.Binary)
                 {
                     try
                     {
@@ -239,14 +239,14 @@ namespace Brivovo.TiProg.Transport.Control
 
                 AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.SelectDevice);
                 // Only the device code is sent, as a 16-bit value.
-                request.SetData(AVRCommand.CmdDataType.Int16, device.Code);
+                request.SetData(AVRCommand.CmdDataType.Word, device.Code);
                 SendRequest(request);
 
                 // read data from device.
                 AVRCommand response = ReceiveResponse(true);
                 if (response.Id == AVRCommand.CmdId.SelectDevice
                      && response.Type == AVRCommand.CmdType.Response
-                     && response.DataType == AVRCommand.CmdDataType.ErrorCode)
+                     && response.DataType == AVRCommand.CmdDataType.Error)
                 {
                     // ReceiveResponse has already thrown on a non-zero error code, so reaching
                     // this point means success.
@@ -281,14 +281,14 @@ namespace Brivovo.TiProg.Transport.Control
                 AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.CreateDevice);
                 // createOptions is sent as 16 bits, so its meaning comes entirely from the
                 // firmware.
-                request.SetData(AVRCommand.CmdDataType.Int16, createOptions);
+                request.SetData(AVRCommand.CmdDataType.Word, createOptions);
                 SendRequest(request);
 
                 // read data from device.
                 AVRCommand response = ReceiveResponse(true);
                 if (response.Id == AVRCommand.CmdId.CreateDevice
                      && response.Type == AVRCommand.CmdType.Response
-                     && response.DataType == AVRCommand.CmdDataType.ErrorCode)
+                     && response.DataType == AVRCommand.CmdDataType.Error)
                 {
                     return;
                 }
@@ -329,11 +329,11 @@ namespace Brivovo.TiProg.Transport.Control
         {
             try
             {
-                AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.ReadData);
+                AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.ReadDevice);
                 // Only the first page uses the caller's continuousRead choice; every later page is
                 // sent as continuous.
                 ProgramMemoryPage page = new ProgramMemoryPage(memoryType, address, continuousRead ?
-                    ProgramMemoryPage.PageOptions.ContinuousRead : ProgramMemoryPage.PageOptions.None);
+                    ProgramMemoryPage.PageOptions.AddressContinue : ProgramMemoryPage.PageOptions.None);
                 // Initial capacity is one serialized page, and the stream is reused for every
                 // request.
                 MemoryStream dataStream = new MemoryStream((int)ProgramMemoryPage.SizeOf);
@@ -362,9 +362,9 @@ namespace Brivovo.TiProg.Transport.Control
 
                     // read data from device.
                     AVRCommand response = ReceiveResponse(true);
-                    if (response.Id != AVRCommand.CmdId.ReadData
+                    if (response.Id != AVRCommand.CmdId.ReadDevice
                         || response.Type != AVRCommand.CmdType.Response
-                        || response.DataType != AVRCommand.CmdDataType.ByteArray)
+                        || response.DataType != AVRCommand.CmdDataType.Binary)
                     {
                         // unexpected response;
                         throw new ControlException(ControlException.ReasonType.UnexpectedResponse);
@@ -393,7 +393,7 @@ namespace Brivovo.TiProg.Transport.Control
                     bytesProcessed += page.DataSize;
 
                     // this is 'continuous read', so we add option
-                    page.Options |= ProgramMemoryPage.PageOptions.ContinuousRead;
+                    page.Options |= ProgramMemoryPage.PageOptions.AddressContinue;
 
                     // send event
                     PostProgressEvent(memoryType, page.DataSize);
@@ -432,11 +432,11 @@ namespace Brivovo.TiProg.Transport.Control
         {
             try
             {
-                AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.WriteData);
+                AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.WriteDevice);
                 // As with reads, only the first page honours continuousWrite; later pages always
                 // carry ContinuousWrite.
                 ProgramMemoryPage page = new ProgramMemoryPage(memoryType, address, continuousWrite ?
-                    ProgramMemoryPage.PageOptions.ContinuousWrite : ProgramMemoryPage.PageOptions.None);
+                    ProgramMemoryPage.PageOptions.AddressContinue : ProgramMemoryPage.PageOptions.None);
                 MemoryStream dataStream = new MemoryStream((int)ProgramMemoryPage.SizeOf);
                 BinaryWriter writer = new BinaryWriter(dataStream);
 
@@ -465,9 +465,9 @@ namespace Brivovo.TiProg.Transport.Control
 
                     // read data from device.
                     AVRCommand response = ReceiveResponse(true);
-                    if (response.Id != AVRCommand.CmdId.WriteData
+                    if (response.Id != AVRCommand.CmdId.WriteDevice
                         || response.Type != AVRCommand.CmdType.Response
-                        || response.DataType != AVRCommand.CmdDataType.ErrorCode)
+                        || response.DataType != AVRCommand.CmdDataType.Error)
                     {
                         // unexpected response;
                         throw new ControlException(ControlException.ReasonType.UnexpectedResponse);
@@ -485,7 +485,7 @@ namespace Brivovo.TiProg.Transport.Control
                     bytesProcessed += dataSize;
 
                     // this is 'continuous write', so we add option
-                    page.Options |= ProgramMemoryPage.PageOptions.ContinuousWrite;
+                    page.Options |= ProgramMemoryPage.PageOptions.AddressContinue;
 
                     // send event
                     PostProgressEvent(memoryType, dataSize);
@@ -521,7 +521,7 @@ namespace Brivovo.TiProg.Transport.Control
                 AVRCommand response = ReceiveResponse(true);
                 if (response.Id == AVRCommand.CmdId.EraseDevice
                      && response.Type == AVRCommand.CmdType.Response
-                     && response.DataType == AVRCommand.CmdDataType.ErrorCode)
+                     && response.DataType == AVRCommand.CmdDataType.Error)
                 {
                     return;
                 }
@@ -561,7 +561,7 @@ namespace Brivovo.TiProg.Transport.Control
                 AVRCommand response = ReceiveResponse(true);
                 if (response.Id == AVRCommand.CmdId.CloseDevice
                      && response.Type == AVRCommand.CmdType.Response
-                     && response.DataType == AVRCommand.CmdDataType.ErrorCode)
+                     && response.DataType == AVRCommand.CmdDataType.Error)
                 {
                     return;
                 }
@@ -592,14 +592,14 @@ namespace Brivovo.TiProg.Transport.Control
             try
             {
                 AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.SetClock);
-                request.SetData(AVRCommand.CmdDataType.Int16, clock);
+                request.SetData(AVRCommand.CmdDataType.Word, clock);
                 SendRequest(request);
 
                 // read data from device.
                 AVRCommand response = ReceiveResponse(true);
                 if (response.Id == AVRCommand.CmdId.SetClock
                      && response.Type == AVRCommand.CmdType.Response
-                     && response.DataType == AVRCommand.CmdDataType.ErrorCode)
+                     && response.DataType == AVRCommand.CmdDataType.Error)
                 {
                     return;
                 }
@@ -630,14 +630,14 @@ namespace Brivovo.TiProg.Transport.Control
             try
             {
                 AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.SetMode);
-                request.SetData(AVRCommand.CmdDataType.Int16, mode);
+                request.SetData(AVRCommand.CmdDataType.Word, mode);
                 SendRequest(request);
 
                 // read data from device.
                 AVRCommand response = ReceiveResponse(true);
                 if (response.Id == AVRCommand.CmdId.SetMode
                      && response.Type == AVRCommand.CmdType.Response
-                     && response.DataType == AVRCommand.CmdDataType.ErrorCode)
+                     && response.DataType == AVRCommand.CmdDataType.Error)
                 {
                     return;
                 }
@@ -671,14 +671,14 @@ namespace Brivovo.TiProg.Transport.Control
                 AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.SetTransparentMode);
                 // The mode goes in the high byte and the clock in the low byte. For example, mode
                 // 2 and clock 1 give 0x0201.
-                request.SetData(AVRCommand.CmdDataType.Int16, (((byte)mode) << 8 | (byte)clock));
+                request.SetData(AVRCommand.CmdDataType.Word, (((byte)mode) << 8 | (byte)clock));
                 SendRequest(request);
 
                 // read data from device.
                 AVRCommand response = ReceiveResponse(true);
                 if (response.Id == AVRCommand.CmdId.SetTransparentMode
                      && response.Type == AVRCommand.CmdType.Response
-                     && response.DataType == AVRCommand.CmdDataType.ErrorCode)
+                     && response.DataType == AVRCommand.CmdDataType.Error)
                 {
                     return;
                 }
@@ -799,7 +799,7 @@ namespace Brivovo.TiProg.Transport.Control
 
                 // 2. Check if error posted back.
                 //
-                if (response.DataType == AVRCommand.CmdDataType.ErrorCode)
+                if (response.DataType == AVRCommand.CmdDataType.Error)
                 {
                     // 2.1 On error, we generate exception. This result leads to error procedures.
                     //

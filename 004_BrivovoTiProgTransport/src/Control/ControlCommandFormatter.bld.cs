@@ -13,7 +13,7 @@ namespace Brivovo.TiProg.Transport.Control
         /// <summary>
         /// The version of latest response.
         /// </summary>
-        Interop.AVRCommand.VersionOfFormat m_versionOfLatestResponse = Interop.AVRCommand.VersionOfFormat.Unknown;
+        Interop.AVRCommand.VersionOfFormat m_versionOfLatestResponse = Interop.AVRCommand.VersionOfFormat.None;
 
         //--//
 
@@ -24,14 +24,14 @@ namespace Brivovo.TiProg.Transport.Control
         {
             get
             {
-                return (Int32)Interop.AVRCommand.VersionOfFormat.Version_01;
+                return (Int32)Interop.AVRCommand.VersionOfFormat.Version1;
             }
         }
 
         /// <summary>
         /// The current version to use.
         /// </summary>
-        private Interop.AVRCommand.VersionOfFormat m_currentVersion = Interop.AVRCommand.VersionOfFormat.Version_01;
+        private Interop.AVRCommand.VersionOfFormat m_currentVersion = Interop.AVRCommand.VersionOfFormat.Version1;
 
         public Int32 CurrentVersion
         {
@@ -45,7 +45,7 @@ namespace Brivovo.TiProg.Transport.Control
 
                 // Only version 1, or the test version 255, is accepted; anything else throws and
                 // the current version is left as it was.
-                CheckVersion(val, Interop.AVRCommand.VersionOfFormat.Version_01, true);
+                CheckVersion(val, Interop.AVRCommand.VersionOfFormat.Version1, true);
 
                 m_currentVersion = val;
             }
@@ -123,7 +123,7 @@ namespace Brivovo.TiProg.Transport.Control
             Boolean acceptTestVersion)
         {
             // test version ok
-            if (acceptTestVersion && (version == Interop.AVRCommand.VersionOfFormat.Version_255))
+            if (acceptTestVersion && (version == Interop.AVRCommand.VersionOfFormat.Test))
             {
                 // The test version 255 skips the range check, which it would otherwise fail.
                 return;
@@ -138,7 +138,7 @@ namespace Brivovo.TiProg.Transport.Control
 
             switch (version)
             {
-                case Interop.AVRCommand.VersionOfFormat.Version_01:
+                case Interop.AVRCommand.VersionOfFormat.Version1:
                     break;
 
                 default:
@@ -167,8 +167,8 @@ namespace Brivovo.TiProg.Transport.Control
                 // serialize request
                 switch (m_currentVersion)
                 {
-                    case Interop.AVRCommand.VersionOfFormat.Version_255:
-                    case Interop.AVRCommand.VersionOfFormat.Version_01:
+                    case Interop.AVRCommand.VersionOfFormat.Test:
+                    case Interop.AVRCommand.VersionOfFormat.Version1:
                         SerializeRequestVersion1(binaryWriter, command);
                         break;
 
@@ -238,8 +238,8 @@ namespace Brivovo.TiProg.Transport.Control
         {
             switch (m_versionOfLatestResponse)
             {
-                case Interop.AVRCommand.VersionOfFormat.Version_01:
-                case Interop.AVRCommand.VersionOfFormat.Version_255:
+                case Interop.AVRCommand.VersionOfFormat.Version1:
+                case Interop.AVRCommand.VersionOfFormat.Test:
                     return DeserializeResponseVersion1();
 
                 default:
@@ -274,15 +274,15 @@ namespace Brivovo.TiProg.Transport.Control
                     binaryWriter.Write((UInt32)0);
                     break;
 
-                case Interop.AVRCommand.CmdDataType.UInt8:
-                case Interop.AVRCommand.CmdDataType.UInt16:
-                case Interop.AVRCommand.CmdDataType.UInt32:
-                case Interop.AVRCommand.CmdDataType.String:
+                case Interop.AVRCommand.CmdDataType.Byte:
+                case Interop.AVRCommand.CmdDataType.Word:
+                case Interop.AVRCommand.CmdDataType.DWord:
+                case Interop.AVRCommand.CmdDataType.Error:
                     // Scalar data goes in the 4-byte field itself; no payload follows.
                     binaryWriter.Write(Convert.ToUInt32(command.Data, CultureInfo.InvariantCulture));
                     break;
 
-                case Interop.AVRCommand.CmdDataType.Array:
+                case Interop.AVRCommand.CmdDataType.Binary:
                 {
                     Byte[] buffer = (Byte[])command.Data;
 
@@ -319,22 +319,22 @@ namespace Brivovo.TiProg.Transport.Control
                 case Interop.AVRCommand.CmdDataType.None:
                     break;
 
-                case Interop.AVRCommand.CmdDataType.UInt8:
+                case Interop.AVRCommand.CmdDataType.Byte:
                     // Convert throws OverflowException if the value does not fit, and Deserialize
                     // turns that into a FormatException.
                     data = Convert.ToByte(dataSize);
                     break;
 
-                case Interop.AVRCommand.CmdDataType.UInt16:
+                case Interop.AVRCommand.CmdDataType.Word:
                     data = Convert.ToUInt16(dataSize);
                     break;
 
-                case Interop.AVRCommand.CmdDataType.UInt32:
-                case Interop.AVRCommand.CmdDataType.String:
+                case Interop.AVRCommand.CmdDataType.DWord:
+                case Interop.AVRCommand.CmdDataType.Error:
                     data = dataSize;
                     break;
 
-                case Interop.AVRCommand.CmdDataType.Array:
+                case Interop.AVRCommand.CmdDataType.Binary:
                 {
                     // Array lengths above 65535 overflow here and are treated as bad format.
                     UInt16 length = Convert.ToUInt16(dataSize);

@@ -14,8 +14,8 @@ namespace Brivovo.TiProg.Transport.Devices {
 
 		public override bool IsMemoryTypeSupported(Interop.MemoryType memoryType, bool writeAccess) {
 			switch (memoryType) {
-			case Interop.MemoryType.Application:
-			case Interop.MemoryType.EEProm:
+			case Interop.MemoryType.Flash:
+			case Interop.MemoryType.Eeprom:
 				return true;
 			case Interop.MemoryType.Signature:
 				return !writeAccess;
@@ -26,11 +26,11 @@ namespace Brivovo.TiProg.Transport.Devices {
 
 		public override uint GetNativeWordSize(Interop.MemoryType memoryType) {
 			switch (memoryType) {
-			case Interop.MemoryType.Application:
+			case Interop.MemoryType.Flash:
 				// Application memory is addressed in 2-byte words, while EEProm and Signature use
 				// single bytes.
 				return 2;
-			case Interop.MemoryType.EEProm:
+			case Interop.MemoryType.Eeprom:
 			case Interop.MemoryType.Signature:
 				return 1;
 			default:

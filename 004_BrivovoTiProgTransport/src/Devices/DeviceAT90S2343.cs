@@ -14,7 +14,7 @@ namespace Brivovo.TiProg.Transport.Devices
         /// Create device object with specified properties.
         /// </summary>
         public DeviceAT90S2343()
-            : base(ProgramDevice.DeviceIdAVR.At90S2343)
+            : base(ProgramDevice.DeviceIdAVR.AT90S2343)
         {
         }
 
@@ -28,16 +28,16 @@ namespace Brivovo.TiProg.Transport.Devices
             switch (memoryType)
             {
                 // 1 << 10 is 1024 program words.
-                case MemoryType.FLASH:
+                case MemoryType.Flash:
                     // address is counted in words
                     return new AddressRange(0, (1 << 10));
 
                 // 1 << 7 is 128 data bytes.
-                case MemoryType.EEPROM:
+                case MemoryType.Eeprom:
                     // address is counted in bytes
                     return new AddressRange(0, (1 << 7));
 
-                case MemoryType.Fuses:
+                case MemoryType.Signature:
                     // (1 << 2) - 1 gives a count of 3.
                     return new AddressRange(0, (1 << 2) - 1);
 

@@ -16,9 +16,9 @@ namespace Brivovo.TiProg.Transport.Devices {
 		}
 		public override AddressRange GetAddressRange(Interop.MemoryType memoryType) {
 			switch (memoryType) {
-			case Interop.MemoryType.Application:
+			case Interop.MemoryType.Flash:
 				return new AddressRange(0, 4 * 1024);
-			case Interop.MemoryType.EEProm:
+			case Interop.MemoryType.Eeprom:
 				return new AddressRange(0, 512);
 			case Interop.MemoryType.Signature:
 				return new AddressRange(0, 3);

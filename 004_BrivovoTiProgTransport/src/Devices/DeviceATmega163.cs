@@ -14,7 +14,7 @@ namespace Brivovo.TiProg.Transport.Devices
         /// Create device object with specified properties.
         /// </summary>
         public DeviceATmega163()
-            : base(ProgramDevice.DeviceIdAVR.AtMega163)
+            : base(ProgramDevice.DeviceIdAVR.ATmega163)
         {
         }
 
@@ -28,16 +28,16 @@ namespace Brivovo.TiProg.Transport.Devices
             switch (memoryType)
             {
                 // 1 << 13 is 8192 program words.
-                case MemoryType.FLASH:
+                case MemoryType.Flash:
                     // address is counted in words
                     return new AddressRange(0, (1 << 13));
 
                 // 1 << 9 is 512 data bytes.
-                case MemoryType.EEPROM:
+                case MemoryType.Eeprom:
                     // address is counted in bytes
                     return new AddressRange(0, (1 << 9));
 
-                case MemoryType.Fuses:
+                case MemoryType.Signature:
                     // (1 << 2) - 1 gives a count of 3.
                     return new AddressRange(0, (1 << 2) - 1);
 

@@ -11,7 +11,7 @@ namespace Brivovo.TiProg.Transport.Devices
         ///   Constructor.
         /// </summary>
         public DeviceCardsExtEE_24C1024()
-            : base(ProgramDevice.DeviceIdCardsExtEE_24C._24C1024, 131072)
+            : base(ProgramDevice.DeviceIdCardsExtEE_24C.ExtEE_24C1024, 131072)
         {
         }
     }

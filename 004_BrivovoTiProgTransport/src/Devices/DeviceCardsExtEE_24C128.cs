@@ -11,7 +11,7 @@ namespace Brivovo.TiProg.Transport.Devices
         ///   Constructor.
         /// </summary>
         public DeviceCardsExtEE_24C128()
-            : base(ProgramDevice.DeviceIdCardsExtEE_24C._24C128, 16384)
+            : base(ProgramDevice.DeviceIdCardsExtEE_24C.ExtEE_24C128, 16384)
         {
         }
     }

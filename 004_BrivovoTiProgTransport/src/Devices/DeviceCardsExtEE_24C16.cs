@@ -11,7 +11,7 @@ namespace Brivovo.TiProg.Transport.Devices
         ///   Constructor.
         /// </summary>
         public DeviceCardsExtEE_24C16()
-            : base(ProgramDevice.DeviceIdCardsExtEE_24C._24C16, 2048)
+            : base(ProgramDevice.DeviceIdCardsExtEE_24C.ExtEE_24C16, 2048)
         {
         }
     }

@@ -11,7 +11,7 @@ namespace Brivovo.TiProg.Transport.Devices
         ///   Constructor.
         /// </summary>
         public DeviceCardsExtEE_24C256()
-            : base(ProgramDevice.DeviceIdCardsExtEE_24C._24C256, 32768)
+            : base(ProgramDevice.DeviceIdCardsExtEE_24C.ExtEE_24C256, 32768)
         {
         }
     }

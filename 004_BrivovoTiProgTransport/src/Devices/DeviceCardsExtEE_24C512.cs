@@ -11,7 +11,7 @@ namespace Brivovo.TiProg.Transport.Devices
         ///   Constructor.
         /// </summary>
         public DeviceCardsExtEE_24C512()
-            : base(ProgramDevice.DeviceIdCardsExtEE_24C._24C512, 65536)
+            : base(ProgramDevice.DeviceIdCardsExtEE_24C.ExtEE_24C512, 65536)
         {
         }
     }

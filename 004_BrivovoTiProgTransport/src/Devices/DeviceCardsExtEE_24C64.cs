@@ -11,7 +11,7 @@ namespace Brivovo.TiProg.Transport.Devices
         ///   Constructor.
         /// </summary>
         public DeviceCardsExtEE_24C64()
-            : base(ProgramDevice.DeviceIdCardsExtEE_24C._24C64, 8192)
+            : base(ProgramDevice.DeviceIdCardsExtEE_24C.ExtEE_24C64, 8192)
         {
         }
     }

@@ -30,7 +30,7 @@ namespace Brivovo.TiProg.Transport.Devices
         ///   Constructor.
         /// </summary>
         public DeviceCardsExtEE_Base():
-            base(new ProgramDevice(ProgramDevice.DeviceIdCardsExtEE_24C.Unknown))
+            base(new ProgramDevice(ProgramDevice.DeviceIdCardsExtEE_24C.None))
         {
         }
 
@@ -55,11 +55,11 @@ namespace Brivovo.TiProg.Transport.Devices
         {
             switch (memoryType)
             {
-                case MemoryType.ExtEEPROM_24C:
+                case MemoryType.Eeprom:
                     // Data memory is only usable once a concrete chip is known, so the Unknown
                     // device refuses it.
-                    return (DeviceType.Id != (int)ProgramDevice.DeviceIdCardsExtEE_24C.Unknown);
-                case MemoryType.ExtEEPROM_24C_control:
+                    return (DeviceType.Id != (int)ProgramDevice.DeviceIdCardsExtEE_24C.None);
+                case MemoryType.Signature:
                     // The control area can only be read, never written.
                     return !writeAccess;
                 default:
@@ -77,9 +77,9 @@ namespace Brivovo.TiProg.Transport.Devices
         {
             switch (memoryType)
             {
-                case MemoryType.ExtEEPROM_24C:
+                case MemoryType.Eeprom:
                     return new AddressRange(0, m_sizeOfEepromInBytes);
-                case MemoryType.ExtEEPROM_24C_control:
+                case MemoryType.Signature:
                     // These ten bytes match the signature block read by CheckSignature.
                     return new AddressRange(0, 10);
                 default:
@@ -99,8 +99,8 @@ namespace Brivovo.TiProg.Transport.Devices
         {
             switch (memoryType)
             {
-                case MemoryType.ExtEEPROM_24C:
-                case MemoryType.ExtEEPROM_24C_control:
+                case MemoryType.Eeprom:
+                case MemoryType.Signature:
                     return 1;
                 default:
                     throw new NotSupportedException(

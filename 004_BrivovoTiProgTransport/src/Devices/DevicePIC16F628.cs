@@ -31,14 +31,14 @@ namespace Brivovo.TiProg.Transport.Devices
             // example, program memory is 2048 words of 2 bytes each.
             switch (memoryType)
             {
-                case MemoryType.PIC_Program:
+                case MemoryType.Flash:
                     return new AddressRange(0, 2048);
-                case MemoryType.PIC_EEPROM:
+                case MemoryType.Eeprom:
                     return new AddressRange(0, 128);
-                case MemoryType.PIC_DeviceId:
+                case MemoryType.Signature:
                     // The device id area spans seven words starting at zero.
                     return new AddressRange(0, 7);
-                case MemoryType.PIC_ConfigurationWord:
+                case MemoryType.FuseBits:
                     return new AddressRange(0, 1);
                 default:
                     throw new NotSupportedException(

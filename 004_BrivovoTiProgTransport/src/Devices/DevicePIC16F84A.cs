@@ -14,7 +14,7 @@ namespace Brivovo.TiProg.Transport.Devices
         /// Create device object with specified properties.
         /// </summary>
         public DevicePIC16F84A()
-            : base(Brivovo.TiProg.Transport.Interop.ProgramDevice.DeviceIdPIC.Pic16F84A)
+            : base(Brivovo.TiProg.Transport.Interop.ProgramDevice.DeviceIdPIC.PIC16F84A)
         {
         }
 
@@ -28,21 +28,21 @@ namespace Brivovo.TiProg.Transport.Devices
             switch (memoryType)
             {
                 // 1 << 10 is 1024 program words.
-                case MemoryType.FLASH:
+                case MemoryType.Flash:
                     // address is counted in words
                     return new AddressRange(0, (1 << 10));
 
                 // 64 data bytes.
-                case MemoryType.EEPROM:
+                case MemoryType.Eeprom:
                     // address is counted in bytes
                     return new AddressRange(0, 64);
 
-                case MemoryType.Fuses:
+                case MemoryType.Signature:
                     // (1 << 3) - 1 gives a count of 7.
                     return new AddressRange(0, (1 << 3) - 1);
 
                 // A single entry.
-                case MemoryType.PIC_ID:
+                case MemoryType.FuseBits:
                     return new AddressRange(0, 1);
 
                 default:

@@ -32,10 +32,10 @@ namespace Brivovo.TiProg.Transport.Devices
             // writeAccess has no effect here.
             switch (memoryType)
             {
-                case MemoryType.PIC_Program:
-                case MemoryType.PIC_EEPROM:
-                case MemoryType.PIC_ConfigurationWord:
-                case MemoryType.PIC_DeviceId:
+                case MemoryType.Flash:
+                case MemoryType.Eeprom:
+                case MemoryType.FuseBits:
+                case MemoryType.Signature:
                     return true;
                 default:
                     return false;
@@ -55,11 +55,11 @@ namespace Brivovo.TiProg.Transport.Devices
             // EEPROM is addressed in single bytes.
             switch (memoryType)
             {
-                case MemoryType.PIC_Program:
-                case MemoryType.PIC_ConfigurationWord:
-                case MemoryType.PIC_DeviceId:
+                case MemoryType.Flash:
+                case MemoryType.FuseBits:
+                case MemoryType.Signature:
                     return 2;
-                case MemoryType.PIC_EEPROM:
+                case MemoryType.Eeprom:
                     return 1;
                 default:
                     throw new NotSupportedException(

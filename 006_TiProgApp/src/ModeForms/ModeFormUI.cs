@@ -1,7 +1,5 @@
 using System.Windows.Forms;
 using Brivovo.HW.Shared.CommonLib;
-using Brivovo.HW.Shared.LabProjTool.LanguageHelper;
-using Device = Brivovo.HW.Shared.BootLoader.Engine.Device;
 
 
 namespace TiProgApp.ModeForms

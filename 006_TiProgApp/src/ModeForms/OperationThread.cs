@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Windows.Forms;
 using Brivovo.HW.Shared.CommonLib;
-using TransportCOMPort;
 
 namespace TiProgApp.ModeForms
 {

@@ -378,7 +378,7 @@ namespace TiProgApp.ModeForms.Cards
 					case ProgressData.TypeOfUIState.Running_Writing_IntEE:
 					case ProgressData.TypeOfUIState.Running_Reading_ExtEE:
 					case ProgressData.TypeOfUIState.Running_Reading_IntEE:
-						if (e.TypeOfMemory == MemoryType.EE)
+						if (e.TypeOfMemory == MemoryType.Eeprom)
 						{
 							m_Progress_CurrentAction += e.BytesProcessed;
 						}
@@ -596,7 +596,7 @@ namespace TiProgApp.ModeForms.Cards
 				// External EEPROM writes have no erase step and use the ExtEE device rather than
 				// the CPU.
 				if (CheckDeviceSignature(transportControl, deviceAlgorithms) &&
-					WriteMemory(transportControl, deviceAlgorithms, MemoryType.EE, action.m_memoryBlocks))
+					WriteMemory(transportControl, deviceAlgorithms, MemoryType.Eeprom, action.m_memoryBlocks))
 				{
 					if (action.m_verifyData)
 					{
@@ -606,7 +606,7 @@ namespace TiProgApp.ModeForms.Cards
 						}
 
 						ListOfMemoryBlocks verificationMemoryBlocks = null;
-						if (ReadMemory(transportControl, deviceAlgorithms, MemoryType.EE, ref verificationMemoryBlocks, action.m_memoryBlocks))
+						if (ReadMemory(transportControl, deviceAlgorithms, MemoryType.Eeprom, ref verificationMemoryBlocks, action.m_memoryBlocks))
 						{
 							result = true;
 						}
@@ -640,7 +640,7 @@ namespace TiProgApp.ModeForms.Cards
 					FullEraseCPU(transportControl, deviceAlgorithms))
 				{
 					if (CheckDeviceSignature(transportControl, deviceAlgorithms) &&
-						WriteMemory(transportControl, deviceAlgorithms, MemoryType.EE, action.m_memoryBlocks))
+						WriteMemory(transportControl, deviceAlgorithms, MemoryType.Eeprom, action.m_memoryBlocks))
 					{
 						if (action.m_verifyData)
 						{
@@ -650,7 +650,7 @@ namespace TiProgApp.ModeForms.Cards
 							}
 
 							ListOfMemoryBlocks verificationMemoryBlocks = null;
-							if (ReadMemory(transportControl, deviceAlgorithms, MemoryType.EE, ref verificationMemoryBlocks, action.m_memoryBlocks))
+							if (ReadMemory(transportControl, deviceAlgorithms, MemoryType.Eeprom, ref verificationMemoryBlocks, action.m_memoryBlocks))
 							{
 								result = true;
 							}
@@ -769,7 +769,7 @@ namespace TiProgApp.ModeForms.Cards
 					FullEraseCPU(transportControl, deviceAlgorithms))
 				{
 					if (CheckDeviceSignature(transportControl, deviceAlgorithms) &&
-						WriteMemory(transportControl, deviceAlgorithms, MemoryType.Fuses, action.m_memoryBlocks))
+						WriteMemory(transportControl, deviceAlgorithms, MemoryType.FuseBits, action.m_memoryBlocks))
 					{
 						// Fuses are written without a verify read, even when m_verifyData is set.
 						result = true;
@@ -843,8 +843,8 @@ namespace TiProgApp.ModeForms.Cards
 				bool result = false;
 
 				if (CheckDeviceSignature(transportControl, deviceAlgorithms) &&
-					ReadMemory(transportControl, deviceAlgorithms, MemoryType.EE, ref action.m_memoryBlocks, null) &&
-					WriteFile(action, DeviceOfCPU, MemoryType.EE))
+					ReadMemory(transportControl, deviceAlgorithms, MemoryType.Eeprom, ref action.m_memoryBlocks, null) &&
+					WriteFile(action, DeviceOfCPU, MemoryType.Eeprom))
 				{
 					result = true;
 				}
@@ -891,8 +891,8 @@ namespace TiProgApp.ModeForms.Cards
 				bool result = false;
 
 				if (CheckDeviceSignature(transportControl, deviceAlgorithms) &&
-					ReadMemory(transportControl, deviceAlgorithms, MemoryType.Fuses, ref action.m_memoryBlocks, null) &&
-					WriteFile(action, DeviceOfCPU, MemoryType.Fuses))
+					ReadMemory(transportControl, deviceAlgorithms, MemoryType.FuseBits, ref action.m_memoryBlocks, null) &&
+					WriteFile(action, DeviceOfCPU, MemoryType.FuseBits))
 				{
 					result = true;
 				}
@@ -915,8 +915,8 @@ namespace TiProgApp.ModeForms.Cards
 				bool result = false;
 
 				if (CheckDeviceSignature(transportControl, deviceAlgorithms) &&
-					ReadMemory(transportControl, deviceAlgorithms, MemoryType.EE, ref action.m_memoryBlocks, null) &&
-					WriteFile(action, DeviceOfExtEE, MemoryType.EE))
+					ReadMemory(transportControl, deviceAlgorithms, MemoryType.Eeprom, ref action.m_memoryBlocks, null) &&
+					WriteFile(action, DeviceOfExtEE, MemoryType.Eeprom))
 				{
 					result = true;
 				}
@@ -961,7 +961,7 @@ namespace TiProgApp.ModeForms.Cards
 				ControlErrorException ctrlError = ex as ControlErrorException;
 				switch (ctrlError.Error)
 				{
-					case ControlErrorException.ErrorCode.InvalidDevice:
+					case ControlErrorException.ErrorCode.BadDevice:
 						text = Resources.text_CardOperation_BadDevice;
 						break;
 					default:
@@ -977,9 +977,9 @@ namespace TiProgApp.ModeForms.Cards
 				{
 					// A user cancel returns false without showing a dialog, which stops every
 					// retry loop.
-					case ControlException.ReasonType.OperationCancelled:
+					case ControlException.ReasonType.Canceled:
 						return false;
-					case ControlException.ReasonType.NoResponseFromDevice:
+					case ControlException.ReasonType.NoResponse:
 						text = Resources.text_CardOperation_NoResponse;
 						break;
 					default:
@@ -1101,7 +1101,7 @@ namespace TiProgApp.ModeForms.Cards
 
 								switch (record.RecordType)
 								{
-									case IntelHexRecord.TypeOfRecord.Data:
+									case IntelHexRecord.TypeOfRecord.DataRecord:
 									{
 										// Get the record's bytes.
 										byte[] dataBytes = record.GetData();
@@ -1294,7 +1294,7 @@ namespace TiProgApp.ModeForms.Cards
 
 										// Start address is truncated to 16 bits since that is what the
 										// last ELA was for.
-										IntelHexRecord dataRecord = new IntelHexRecord(IntelHexRecord.TypeOfRecord.Data,
+										IntelHexRecord dataRecord = new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord,
 											((baseAddress + offset) & 0xFFFF), dataBytes, offset, recordCount);
 										writer.WriteRecord(dataRecord);
 									}
@@ -1618,8 +1618,8 @@ namespace TiProgApp.ModeForms.Cards
 					{
 						FormInterface.Progress.State = 
 							(IsCanceled() ?
-								ProgressData.TypeOfUIState.Stopped_LockNG_Cancel :
-								ProgressData.TypeOfUIState.Stopped_LockNG_Error);
+								ProgressData.TypeOfUIState.Stopped_Canceled :
+								ProgressData.TypeOfUIState.Stopped_LockFailed);
 					}
 				}
 			}

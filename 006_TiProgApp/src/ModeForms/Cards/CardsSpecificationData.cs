@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using System.Windows.Forms;
 
-using CommonTypes;	// for XML processing
 using Brivovo.HW.Shared.CommonLib;
 
 

@@ -4,11 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using Brivovo.HW.Shared.CommonLib;
-using Brivovo.HW.Shared.BootLoader.Engine;
-using Brivovo.HW.Shared.LabProjTool.LanguageHelper;
 
-using Device = Brivovo.HW.Shared.BootLoader.Engine.Device;
-using Brivovo.HW.Shared.BootLoader.Firmware;
 
 namespace TiProgApp.ModeForms.TestFixture
 {

@@ -1,7 +1,6 @@
 using System;
 using Brivovo.HW.Shared.CommonLib;
 using System.Windows.Forms;
-using Brivovo.HW.Shared.GUICommonLib;
 using Brivovo.TiProg.Transport.Control;
 using Brivovo.TiProg.Transport.Interop;
 using TiProgApp.Properties;
@@ -74,20 +73,20 @@ namespace TiProgApp.ModeForms.Transp
                         {
                             // FBUS and MBUS keep this default clock; only SIM mode takes the clock
                             // from the mode selector.
-                            AVRStatus.Clock clock = AVRStatus.Clock.clock6059;
-                            AVRStatus.Mode mode = AVRStatus.Mode.TransparentMode_None;
+                            AVRStatus.Clock clock = AVRStatus.Clock.Frequency6000KHz;
+                            AVRStatus.Mode mode = AVRStatus.Mode.None;
                             switch (ModeKey)
                             {
                                 case ModeSelector.ModeSelectorNodeKey.Transparent_FBUS:
-                                    mode = AVRStatus.Mode.TransparentMode_FBUS;
+                                    mode = AVRStatus.Mode.FBUS;
                                     break;
                                 case ModeSelector.ModeSelectorNodeKey.Transparent_MBUS:
-                                    mode = AVRStatus.Mode.TransparentMode_MBUS;
+                                    mode = AVRStatus.Mode.MBUS;
                                     break;
                                 case ModeSelector.ModeSelectorNodeKey.Transparent_SIM:
                                     mode = Program.MainFormControl.ModeSelector.Transparent_SIM_HighReset ?
-                                                AVRStatus.Mode.TransparentMode_SIM_HighReset :
-                                                AVRStatus.Mode.TransparentMode_SIM_LowReset;
+                                                AVRStatus.Mode.HighReset :
+                                                AVRStatus.Mode.LowReset;
                                     clock = Program.MainFormControl.ModeSelector.Transparent_SIM_Clock;
                                     break;
                             }

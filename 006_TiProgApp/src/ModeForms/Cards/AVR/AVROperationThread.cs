@@ -2,11 +2,6 @@ using System;
 using System.Diagnostics;
 using Brivovo.HW.Shared.CommonLib;
 using Brivovo.TiProg.Transport.Interop;
-using Brivovo.TiProg.Transport.Interop.Extensions;
-using Brivovo.TiProg.Transport.Interop.Module;
-using Brivovo.TiProg.Transport.Interop.Module.Transfer.Job;
-using TiProgApp.CommProgApp.Formatters;
-using TiProgApp.ModeForms.Cards.AVR.Scenarios.Settings;
 using W = System.Windows.Forms;
 
 namespace TiProgApp.ModeForms.Cards.AVR
@@ -71,7 +66,7 @@ namespace TiProgApp.ModeForms.Cards.AVR
 
                             if ( FormInterface.Specification.ReadIntEE
                               && !SubmitReadAction ( actions, Action.TypeOfAction.Read_IntEE, ProgressData.TypeOfUIState.Running_Reading_IntEE,
-                                                     DeviceOfCPU, FormInterface.Specification.ReadFilePath_IntEE, MemoryType.Data))
+                                                     DeviceOfCPU, FormInterface.Specification.ReadFilePath_IntEE, MemoryType.Eeprom))
                             {
                                 goto completeActionsSubmission;
                             }
@@ -96,7 +91,7 @@ namespace TiProgApp.ModeForms.Cards.AVR
                                 //  ЧТЕНИЕ ВНЕШНЕЙ ПАМЯТИ
                                 //
                                 if ( !SubmitReadAction ( actions, Action.TypeOfAction.Read_ExtEE, ProgressData.TypeOfUIState.Running_Reading_ExtEE, 
-                                                      DeviceOfExtEE, FormInterface.Specification.ReadFilePath_ExtEE, MemoryType.Data))
+                                                      DeviceOfExtEE, FormInterface.Specification.ReadFilePath_ExtEE, MemoryType.Eeprom))
                                 {
                                     goto completeActionsSubmission;
                                 }
@@ -126,8 +121,8 @@ namespace TiProgApp.ModeForms.Cards.AVR
                     // the form interface.
                     lock (FormInterface)
                     {
-                        FormInterface.Progress.State = IsCanceled ()  ?  ProgressData.TypeOfUIState.Cancelled_Read
-                                                                      :  ProgressData.TypeOfUIState.Fault_Read;
+                        FormInterface.Progress.State = IsCanceled ()  ?  ProgressData.TypeOfUIState.Stopped_Canceled
+                                                                      :  ProgressData.TypeOfUIState.Stopped_ReadFailed;
                     }
                 }
             }
@@ -180,7 +175,7 @@ namespace TiProgApp.ModeForms.Cards.AVR
                         }
                         if (!SubmitWriteAction(
                             actions, Action.TypeOfAction.Write_ExtEE, ProgressData.TypeOfUIState.Running_Writing_ExtEE,
-                            DeviceOfExtEE, FormInterface.Specification.WriteFilePath_ExtEE, MemoryType.Data, false,
+                            DeviceOfExtEE, FormInterface.Specification.WriteFilePath_ExtEE, MemoryType.Eeprom, false,
                             Program.Config.Programming_VerifyBlocks))
                         {
                             goto completeActionsSubmission;
@@ -211,7 +206,7 @@ namespace TiProgApp.ModeForms.Cards.AVR
                     // file path here.
                     if (tryWriteIntEE && !SubmitWriteAction(
                         actions, Action.TypeOfAction.Write_IntEE, ProgressData.TypeOfUIState.Running_Writing_IntEE,
-                        DeviceOfCPU, FormInterface.Specification.WriteFilePath_IntEE, MemoryType.Data, eraseBeforeWrite,
+                        DeviceOfCPU, FormInterface.Specification.WriteFilePath_IntEE, MemoryType.Eeprom, eraseBeforeWrite,
                         Program.Config.Programming_VerifyBlocks))
                     {
                         goto completeActionsSubmission;
@@ -237,8 +232,8 @@ namespace TiProgApp.ModeForms.Cards.AVR
                     lock (FormInterface)
                     {
                         FormInterface.Progress.State = IsCanceled()
-                                                           ? ProgressData.TypeOfUIState.Cancelled_Read
-                                                           : ProgressData.TypeOfUIState.Fault_Write;
+                                                           ? ProgressData.TypeOfUIState.Stopped_Canceled
+                                                           : ProgressData.TypeOfUIState.Stopped_WriteFailed;
                     }
                 }
             }

@@ -43,10 +43,10 @@ namespace TiProgApp.ModeForms.Cards.PIC
                     // throws instead of guessing a map.
                     switch ((ProgramDevice.DeviceIdPIC)device.DeviceType.Id)
                     {
-                        case ProgramDevice.DeviceIdPIC.PIC16F131xx:
-                        case ProgramDevice.DeviceIdPIC.PIC16F188xx:
-                        case ProgramDevice.DeviceIdPIC.PIC16F1454_1459:
-                        case ProgramDevice.DeviceIdPIC.PIC16F18114_25_26_44_45_46:
+                        case ProgramDevice.DeviceIdPIC.PIC16F84:
+                        case ProgramDevice.DeviceIdPIC.PIC16F84A:
+                        case ProgramDevice.DeviceIdPIC.PIC16F628:
+                        case ProgramDevice.DeviceIdPIC.PIC16F877:
                             ReadHexFileOfPIC16xxx(device, hexStream, ref flashBlocks, ref eepromBlocks, ref fuseBlocks, ref signatureBlocks);
                             break;
                         default:
@@ -64,19 +64,19 @@ namespace TiProgApp.ModeForms.Cards.PIC
         {
             if (address >= 0x0000 && address < 0x4000)
             {
-                return MemoryType.ProgramMemory;
+                return MemoryType.Flash;
             }
             else if (address >= 0x4000 && address < 0x400E)
             {
-                return MemoryType.ConfigMemory;
+                return MemoryType.Signature;
             }
             else if (address == 0x400E)
             {
-                return MemoryType.EEPROM;
+                return MemoryType.FuseBits;
             }
             else if (address >= 0x4200)
             {
-                return MemoryType.FlashROM;
+                return MemoryType.Eeprom;
             }
             else
             {
@@ -92,10 +92,10 @@ namespace TiProgApp.ModeForms.Cards.PIC
         {
             switch (memoryType)
             {
-                case MemoryType.ProgramMemory: return 0x0000;
-                case MemoryType.FlashROM: return 0x4200;
-                case MemoryType.EEPROM: return 0x400E;
-                case MemoryType.ConfigMemory: return 0x4000;
+                case MemoryType.Flash: return 0x0000;
+                case MemoryType.Eeprom: return 0x4200;
+                case MemoryType.FuseBits: return 0x400E;
+                case MemoryType.Signature: return 0x4000;
                 default: return 0;
             }
         }
@@ -122,13 +122,13 @@ namespace TiProgApp.ModeForms.Cards.PIC
                 IntelHexRecord rec = hexContent.ReadRecord();
                 switch (rec.RecordType)
                 {
-                    case IntelHexRecord.TypeOfRecord.Data:
+                    case IntelHexRecord.TypeOfRecord.DataRecord:
                         MemoryType memType = MapPic16AddressToMemoryType(rec.Address);
                         switch (memType)
                         {
-                            case MemoryType.ProgramMemory:
-                            case MemoryType.ConfigMemory:
-                            case MemoryType.EEPROM:
+                            case MemoryType.Flash:
+                            case MemoryType.Signature:
+                            case MemoryType.FuseBits:
                                 byte[] data = rec.GetData();
                                 // HEX bytes become word addresses by halving. For example, a
                                 // config record at 0x4004 with 4 bytes gives a block at word 2
@@ -137,16 +137,16 @@ namespace TiProgApp.ModeForms.Cards.PIC
                                 block.AttachBuffer(data);
                                 switch (memType)
                                 {
-                                    case MemoryType.ProgramMemory: flashBlocks.Add(block); break;
+                                    case MemoryType.Flash: flashBlocks.Add(block); break;
                                     // Config records go to signatureBlocks and the 0x400E record
                                     // goes to fuseBlocks; the writer must pair the same memory
                                     // types with these lists.
-                                    case MemoryType.ConfigMemory: signatureBlocks.Add(block); break;
-                                    case MemoryType.EEPROM: fuseBlocks.Add(block); break;
+                                    case MemoryType.Signature: signatureBlocks.Add(block); break;
+                                    case MemoryType.FuseBits: fuseBlocks.Add(block); break;
                                 }
                                 break;
 
-                            case MemoryType.FlashROM:
+                            case MemoryType.Eeprom:
                                 byte[] srcData = rec.GetData();
                                 // Each data byte is stored as a 2-byte word in the HEX file; only
                                 // the even (low) byte is kept. For example, 8 HEX bytes at 0x4210
@@ -189,7 +189,7 @@ namespace TiProgApp.ModeForms.Cards.PIC
                 {
                     // Reverses the read side: each byte is widened to a word with a zero high
                     // byte, and its size is fixed at 2 so the addresses double.
-                    if (memoryType == MemoryType.FlashROM)
+                    if (memoryType == MemoryType.Eeprom)
                     {
                         nativeWordSize = 2;
                         byte[] dstData =  new byte[data.Length * 2];
@@ -212,13 +212,13 @@ namespace TiProgApp.ModeForms.Cards.PIC
                         if (upperAddress != address + position >> 16)
                         {
                             upperAddress = address + position >> 16;
-                            IntelHexRecord rec = new IntelHexRecord(IntelHexRecord.TypeOfRecord.Upper16Address, 0x0000, new byte[] { (byte)( upperAddress >> 8 ), (byte)( upperAddress & 0xFF ) } );
+                            IntelHexRecord rec = new IntelHexRecord(IntelHexRecord.TypeOfRecord.ExtendedLinearAddress, 0x0000, new byte[] { (byte)( upperAddress >> 8 ), (byte)( upperAddress & 0xFF ) } );
                             hexFileWriter.WriteRecord(rec);
                         }
                         // Records hold at most MaxDataLength bytes; the last record takes whatever
                         // is left.
                         recordLength = Math.Min((uint)data.Length - position, IntelHexRecord.MaxDataLength);
-                        IntelHexRecord rec1 = new IntelHexRecord(IntelHexRecord.TypeOfRecord.Data, (address + position) & 0xFFFF, data, position, recordLength);
+                        IntelHexRecord rec1 = new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, (address + position) & 0xFFFF, data, position, recordLength);
                         hexFileWriter.WriteRecord(rec1);
                     }
                 }

@@ -85,8 +85,8 @@ namespace TiProgApp.ModeForms.Cards.PIC
 					lock (FormInterface)
 					{
 						 FormInterface.Progress.State = IsCanceled() ?
-							 ProgressData.TypeOfUIState.Canceled_ReadFailed :
-							 ProgressData.TypeOfUIState.Aborted_ReadFailed;
+							 ProgressData.TypeOfUIState.Stopped_Canceled :
+							 ProgressData.TypeOfUIState.Stopped_ReadFailed;
 					}
 				}
 			}
@@ -129,9 +129,9 @@ namespace TiProgApp.ModeForms.Cards.PIC
 						// so the progress display shows one reading phase.
 						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_IntEE, ProgressData.TypeOfUIState.Running_Reading_Flash, DeviceOfCPU, intelHexWriter, MemoryType.Eeprom);
 						if (!ret) break;
-						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_Signature, ProgressData.TypeOfUIState.Running_Reading_Flash, DeviceOfCPU, intelHexWriter, MemoryType.Configuration);
+						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_Signature, ProgressData.TypeOfUIState.Running_Reading_Flash, DeviceOfCPU, intelHexWriter, MemoryType.Signature);
 						if (!ret) break;
-						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_Fuses, ProgressData.TypeOfUIState.Running_Reading_Flash, DeviceOfCPU, intelHexWriter, MemoryType.Fuse);
+						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_Fuses, ProgressData.TypeOfUIState.Running_Reading_Flash, DeviceOfCPU, intelHexWriter, MemoryType.FuseBits);
 						if (!ret) break;
 						//--- HEX file save
 						Action saveAction = new Action(Action.TypeOfAction.Save_HexFile, ProgressData.TypeOfUIState.Running_Reading_Flash, 0);
@@ -165,7 +165,7 @@ namespace TiProgApp.ModeForms.Cards.PIC
 			{
 				// Only PIC16xxx devices use the PIC hex mapper; other families write through the
 				// base handler.
-				if (device.DeviceType.Family == ProgramDevice.DeviceFamily.Pic16xxx)
+				if (device.DeviceType.Family == ProgramDevice.DeviceFamily.PIC)
 				{
 					return AppendIntelHexData(action.m_hexFileWriter, device, memoryType, action.m_memoryBlocks);
 				}
@@ -247,8 +247,8 @@ namespace TiProgApp.ModeForms.Cards.PIC
 						// A cancelled write reports Canceled_ReadFailed, not a write-specific
 						// state.
 						FormInterface.Progress.State = IsCanceled() ? 
-							ProgressData.TypeOfUIState.Canceled_ReadFailed : 
-							ProgressData.TypeOfUIState.Aborted_WriteFailed;
+							ProgressData.TypeOfUIState.Stopped_Canceled : 
+							ProgressData.TypeOfUIState.Stopped_WriteFailed;
 					}
 				}
 			}
@@ -278,8 +278,8 @@ namespace TiProgApp.ModeForms.Cards.PIC
 						bool isFirstMemory = true;
 
 						ProgressData.TypeOfUIState uiState = isExtEELoader ?
-							ProgressData.TypeOfUIState.Running_Uploading_ExtEE_Loader :
-							ProgressData.TypeOfUIState.Running_Writing_Flash;
+							ProgressData.TypeOfUIState.Running_Writing_Flash_LoaderOfExtEE :
+							ProgressData.TypeOfUIState.Running_Writing_Flash_User;
 						
 						if (flash != null && flash.Count > 0)
 						{
@@ -308,7 +308,7 @@ namespace TiProgApp.ModeForms.Cards.PIC
 						}
 						if (signature != null && signature.Count > 0)
 						{
-							uint totalOps = signature.TotalWords * device.GetNativeWordSize(MemoryType.Configuration);
+							uint totalOps = signature.TotalWords * device.GetNativeWordSize(MemoryType.Signature);
 							if (isVerifyData) totalOps *= 2;
 							Action newAction = new Action(Action.TypeOfAction.Write_Signature, uiState, totalOps);
 							newAction.m_memoryBlocks = signature;
@@ -320,7 +320,7 @@ namespace TiProgApp.ModeForms.Cards.PIC
 						if (fuses != null && fuses.Count > 0)
 						{
 							// Fuse actions never set m_verifyData, so their total is not doubled.
-							uint totalOps = fuses.TotalWords * device.GetNativeWordSize(MemoryType.Fuse);
+							uint totalOps = fuses.TotalWords * device.GetNativeWordSize(MemoryType.FuseBits);
 							Action newAction = new Action(Action.TypeOfAction.Write_Fuses, uiState, totalOps);
 							newAction.m_memoryBlocks = fuses;
 							newAction.m_eraseCpu = isFirstMemory;
