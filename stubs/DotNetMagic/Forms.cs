@@ -8,20 +8,11 @@ namespace Crownwood.DotNetMagic.Forms
 	// A form that carries the visual style of its DotNetMagic controls.
 	public class DotNetMagicForm : Form
 	{
-		private VisualStyle m_style = VisualStyle.IDE2005;
-
 		public DotNetMagicForm()
 		{
 		}
 
-		public VisualStyle Style
-		{
-			get { return m_style; }
-			set
-			{
-				m_style = value;
-				Invalidate();
-			}
-		}
+		// The style the form's DotNetMagic controls are drawn in.
+		public VisualStyle Style { get; set; }
 	}
 }

@@ -362,11 +362,6 @@ namespace Crownwood.DotNetMagic.Controls
 			get { return Math.Max(Font.Height, 16) + 4; }
 		}
 
-		private int GroupHeight
-		{
-			get { return Math.Max(Font.Height, 16) + 10; }
-		}
-
 		private void RecalcLayout()
 		{
 			int width = ClientSize.Width;
@@ -417,7 +412,7 @@ namespace Crownwood.DotNetMagic.Controls
 			foreach (Node node in nc.List)
 			{
 				bool group = IsGroup(node);
-				int h = group ? GroupHeight : RowHeight;
+				int h = RowHeight + (group ? 6 : 0);
 				node.BoundsValue = new Rectangle(left, y, inner, h);
 				m_shown.Add(node);
 				y += h;
@@ -447,8 +442,6 @@ namespace Crownwood.DotNetMagic.Controls
 			base.OnFontChanged(e);
 			NodesChanged();
 		}
-
-		#region Painting
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
@@ -496,8 +489,6 @@ namespace Crownwood.DotNetMagic.Controls
 				TextRenderer.DrawText(g, node.Text, bold, new Rectangle(x, r.Y, Math.Max(0, r.Right - x - 14), r.Height), ForeColor,
 					TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix);
 			}
-			if (node.Nodes.List.Count > 0)
-				DrawArrow(g, new Point(r.Right - 10, r.Y + r.Height / 2), node.Expanded);
 		}
 
 		private void PaintNode(Graphics g, Node node)
@@ -554,16 +545,6 @@ namespace Crownwood.DotNetMagic.Controls
 			return true;
 		}
 
-		private void DrawArrow(Graphics g, Point center, bool up)
-		{
-			int d = up ? -2 : 2;
-			Point[] points = {
-				new Point(center.X - 4, center.Y - d),
-				new Point(center.X + 4, center.Y - d),
-				new Point(center.X, center.Y + d) };
-			g.FillPolygon(SystemBrushes.ControlText, points);
-		}
-
 		private static Rectangle CheckRectangle(Node node)
 		{
 			Rectangle r = node.BoundsValue;
@@ -581,8 +562,6 @@ namespace Crownwood.DotNetMagic.Controls
 			base.OnLostFocus(e);
 			Invalidate();
 		}
-
-		#region Mouse and keyboard
 
 		private Node NodeAt(Point point)
 		{
@@ -697,8 +676,6 @@ namespace Crownwood.DotNetMagic.Controls
 				case Keys.Down:
 				case Keys.Left:
 				case Keys.Right:
-				case Keys.Home:
-				case Keys.End:
 				case Keys.Enter:
 					return true;
 			}
@@ -720,12 +697,6 @@ namespace Crownwood.DotNetMagic.Controls
 					break;
 				case Keys.Down:
 					Select(m_shown[Math.Min(m_shown.Count - 1, index + 1)]);
-					break;
-				case Keys.Home:
-					Select(m_shown[0]);
-					break;
-				case Keys.End:
-					Select(m_shown[m_shown.Count - 1]);
 					break;
 				case Keys.Right:
 					if (m_selected != null && !m_selected.Expanded && m_selected.Nodes.List.Count > 0)
