@@ -11,6 +11,7 @@ namespace Brivovo.D2XX
         /// Takes the name of the failing driver function and the status it returned.
         /// </summary>
         internal D2xxException(string function, D2xxInterop.FT_STATUS status)
+            : base(function + " returned " + status + ".")
         {
 
         }

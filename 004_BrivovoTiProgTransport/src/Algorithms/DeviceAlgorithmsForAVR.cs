@@ -42,6 +42,7 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 				lockCommandAndBits = 0xE0AC;
 				break;
 			case Interop.ProgramDevice.DeviceIdAVR.AT90S2323:
+			case Interop.ProgramDevice.DeviceIdAVR.AT90S2343:
 			case Interop.ProgramDevice.DeviceIdAVR.AT90S8535:
 				lockCommandAndBits = 0xF9AC;
 				break;

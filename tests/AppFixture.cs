@@ -1,0 +1,161 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using TiProgApp;
+using Xunit;
+
+// The program's state is static: all tests run one after another, on one running program.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TiProg.Tests
+{
+	/// <summary>
+	/// Starts the program once, as its users do: Program.Main on a UI thread of its own, with the
+	/// device stand-in on a /dev/ttyUSB port; tests drive it through its own menus and classes.
+	/// </summary>
+	public sealed class AppFixture : IDisposable
+	{
+		public const string PortPath = "/dev/ttyUSB9";
+		public static readonly Type ProgramType = typeof(MainFormInterface).Assembly.GetType("TiProgApp.Program");
+		public readonly DeviceStandIn Device = new DeviceStandIn(PortPath);
+		private readonly Thread m_uiThread;
+
+		public AppFixture()
+		{
+			m_uiThread = new Thread(() => Call("Main", new object[] { new string[0] }));
+			m_uiThread.SetApartmentState(ApartmentState.STA);
+			m_uiThread.Start();
+			WaitFor(() => Main != null && Main.Form.IsHandleCreated && Main.Form.Visible, 30000);
+		}
+
+		public MainFormInterface Main
+		{
+			get { return (MainFormInterface)Get("MainFormControl"); }
+		}
+
+		public MainFormUI Form
+		{
+			get { return (MainFormUI)Main.Form; }
+		}
+
+		public static object Get(string property)
+		{
+			return ProgramType.GetProperty(property, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+		}
+
+		public static object Call(string method, params object[] args)
+		{
+			return ProgramType.GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, args);
+		}
+
+		public TransportState.TypeOfConnectionState State
+		{
+			get { return Transport.GetCachedConnectionState(); }
+		}
+
+		public static TransportContainer Transport
+		{
+			get { return (TransportContainer)Get("TransportContainer"); }
+		}
+
+		/// <summary>Runs an action on the program's UI thread and returns its result.</summary>
+		public T OnUI<T>(Func<T> func)
+		{
+			return (T)Form.Invoke(func);
+		}
+
+		public void OnUI(Action action)
+		{
+			Form.Invoke(action);
+		}
+
+		public static void WaitFor(Func<bool> condition, int milliseconds = 15000)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!condition())
+			{
+				Assert.True(watch.ElapsedMilliseconds < milliseconds, "timed out");
+				Thread.Sleep(50);
+			}
+		}
+
+		/// <summary>A top menu's item: File 0, View 1, Settings 2, Help 3; its drop-downs are opened
+		/// on the way as the user opens them.</summary>
+		public ToolStripMenuItem Menu(int top, params int[] path)
+		{
+			ToolStripMenuItem item = (ToolStripMenuItem)Form.MenuControl.Items[top];
+			foreach (int index in path)
+			{
+				item.ShowDropDown();
+				item = (ToolStripMenuItem)item.DropDownItems[index];
+			}
+			return item;
+		}
+
+		/// <summary>Clicks a menu item (see Menu), then closes the menus.</summary>
+		public void ClickMenu(int top, params int[] path)
+		{
+			OnUI(() =>
+			{
+				Menu(top, path).PerformClick();
+				CloseMenus();
+			});
+		}
+
+		public void CloseMenus()
+		{
+			foreach (ToolStripMenuItem top in Form.MenuControl.Items)
+				foreach (ToolStripItem item in top.DropDownItems)
+					(item as ToolStripMenuItem)?.HideDropDown();
+			foreach (ToolStripMenuItem top in Form.MenuControl.Items)
+				top.HideDropDown();
+		}
+
+		/// <summary>Settings > COM Port > the port's item, clicked as the user does.</summary>
+		public void PickPort(string portPath)
+		{
+			OnUI(() =>
+			{
+				ToolStripMenuItem comPorts = Menu(2, 0);
+				comPorts.ShowDropDown();
+				ToolStripItem item = comPorts.DropDownItems.Cast<ToolStripItem>().First(i => i.Text.StartsWith(portPath.ToUpper() + ":"));
+				item.PerformClick();
+				CloseMenus();
+			});
+		}
+
+		/// <summary>Online and Ready on the fixture's stand-in.</summary>
+		public void GoReady()
+		{
+			if (State != TransportState.TypeOfConnectionState.Ready || Transport.GetCachedCOMPortName() != PortPath.ToUpper())
+				PickPort(PortPath);
+			WaitFor(() => State == TransportState.TypeOfConnectionState.Ready);
+		}
+
+		public string StatusText
+		{
+			get { return OnUI(() => StatusPanel("m_connectionState").Text); }
+		}
+
+		public Control StatusPanel(string field)
+		{
+			StatusBarUI statusBar = Main.StatusBarInterface.StatusBarControl;
+			return (Control)typeof(StatusBarUI).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(statusBar);
+		}
+
+		public void Dispose()
+		{
+			OnUI(() => Main.Close());
+			m_uiThread.Join(20000);
+			Device.Dispose();
+		}
+	}
+
+	[CollectionDefinition("App")]
+	public class AppCollection : ICollectionFixture<AppFixture>
+	{
+	}
+}
