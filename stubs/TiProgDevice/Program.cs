@@ -3,7 +3,7 @@
 // and at the same path upper-cased (CommPortDescription upper-cases port names as Windows does), and
 // answers there until it is killed:
 //   mono TiProgDevice.exe <link path> [--firmware <major.minor.build>]
-// (--version is read the same way as --firmware.) Every request and what it changed is printed on
+// Every request and what it changed is printed on
 // stdout, one line each; the line "Listening on <link path> ..." says the device is ready.
 //
 // A message whose first byte is 0x01 is a control request, version 1 of 004's AVRCommandFormatter
@@ -39,7 +39,7 @@ namespace TiProgDevice
 			int version = (0 << 24) | (9 << 16) | 4;
 			for (int i = 1; i < args.Length; i += 2)
 			{
-				if (args[i] != "--firmware" && args[i] != "--version")
+				if (args[i] != "--firmware")
 				{
 					Console.Error.WriteLine("unknown option {0}", args[i]);
 					return 2;
