@@ -18,7 +18,8 @@ namespace TiProg.Tests
 	/// </summary>
 	public sealed class AppFixture : IDisposable
 	{
-		public const string PortPath = "/dev/ttyUSB9";
+		/// <summary>A port of this run's own, so that runs side by side don't meet.</summary>
+		public static readonly string PortPath = "/dev/ttyUSB" + (100 + Process.GetCurrentProcess().Id % 9000);
 		public static readonly Type ProgramType = typeof(MainFormInterface).Assembly.GetType("TiProgApp.Program");
 		public readonly DeviceStandIn Device = new DeviceStandIn(PortPath);
 		private readonly Thread m_uiThread;

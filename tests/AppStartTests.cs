@@ -58,8 +58,8 @@ namespace TiProg.Tests
 			AppFixture.WaitFor(() => m_app.State == State.Offline);
 			m_app.PickPort(AppFixture.PortPath);
 			AppFixture.WaitFor(() => m_app.State == State.Ready);
-			AppFixture.WaitFor(() => m_app.StatusText == "/DEV/TTYUSB9: " + Text("StatusText_ConnectionOK"));
-			Assert.Equal("/DEV/TTYUSB9", Config.COMPortName);
+			AppFixture.WaitFor(() => m_app.StatusText == AppFixture.PortPath.ToUpper() + ": " + Text("StatusText_ConnectionOK"));
+			Assert.Equal(AppFixture.PortPath.ToUpper(), Config.COMPortName);
 
 			// Settings > COM Port > Online/Offline
 			m_app.ClickMenu(2, 0, 0);
@@ -103,11 +103,11 @@ namespace TiProg.Tests
 			}
 			AppFixture.WaitFor(() => m_app.State == State.Ready, 30000);
 
-			using (DeviceStandIn oldDevice = new DeviceStandIn("/dev/ttyUSB8", "--firmware", "0.9.0"))
+			using (DeviceStandIn oldDevice = new DeviceStandIn(AppFixture.PortPath + "0", "--firmware", "0.9.0"))
 			{
 				m_app.PickPort(oldDevice.LinkPath);
 				AppFixture.WaitFor(() => m_app.State == State.UpgradeFirmware);
-				AppFixture.WaitFor(() => m_app.StatusText == "/DEV/TTYUSB8: " + Text("StatusText_ConnectionUpgradeFirmware"));
+				AppFixture.WaitFor(() => m_app.StatusText == oldDevice.LinkPath.ToUpper() + ": " + Text("StatusText_ConnectionUpgradeFirmware"));
 			}
 			m_app.GoReady();
 		}
@@ -148,7 +148,7 @@ namespace TiProg.Tests
 				AppFixture.Call("PrepareApplicationConfig");
 				AppFixture.Call("LoadApplicationConfig");
 			});
-			Assert.Equal("/DEV/TTYUSB9", Config.COMPortName);
+			Assert.Equal(AppFixture.PortPath.ToUpper(), Config.COMPortName);
 			Assert.Equal("ru", Config.Language);
 			Assert.Equal(!skip, Config.Programming_SkipInvalidBlocks);
 			Assert.Equal(!verify, Config.Programming_VerifyBlocks);

@@ -6,7 +6,8 @@ cd "$(dirname "$0")/.."
 gcc -shared -fPIC -o stubs/ptyserial/libptyserial.so stubs/ptyserial/ptyserial.c -ldl || exit 1
 gcc -shared -fPIC -o stubs/ftd2xx/libFTD2XX.so stubs/ftd2xx/ftd2xx.c || exit 1
 dotnet build TiProg.slnx -nologo -v q || exit 1
-export MONO_IOMAP=all LD_PRELOAD="$PWD/stubs/ptyserial/libptyserial.so" LD_LIBRARY_PATH="$PWD/stubs/ftd2xx"
+rm -rf tests/bin/config
+export XDG_CONFIG_HOME="$PWD/tests/bin/config" MONO_IOMAP=all LD_PRELOAD="$PWD/stubs/ptyserial/libptyserial.so" LD_LIBRARY_PATH="$PWD/stubs/ftd2xx"
 runner=tests/bin/Debug/net48/xunit.console.exe
 xvfb-run -a mono "$runner" tests/bin/Debug/net48/TiProg.Tests.dll -noshadow -xml tests/bin/results.xml
 rc=$?
