@@ -149,6 +149,10 @@ namespace TiProg.Tests
 
 		public void Dispose()
 		{
+			// Offline first: a state change posted to a closed window would fail on the ping thread.
+			OnUI(() => Call("SwitchOnOffLine", false, ""));
+			WaitFor(() => State == TransportState.TypeOfConnectionState.Offline);
+			Thread.Sleep(500);
 			OnUI(() => Main.Close());
 			m_uiThread.Join(20000);
 			Device.Dispose();
