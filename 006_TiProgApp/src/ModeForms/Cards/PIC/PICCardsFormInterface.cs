@@ -126,6 +126,13 @@ namespace TiProgApp.ModeForms.Cards.PIC
 			}
 		}
 
+		public override void OnDisactivate()
+		{
+			// The closed form takes no more connection state changes.
+			Program.TransportContainer.GetSharedAccess().ConnectionStateChanged -= OnUpdateConnectionState;
+			base.OnDisactivate();
+		}
+
 		private void OnUpdateConnectionState(object sender, ConnectionStateChangedEventArgs connectionStateArgs)
 		{
 			m_form.SafeUpdateUI(false);
