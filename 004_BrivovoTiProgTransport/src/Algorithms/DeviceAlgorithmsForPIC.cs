@@ -25,6 +25,7 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 				buffer[1] &= unchecked((byte)~0x3F);
 				break;
 			case Interop.ProgramDevice.DeviceIdPIC.PIC16F84:
+			case Interop.ProgramDevice.DeviceIdPIC.PIC16F84A:
 				buffer[1] &= unchecked((byte)~0x21);
 				break;
 			case Interop.ProgramDevice.DeviceIdPIC.PIC16F877:
