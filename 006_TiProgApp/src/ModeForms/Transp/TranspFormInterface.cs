@@ -42,6 +42,7 @@ namespace TiProgApp.ModeForms.Transp
 
         public override void OnDisactivate()
         {
+            Program.TransportContainer.GetSharedAccess().ConnectionStateChanged -= OnUpdateConnectionState;
             m_form.Close();
         }
 
