@@ -1,0 +1,216 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Crownwood.DotNetMagic.Controls;
+using TiProgApp;
+using TiProgApp.ModeForms;
+using Xunit;
+using Key = TiProgApp.ModeSelector.ModeSelectorNodeKey;
+using State = TiProgApp.TransportState.TypeOfConnectionState;
+
+namespace TiProg.Tests
+{
+	[Collection("App")]
+	public class TranspFixtureAboutTests
+	{
+		private readonly AppFixture m_app;
+
+		public TranspFixtureAboutTests(AppFixture app)
+		{
+			m_app = app;
+		}
+
+		private static AppConfigSection Config
+		{
+			get { return (AppConfigSection)AppFixture.Get("Config"); }
+		}
+
+		private static void Raise(Control control, string method, EventArgs args)
+		{
+			typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { args });
+		}
+
+		/// <summary>Opens the mode's tab as the tree's double click does; returns its form.</summary>
+		private Form Open(Key key)
+		{
+			return m_app.OnUI(() =>
+			{
+				m_app.Main.ActivateModeBySelector(key, key);
+				return ((ModeTabPage)m_app.Form.TabControl.SelectedTab).FormInterface.Form;
+			});
+		}
+
+		/// <summary>The selected tab's close button, pressed as the user does.</summary>
+		private void CloseTab()
+		{
+			m_app.OnUI(() =>
+			{
+				Crownwood.DotNetMagic.Controls.TabControl tabs = m_app.Form.TabControl;
+				Rectangle close = (Rectangle)tabs.GetType().GetProperty("CloseRectangle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tabs);
+				Point center = new Point(close.X + close.Width / 2, close.Y + close.Height / 2);
+				Raise(tabs, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, center.X, center.Y, 0));
+			});
+		}
+
+		/// <summary>Clicks the button once the form has enabled it (it follows the state a little later).</summary>
+		private void Click(Form form, string button)
+		{
+			AppFixture.WaitFor(() => m_app.OnUI(() => form.Controls[button].Enabled));
+			m_app.OnUI(() => ((Button)form.Controls[button]).PerformClick());
+		}
+
+		/// <summary>A window the program shows modally (a dialog or message box), once it is up.</summary>
+		private Form WaitForWindow(Func<Form, bool> match)
+		{
+			Form found = null;
+			AppFixture.WaitFor(() => (found = m_app.OnUI(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f)))) != null);
+			return found;
+		}
+
+		private static bool IsMessageBox(Form form)
+		{
+			return form.GetType().FullName == "System.Windows.Forms.MessageBox+MessageBoxForm";
+		}
+
+		[Fact]
+		public void FbusAndMbusOpenTheirTabOnceStartPassesThroughOfflineAndStopGoesOnline()
+		{
+			m_app.GoReady();
+			foreach (Key key in new[] { Key.Transparent_FBUS, Key.Transparent_MBUS })
+			{
+				Form form = Open(key);
+				Assert.Same(form, Open(key));
+				Assert.Equal(ModeSelector.ModeKeyToUIText(key), m_app.OnUI(() => m_app.Form.TabControl.SelectedTab.Title));
+
+				// FBUS leaves the window as it is; MBUS is asked to minimize (the check box, kept in the config).
+				bool minimize = key == Key.Transparent_MBUS;
+				m_app.OnUI(() =>
+				{
+					CheckBox minimizeBox = (CheckBox)form.Controls["checkBoxMinimize"];
+					if (minimizeBox.Checked != minimize)
+						Raise(minimizeBox, "OnClick", EventArgs.Empty);
+				});
+				Assert.Equal(minimize, Config.TranspMode_MinimizeOnStart);
+
+				// Under Xvfb no window manager iconifies the window and WindowState reads X's Normal
+				// back; Mono keeps the state the program asked for in Form.window_state until then.
+				FieldInfo asked = typeof(Form).GetField("window_state", BindingFlags.Instance | BindingFlags.NonPublic);
+				AppFixture.WaitFor(() => m_app.OnUI(() => form.Controls["startButton"].Enabled));
+				FormWindowState started = m_app.OnUI(() =>
+				{
+					((Button)form.Controls["startButton"]).PerformClick();
+					return (FormWindowState)asked.GetValue(m_app.Form);
+				});
+				Assert.Equal(minimize ? FormWindowState.Minimized : FormWindowState.Normal, started);
+				m_app.OnUI(() => m_app.Form.WindowState = FormWindowState.Normal);
+				Assert.True(m_app.Device.WaitForLog("SetTransparentMode " + (minimize ? "MBUS" : "FBUS") + ", clock Frequency6000KHz"), m_app.Device.Log);
+				AppFixture.WaitFor(() => m_app.State == State.Offline);
+				AppFixture.WaitFor(() => m_app.OnUI(() => !form.Controls["startButton"].Enabled && form.Controls["stopButton"].Enabled));
+
+				Click(form, "stopButton");
+				AppFixture.WaitFor(() => m_app.State == State.Ready);
+				AppFixture.WaitFor(() => m_app.OnUI(() => form.Controls["startButton"].Enabled && !form.Controls["stopButton"].Enabled));
+				// A closed tab stops following the connection state, which the MBUS round changes.
+				CloseTab();
+			}
+		}
+
+		[Fact]
+		public void SimStartSendsTheResetAndClockPickedInTheTreeWhichTheConfigKeeps()
+		{
+			m_app.GoReady();
+			Form form = Open(Key.Transparent_SIM);
+			m_app.OnUI(() => ((CheckBox)form.Controls["checkBoxMinimize"]).Checked = false);
+			TreeControl tree = m_app.Form.ModeSelectorTreeControl;
+			foreach (var pick in new[] { new { HighReset = true, Frequency = Key.Transparent_SIM_Frequency_12000, Clock = 4, Expected = "HighReset, clock Frequency12000KHz" },
+				new { HighReset = false, Frequency = Key.Transparent_SIM_Frequency_3576, Clock = 1, Expected = "LowReset, clock Frequency3579KHz" } })
+			{
+				// As a click in the tree does: the high-reset box toggles, the frequency radio is picked.
+				m_app.OnUI(() =>
+				{
+					Node highReset = tree.GetNodeFromKey(Key.Transparent_SIM_HighReset);
+					if (highReset.Checked != pick.HighReset)
+						highReset.Checked = !highReset.Checked;
+					tree.GetNodeFromKey(pick.Frequency).Checked = true;
+				});
+				Assert.Equal(pick.HighReset, Config.TranspMode_SIM_HighReset);
+				Assert.Equal(pick.Clock, Config.TranspMode_SIM_Clock);
+
+				Click(form, "startButton");
+				Assert.True(m_app.Device.WaitForLog("SetTransparentMode " + pick.Expected), m_app.Device.Log);
+				AppFixture.WaitFor(() => m_app.State == State.Offline);
+				Click(form, "stopButton");
+				AppFixture.WaitFor(() => m_app.State == State.Ready);
+			}
+			CloseTab();
+		}
+
+		[Fact]
+		public void FixtureTabListsItsPortsAndStartRunsInProgressWithCancelAskingFirst()
+		{
+			m_app.GoReady();
+			Form form = Open(Key.TestFixture);
+			Assert.Equal(((SortedListOfPorts)AppFixture.Get("TestFixtureCommPortNames")).Select(p => p.SerialNumber),
+				m_app.OnUI(() => ((ComboBox)form.Controls["cbox_TestFixture"]).Items.Cast<string>().ToArray()));
+
+			Click(form, "btn_Start");
+			AppFixture.WaitFor(() => m_app.State == State.OperationInProgress);
+			AppFixture.WaitFor(() => m_app.StatusText.EndsWith(AppStartTests.Text("StatusText_ConnectionOperationInProgress")));
+			AppFixture.WaitFor(() => m_app.OnUI(() => m_app.StatusPanel("m_progressPanel").Visible));
+
+			// A double click on the status bar cancels: the operation pauses and asks first; refused, it carries on.
+			Control status = m_app.OnUI(() => m_app.StatusPanel("m_connectionState"));
+			m_app.Form.BeginInvoke((Action)(() => Raise(status, "OnDoubleClick", EventArgs.Empty)));
+			Form ask = WaitForWindow(IsMessageBox);
+			m_app.OnUI(() => ask.DialogResult = DialogResult.Cancel);
+			Assert.Equal(State.OperationInProgress, m_app.State);
+			AppFixture.WaitFor(() => m_app.State == State.Ready, 20000);
+			CloseTab();
+		}
+
+		[Fact]
+		public void AboutShowsSoftwareAndFirmwareAndCopyInfoPutsTheReportOnTheClipboard()
+		{
+			foreach (bool online in new[] { true, false })
+			{
+				if (online)
+					m_app.GoReady();
+				else
+				{
+					m_app.OnUI(() => AppFixture.Call("SwitchOnOffLine", false, ""));
+					AppFixture.WaitFor(() => m_app.State == State.Offline);
+				}
+				m_app.Form.BeginInvoke((Action)(() => m_app.ClickMenu(3, 0)));
+				Form about = WaitForWindow(f => f is AboutForm);
+				Func<string, Control> field = name => about.Controls.Find(name, true).Single();
+				string notAvailable = AppStartTests.Text("text_AboutForm_NotAvailable");
+				m_app.OnUI(() =>
+				{
+					Assert.Equal("TiProg", field("softwareName").Text);
+					Assert.Equal("1.0.0.0", field("softwareVersion").Text);
+					Assert.Equal("Copyright © Brivovo", field("softwareCopyright").Text);
+					Assert.NotNull(((PictureBox)field("m_logo")).Image);
+					Assert.Equal(online ? "20080601" : notAvailable, field("firmwareSignature").Text);
+					Assert.Equal(online ? "0.9.4" : notAvailable, field("firmwareVersion").Text);
+					Assert.Equal(online ? "1" : notAvailable, field("firmwareSerial").Text);
+				});
+				if (online)
+				{
+					// Copy info, then its message box ("copied") is closed as the user does.
+					about.BeginInvoke((Action)(() => ((Button)field("btnCopyInfo")).PerformClick()));
+					Form told = WaitForWindow(IsMessageBox);
+					m_app.OnUI(() => told.DialogResult = DialogResult.OK);
+					string report = m_app.OnUI(() => Clipboard.GetText());
+					Assert.Contains("Product:\tTiProg", report);
+					Assert.Contains("Firmware version:\t0.9.4", report);
+					Assert.Contains("Firmware serial #:\t1", report);
+				}
+				m_app.OnUI(() => ((Button)field("btnOK")).PerformClick());
+				AppFixture.WaitFor(() => !m_app.OnUI(() => about.Visible));
+			}
+			m_app.GoReady();
+		}
+	}
+}
