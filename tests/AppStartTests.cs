@@ -95,7 +95,7 @@ namespace TiProg.Tests
 			try
 			{
 				AppFixture.WaitFor(() => m_app.State == State.NoResponse, 30000);
-				Assert.EndsWith(Text("StatusText_ConnectionNoResponse"), m_app.StatusText);
+				AppFixture.WaitFor(() => m_app.StatusText.EndsWith(Text("StatusText_ConnectionNoResponse")));
 			}
 			finally
 			{
