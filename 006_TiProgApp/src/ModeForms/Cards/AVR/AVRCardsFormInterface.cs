@@ -45,8 +45,7 @@ namespace TiProgApp.ModeForms.Cards.AVR
 
             UpdateAllLanguageDependantTexts();
 
-            // The subscription is never removed, so the shared transport keeps this instance
-            // alive.
+            // OnDisactivate removes the subscription, so a closed form gets no more updates.
             TransportSharedAccess transportAccess = Program.TransportContainer.GetSharedAccess();
             transportAccess.ConnectionStateChanged += OnUpdateConnectionState;
 
@@ -106,6 +105,12 @@ namespace TiProgApp.ModeForms.Cards.AVR
                 return false;
 
             return true;
+        }
+
+        public override void OnDisactivate()
+        {
+            Program.TransportContainer.GetSharedAccess().ConnectionStateChanged -= OnUpdateConnectionState;
+            base.OnDisactivate();
         }
 
         private bool AllowDiscardSpecificationChange()
