@@ -109,6 +109,9 @@ namespace TiProgApp
                 // width must be a multiple of that width and must yield at least one frame, or the
                 // modulo in the tick handler divides by zero.
                 m_imageListOfActivity.Images.AddStrip(Resources.StatusBmp_Activity);
+                // The frames are cut now, on the UI thread; else the worker thread whose operation
+                // starts cuts them while the timer counts them, and the count can read 0.
+                IntPtr framesOfActivity = m_imageListOfActivity.Handle;
 
                 m_operationInProgressTimer = new Timer();
                 // 250 ms gives four animation frames per second.
