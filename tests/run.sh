@@ -6,7 +6,7 @@ cd "$(dirname "$0")/.."
 gcc -shared -fPIC -o stubs/ptyserial/libptyserial.so stubs/ptyserial/ptyserial.c -ldl || exit 1
 gcc -shared -fPIC -o stubs/ftd2xx/libFTD2XX.so stubs/ftd2xx/ftd2xx.c || exit 1
 dotnet build TiProg.slnx -nologo -v q || exit 1
-rm -rf tests/bin/config
+rm -rf tests/bin/config tests/bin/results.xml
 export XDG_CONFIG_HOME="$PWD/tests/bin/config" MONO_IOMAP=all LD_PRELOAD="$PWD/stubs/ptyserial/libptyserial.so" LD_LIBRARY_PATH="$PWD/stubs/ftd2xx"
 runner=tests/bin/Debug/net48/xunit.console.exe
 xvfb-run -a mono "$runner" tests/bin/Debug/net48/TiProg.Tests.dll -noshadow -xml tests/bin/results.xml
