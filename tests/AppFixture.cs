@@ -136,6 +136,24 @@ namespace TiProg.Tests
 			WaitFor(() => State == TransportState.TypeOfConnectionState.Ready);
 		}
 
+		/// <summary>
+		/// Waits for the program's message box (Mono's MessageBoxForm), answers it as the user
+		/// would, waits until it has closed and returns its text.
+		/// </summary>
+		public string AnswerMessageBox(DialogResult answer, int milliseconds = 15000)
+		{
+			Type type = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm");
+			Form box = null;
+			WaitFor(() => (box = OnUI(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType() == type && f.Visible))) != null, milliseconds);
+			string text = OnUI(() =>
+			{
+				box.DialogResult = answer;
+				return (string)type.GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+			});
+			WaitFor(() => OnUI(() => !box.Visible));
+			return text;
+		}
+
 		public string StatusText
 		{
 			get { return OnUI(() => StatusPanel("m_connectionState").Text); }

@@ -122,7 +122,7 @@ namespace TiProg.Tests
 			});
 			foreach (DialogResult answer in answers)
 			{
-				m_messages.Add(Answer(answer));
+				m_messages.Add(m_app.AnswerMessageBox(answer));
 			}
 			try
 			{
@@ -130,24 +130,9 @@ namespace TiProg.Tests
 			}
 			catch (Exception)
 			{
-				Assert.Fail("no end; message: " + Answer(DialogResult.Cancel));
+				Assert.Fail("no end; message: " + m_app.AnswerMessageBox(DialogResult.Cancel));
 			}
 			return cards.Progress.State;
-		}
-
-		/// <summary>
-		/// Waits for the program's message box, answers it as the user would and returns its text.
-		/// </summary>
-		private string Answer(DialogResult answer)
-		{
-			Type type = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm");
-			Form box = null;
-			AppFixture.WaitFor(() => (box = m_app.OnUI(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType() == type && f.Visible))) != null);
-			return m_app.OnUI(() =>
-			{
-				box.DialogResult = answer;
-				return (string)type.GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
-			});
 		}
 
 		/// <summary>
@@ -342,7 +327,7 @@ namespace TiProg.Tests
 				string recent = RecentProjects.Count > 0 ? RecentProjects[0] : null;
 
 				m_app.Form.BeginInvoke((Action)(() => m_app.Main.LoadProject(project)));
-				Assert.Equal(string.Format(AppStartTests.Text("text_CantOpenProject", language), project, file[1]), Answer(DialogResult.OK));
+				Assert.Equal(string.Format(AppStartTests.Text("text_CantOpenProject", language), project, file[1]), m_app.AnswerMessageBox(DialogResult.OK));
 				Assert.Same(selected, m_app.OnUI(() => (ModeTabPage)m_app.Form.TabControl.SelectedTab));
 				Assert.Equal(recent, RecentProjects.Count > 0 ? RecentProjects[0] : null);
 			}

@@ -45,19 +45,6 @@ namespace TiProg.Tests
 			return form;
 		}
 
-		/// <summary>The MessageBox on the screen (Mono's MessageBoxForm) and its text.</summary>
-		private Form WaitForMessageBox(out string text)
-		{
-			Form box = WaitForForm(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
-			text = Field<string>(box, "msgbox_text");
-			return box;
-		}
-
-		private void Press(Form form, string buttonText)
-		{
-			m_app.OnUI(() => form.Controls.OfType<Button>().First(b => b.Text == buttonText).PerformClick());
-		}
-
 		/// <summary>Next, then Start, on the wizard's one button, as the user clicks it.</summary>
 		private void NextThenStart(UpdateWizard wizard)
 		{
@@ -145,15 +132,12 @@ namespace TiProg.Tests
 
 					// Cancel on the prompt: no write starts.
 					m_app.Form.BeginInvoke((Action)(() => write.PerformClick()));
-					string text;
-					Form box = WaitForMessageBox(out text);
-					Assert.Equal(Text("text_FirmwareUpgradeRequired"), text);
-					Press(box, "Cancel");
+					Assert.Equal(Text("text_FirmwareUpgradeRequired"), m_app.AnswerMessageBox(DialogResult.Cancel));
 					Assert.Equal(ProgressData.TypeOfOperation.None, m_app.OnUI(() => card.Progress.Operation));
 
 					// OK on the prompt opens the update wizard.
 					m_app.Form.BeginInvoke((Action)(() => write.PerformClick()));
-					Press(WaitForMessageBox(out text), "OK");
+					m_app.AnswerMessageBox(DialogResult.OK);
 					WaitForForm(f => f is UpdateWizard && f.Visible);
 					CloseWizards();
 					Assert.Equal(ProgressData.TypeOfOperation.None, m_app.OnUI(() => card.Progress.Operation));
@@ -191,10 +175,8 @@ namespace TiProg.Tests
 			{
 				NextThenStart(wizard);
 				Assert.Equal(Text("text_UpdateWizard_StatusFailed"), WaitForOutcome(wizard));
-				string text;
-				Form box = WaitForMessageBox(out text);
-				Assert.Equal(Text("text_UpdateWizard_MsgUploadingFailure") + "\n\n" + string.Format(Text("text_UpdateWizard_MsgError"), "BadCRC"), text);
-				Press(box, "OK");
+				Assert.Equal(Text("text_UpdateWizard_MsgUploadingFailure") + "\n\n" + string.Format(Text("text_UpdateWizard_MsgError"), "BadCRC"),
+					m_app.AnswerMessageBox(DialogResult.OK));
 
 				Assert.True(m_app.Device.WaitForLog("refused (BadCRC)", refusedBefore + 4), m_app.Device.Log);
 				AppFixture.WaitFor(() => m_app.State == State.Ready);

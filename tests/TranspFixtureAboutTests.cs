@@ -69,11 +69,6 @@ namespace TiProg.Tests
 			return found;
 		}
 
-		private static bool IsMessageBox(Form form)
-		{
-			return form.GetType().FullName == "System.Windows.Forms.MessageBox+MessageBoxForm";
-		}
-
 		[Fact]
 		public void FbusAndMbusOpenTheirTabOnceStartPassesThroughOfflineAndStopGoesOnline()
 		{
@@ -163,8 +158,7 @@ namespace TiProg.Tests
 			// A double click on the status bar cancels: the operation pauses and asks first; refused, it carries on.
 			Control status = m_app.OnUI(() => m_app.StatusPanel("m_connectionState"));
 			m_app.Form.BeginInvoke((Action)(() => Raise(status, "OnDoubleClick", EventArgs.Empty)));
-			Form ask = WaitForWindow(IsMessageBox);
-			m_app.OnUI(() => ask.DialogResult = DialogResult.Cancel);
+			m_app.AnswerMessageBox(DialogResult.Cancel);
 			Assert.Equal(State.OperationInProgress, m_app.State);
 			AppFixture.WaitFor(() => m_app.State == State.Ready, 20000);
 			CloseTab();
@@ -200,8 +194,7 @@ namespace TiProg.Tests
 				{
 					// Copy info, then its message box ("copied") is closed as the user does.
 					about.BeginInvoke((Action)(() => ((Button)field("btnCopyInfo")).PerformClick()));
-					Form told = WaitForWindow(IsMessageBox);
-					m_app.OnUI(() => told.DialogResult = DialogResult.OK);
+					m_app.AnswerMessageBox(DialogResult.OK);
 					string report = m_app.OnUI(() => Clipboard.GetText());
 					Assert.Contains("Product:\tTiProg", report);
 					Assert.Contains("Firmware version:\t0.9.4", report);
