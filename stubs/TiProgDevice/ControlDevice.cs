@@ -11,11 +11,15 @@
 //                 by GetStatus.
 // Memory is kept per device code and memory type, sized by 004's device classes, erased = 0xFF.
 // AVR signature reads take the byte address from the serial-programming command (0x30, 0, address,
-// 0) sent as the page address and answer the signature of 004's device class. An AVR lock write is a
+// 0) sent as the page address and answer the signature of 004's device class, or of the chip in
+// the card slot when the --card option names one (see Program.cs). An AVR lock write is a
 // zero-length LockBits page whose address is the lock command (first byte 0xAC); it is recorded. The
 // 24Cxx devices answer a Signature read with the 10-byte "S&D" block: 'S', '&', 'D', 0, uint32 size
-// in bytes, uint16 page size. A request that fails gets an Error answer with ControlErrorException's
-// code: BadFormat (bad request), BadDevice (unknown device), DeviceNotAvailable (none created).
+// in bytes, uint16 page size. PIC program, ID and configuration words are 14 bits wide, as on a
+// real PIC16: they are kept as written but read back with their upper two bits 0 (0xFFFF reads
+// back as 0x3FFF, as does an erased word). A request that fails gets an Error answer with
+// ControlErrorException's code: BadFormat (bad request), BadDevice (unknown device),
+// DeviceNotAvailable (none created).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,6 +49,8 @@ namespace TiProgDevice
 
 		private readonly int m_firmwareVersion;
 		private readonly BootLoader m_bootLoader;
+		//! The AVR chip in the card slot; null: the selected device's own chip.
+		private readonly AVRDeviceBase m_card;
 		private readonly Dictionary<string, byte[]> m_memories = new Dictionary<string, byte[]>();
 		private DeviceBase m_device;
 		private bool m_created;
@@ -52,10 +58,15 @@ namespace TiProgDevice
 		private AVRStatus.Clock m_clock = AVRStatus.Clock.None;
 		private AVRStatus.Mode m_mode = AVRStatus.Mode.None;
 
-		public ControlDevice(int firmwareVersion, BootLoader bootLoader)
+		public ControlDevice(int firmwareVersion, BootLoader bootLoader, string card)
 		{
 			m_firmwareVersion = firmwareVersion;
 			m_bootLoader = bootLoader;
+			if (card != null)
+			{
+				int id = (int)Enum.Parse(typeof(ProgramDevice.DeviceIdAVR), card);
+				m_card = (AVRDeviceBase)Array.Find(Devices, d => d is AVRDeviceBase && d.DeviceType.Id == id);
+			}
 		}
 
 		public static AVRCommand Error(AVRCommand.CmdId id, ControlErrorException.ErrorCode code)
@@ -206,7 +217,7 @@ namespace TiProgDevice
 			if (m_device is AVRDeviceBase && page.Type == MemoryType.Signature)
 			{
 				// The command 0x30, 0x00, address, 0x00 travels as a little-endian address.
-				byte[] signature = ((AVRDeviceBase)m_device).GetSignature();
+				byte[] signature = (m_card ?? (AVRDeviceBase)m_device).GetSignature();
 				uint index = (address >> 16) & 0xFF;
 				if ((address & 0xFF) != 0x30 || index + data.Length > signature.Length)
 				{
@@ -231,6 +242,13 @@ namespace TiProgDevice
 				address = Locate(page, false);
 				uint wordSize = m_device.GetNativeWordSize(page.Type);
 				Array.Copy(Memory(page.Type), address * wordSize, data, 0, data.Length);
+				if (m_device is PICDeviceBase && wordSize == 2)
+				{
+					for (int i = 1; i < data.Length; i += 2)
+					{
+						data[i] &= 0x3F;
+					}
+				}
 			}
 			Program.Log("ReadDevice {0} {1} 0x{2:X} {3} bytes", m_device.DeviceType, page.Type, address, data.Length);
 			ProgramMemoryPage answer = new ProgramMemoryPage(page.Type, address, page.Options);

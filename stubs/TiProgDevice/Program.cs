@@ -2,7 +2,7 @@
 // is not here. It opens a pseudo-terminal, links its slave end at the path given on the command line
 // and at the same path upper-cased (CommPortDescription upper-cases port names as Windows does), and
 // answers there until it is killed:
-//   mono TiProgDevice.exe <link path> [--firmware <major.minor.build>]
+//   mono TiProgDevice.exe <link path> [--firmware <major.minor.build>] [--card <DeviceIdAVR name>]
 // Every request and what it changed is printed on
 // stdout, one line each; the line "Listening on <link path> ..." says the device is ready.
 //
@@ -16,6 +16,11 @@
 // version at storage address 0. The default, 0.9.4, is the version of the firmware file the app ships
 // (stubs/FirmwareSigner), so the app finds the programmer Ready; an older one (e.g. --firmware 0.9.0)
 // shows the upgrade path.
+//
+// Card in the slot: --card names the AVR chip that is really in the card slot (a DeviceIdAVR name,
+// e.g. AT90S8515). AVR signature reads then answer that chip's signature whichever AVR device the
+// app selected, as a card of the wrong type put in the slot does; without it, the selected device's
+// own signature (the right card is in the slot).
 using System;
 using System.Globalization;
 using System.IO;
@@ -33,12 +38,18 @@ namespace TiProgDevice
 		{
 			if (args.Length < 1 || args.Length % 2 != 1)
 			{
-				Console.Error.WriteLine("usage: mono TiProgDevice.exe <link path> [--firmware <major.minor.build>]");
+				Console.Error.WriteLine("usage: mono TiProgDevice.exe <link path> [--firmware <major.minor.build>] [--card <DeviceIdAVR name>]");
 				return 2;
 			}
 			int version = (0 << 24) | (9 << 16) | 4;
+			string card = null;
 			for (int i = 1; i < args.Length; i += 2)
 			{
+				if (args[i] == "--card")
+				{
+					card = args[i + 1];
+					continue;
+				}
 				if (args[i] != "--firmware")
 				{
 					Console.Error.WriteLine("unknown option {0}", args[i]);
@@ -59,9 +70,9 @@ namespace TiProgDevice
 			}
 
 			BootLoader bootLoader = new BootLoader();
-			ControlDevice control = new ControlDevice(version, bootLoader);
+			ControlDevice control = new ControlDevice(version, bootLoader, card);
 			AVRCommandFormatter formatter = new AVRCommandFormatter(port, port);
-			Log("Listening on {0} ({1}), firmware {2}", link, port.SlavePath, new FirmwareVersion(version));
+			Log("Listening on {0} ({1}), firmware {2}{3}", link, port.SlavePath, new FirmwareVersion(version), card == null ? "" : ", card " + card);
 
 			for (;;)
 			{
