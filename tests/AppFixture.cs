@@ -136,19 +136,27 @@ namespace TiProg.Tests
 			WaitFor(() => State == TransportState.TypeOfConnectionState.Ready);
 		}
 
+		static readonly Type MessageBoxForm = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm");
+
+		/// <summary>The program's message box (Mono's MessageBoxForm), once it is on the screen.</summary>
+		public Form WaitForMessageBox(int milliseconds = 15000)
+		{
+			Form box = null;
+			WaitFor(() => (box = OnUI(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType() == MessageBoxForm && f.Visible))) != null, milliseconds);
+			return box;
+		}
+
 		/// <summary>
-		/// Waits for the program's message box (Mono's MessageBoxForm), answers it as the user
-		/// would, waits until it has closed and returns its text.
+		/// Waits for the program's message box, answers it as the user would, waits until it has
+		/// closed and returns its text.
 		/// </summary>
 		public string AnswerMessageBox(DialogResult answer, int milliseconds = 15000)
 		{
-			Type type = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm");
-			Form box = null;
-			WaitFor(() => (box = OnUI(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType() == type && f.Visible))) != null, milliseconds);
+			Form box = WaitForMessageBox(milliseconds);
 			string text = OnUI(() =>
 			{
 				box.DialogResult = answer;
-				return (string)type.GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+				return (string)MessageBoxForm.GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
 			});
 			WaitFor(() => OnUI(() => !box.Visible));
 			return text;

@@ -18,7 +18,7 @@ namespace TiProg.Tests
 	// The AVR card modes against the programmer stand-in: each card is opened from a project file
 	// (File > Load) with its files set, and its Write, Read and Lock buttons are clicked on their tabs.
 	// Every error of a card operation asks the user through a MessageBox (retry, skip, cancel, the
-	// erase before an external read), so only paths without a prompt are taken here.
+	// erase before an external read), answered here as the user would.
 	[Collection("App")]
 	public sealed class CardsAvrTests : IDisposable
 	{
@@ -49,6 +49,8 @@ namespace TiProg.Tests
 		private readonly string m_currentFolder = Directory.GetCurrentDirectory();
 		private readonly bool m_verify, m_skip;
 		private int m_logMark;
+		/// <summary>The texts of the prompts that Run answered.</summary>
+		private readonly List<string> m_messages = new List<string>();
 
 		public CardsAvrTests(AppFixture app)
 		{
@@ -74,6 +76,8 @@ namespace TiProg.Tests
 		{
 			get { return (AppConfigSection)AppFixture.Get("Config"); }
 		}
+
+		static string Text(string key) => AppStartTests.Text(key, Config.Language);
 
 		static byte[] Pattern(int length, int seed) => Enumerable.Range(0, length).Select(i => (byte)(i * 7 + seed)).ToArray();
 
@@ -153,19 +157,33 @@ namespace TiProg.Tests
 		}
 
 		/// <summary>
-		/// Picks the button's tab of the card form, clicks the button and waits until the operation
-		/// has ended and the programmer is Ready again; what the stand-in logged meanwhile is in OperationLog.
+		/// Picks the button's tab of the card form, clicks the button, answers the prompts it shows
+		/// (their texts go to m_messages) and waits until the operation has ended; see WaitForEnd.
 		/// </summary>
-		UIState Run(AVRCardsFormInterface card, Func<AVRCardsFormUI, Button> button)
+		UIState Run(AVRCardsFormInterface card, Func<AVRCardsFormUI, Button> button, params DialogResult[] answers)
+		{
+			Click(card, button);
+			foreach (DialogResult answer in answers)
+				m_messages.Add(m_app.AnswerMessageBox(answer));
+			return WaitForEnd(card);
+		}
+
+		void Click(AVRCardsFormInterface card, Func<AVRCardsFormUI, Button> button)
 		{
 			m_logMark = m_app.Device.Log.Length;
-			m_app.OnUI(() =>
-			{
-				Button b = button((AVRCardsFormUI)card.Form);
-				((Crownwood.DotNetMagic.Controls.TabPage)b.Parent).Selected = true;
-				Assert.True(b.CanSelect, b.Text + " can't be clicked");
-				b.PerformClick();
-			});
+			Button b = button((AVRCardsFormUI)card.Form);
+			m_app.OnUI(() => ((Crownwood.DotNetMagic.Controls.TabPage)b.Parent).Selected = true);
+			// The form follows the connection state a little later (e.g. just after a port change).
+			AppFixture.WaitFor(() => m_app.OnUI(() => b.CanSelect), 5000);
+			m_app.OnUI(() => b.PerformClick());
+		}
+
+		/// <summary>
+		/// Waits until the operation has ended and the programmer is Ready again; what the stand-in
+		/// logged meanwhile is in OperationLog.
+		/// </summary>
+		UIState WaitForEnd(AVRCardsFormInterface card)
+		{
 			var watch = System.Diagnostics.Stopwatch.StartNew();
 			while (card.Progress.State < UIState.Stopped || m_app.State != TransportState.TypeOfConnectionState.Ready)
 			{
@@ -308,6 +326,120 @@ namespace TiProg.Tests
 			Assert.Equal(new[] { "Signature 0x0 10 bytes" }, Requests("ReadDevice ExtEE_24C16"));
 			Assert.Equal(100u, card.Progress.Percent);
 			Close(card);
+		}
+
+		[Fact]
+		public void WrongCardInTheSlotFailsTheSignatureCheckAndNothingIsWritten()
+		{
+			// An AT90S8515 card in the slot, written as a Jupiter card (AT90S2343).
+			DeviceStandIn slot = new DeviceStandIn(AppFixture.PortPath + "3", "--card", "AT90S8515");
+			try
+			{
+				m_app.PickPort(slot.LinkPath);
+				AppFixture.WaitFor(() => m_app.State == TransportState.TypeOfConnectionState.Ready);
+				AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_AT90S2343_JupiterCard, writeFlash: BinFile("w-flash.bin", Pattern(100, 1)));
+				// Retry reads the signature again; Cancel ends the write.
+				Assert.Equal(UIState.Stopped_WriteFailed, Run(card, f => f.WriteButton, DialogResult.Retry, DialogResult.Cancel));
+				string incorrect = string.Format(Text("text_CardOperation_MsgFailure"), Text("text_CardOperation_IncorrectCard"));
+				Assert.Equal(new[] { incorrect, incorrect }, m_messages);
+				Assert.True(slot.WaitForLog("ReadDevice AT90S2343 Signature", 6));
+				Assert.DoesNotContain("WriteDevice", slot.Log);
+				Close(card);
+			}
+			finally
+			{
+				m_app.GoReady();
+				slot.Dispose();
+			}
+		}
+
+		[Fact]
+		public void SkipInvalidBlocksOffAsksAbortFailsTheWriteUntouchedIgnoreWritesTheRest()
+		{
+			// Byte 0x2000 is past the AT90S8515's 4 K words of flash.
+			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_AT90S8515_FunCard2, writeFlash: HexFile("w-flash.hex", Pattern(64, 1),
+				new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, 0x2000, Pattern(16, 2))));
+			Assert.Equal(UIState.Stopped_WriteFailed, Run(card, f => f.WriteButton, DialogResult.Abort));
+			Assert.Equal(string.Format(Text("text_ConfirmSkipInvalidBlocks"), Path_("w-flash.hex")), m_messages[0]);
+			Assert.Empty(Requests("EraseDevice AT90S8515"));
+			Assert.Empty(Requests("WriteDevice AT90S8515"));
+
+			Assert.Equal(UIState.Stopped_WriteOK, Run(card, f => f.WriteButton, DialogResult.Ignore));
+			Assert.Equal(m_messages[0], m_messages[1]);
+			Assert.Equal(new[] { "Flash 0x0 64 bytes" }, Requests("WriteDevice AT90S8515"));
+			Close(card);
+		}
+
+		[Fact]
+		public void CancelFromTheStatusBarPausesTheWriteAsksThenStopsIt()
+		{
+			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_ATmega163_ATMegaCard, writeFlash: BinFile("w-flash.bin", Pattern(16384, 1)));
+			Click(card, f => f.WriteButton);
+			AppFixture.WaitFor(() => Requests("WriteDevice ATmega163 Flash").Length > 0);
+
+			// The status bar's menu holds only Cancel while an operation runs.
+			Control status = m_app.StatusPanel("m_connectionState");
+			string[] items = null;
+			m_app.Form.BeginInvoke((System.Action)(() =>
+			{
+				ContextMenuStrip menu = status.ContextMenuStrip;
+				menu.Show(status, System.Drawing.Point.Empty);
+				items = menu.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
+				ToolStripItem cancel = menu.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == Text("text_CancelOperation"));
+				menu.Close();
+				cancel?.PerformClick();
+			}));
+			// While it asks, the write waits.
+			m_app.WaitForMessageBox();
+			System.Threading.Thread.Sleep(300);
+			int length = m_app.Device.Log.Length;
+			System.Threading.Thread.Sleep(500);
+			Assert.Equal(length, m_app.Device.Log.Length);
+
+			Assert.Equal(new[] { Text("text_CancelOperation") }, items);
+			Assert.Equal(Text("text_ConfirmCancelOfOperation"), m_app.AnswerMessageBox(DialogResult.OK));
+			Assert.Equal(UIState.Stopped_Canceled, WaitForEnd(card));
+			Assert.InRange(Requests("WriteDevice ATmega163 Flash").Length, 1, 16384 / 64 - 1);
+			Assert.Empty(Requests("ReadDevice ATmega163 Flash"));
+			Close(card);
+		}
+
+		[Fact]
+		public void NoResponseFromTheProgrammerAsksRetryCarriesOnCancelFailsTheWrite()
+		{
+			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_ATmega163_ATMegaCard, writeFlash: BinFile("w-flash.bin", Pattern(16384, 1)));
+			string noResponse = string.Format(Text("text_CardOperation_MsgFailure"), Text("text_CardOperation_NoResponse"));
+			foreach (DialogResult answer in new[] { DialogResult.Retry, DialogResult.Cancel })
+			{
+				Click(card, f => f.WriteButton);
+				AppFixture.WaitFor(() => card.Progress.State == UIState.Running_Writing_Flash_User);
+				// The programmer stops answering in the middle of the write.
+				Signal("STOP");
+				int closes;
+				try
+				{
+					// The request in flight and the device's close each wait out the 5 s read timeout.
+					m_app.WaitForMessageBox(30000);
+					closes = m_app.Device.Log.Split(new[] { "CloseDevice" }, StringSplitOptions.None).Length - 1;
+				}
+				finally
+				{
+					Signal("CONT");
+				}
+				// Its late answers to both come in before the prompt is answered.
+				Assert.True(m_app.Device.WaitForLog("CloseDevice", closes + 1));
+				System.Threading.Thread.Sleep(300);
+				Assert.Equal(noResponse, m_app.AnswerMessageBox(answer));
+				Assert.Equal(answer == DialogResult.Retry ? UIState.Stopped_WriteOK : UIState.Stopped_WriteFailed, WaitForEnd(card));
+			}
+			Close(card);
+		}
+
+		/// <summary>Sends the device stand-in a signal (STOP pauses it, CONT resumes it).</summary>
+		void Signal(string name)
+		{
+			using (var kill = System.Diagnostics.Process.Start("kill", "-" + name + " " + m_app.Device.ProcessId))
+				kill.WaitForExit();
 		}
 	}
 }

@@ -358,6 +358,28 @@ namespace TiProg.Tests
 		}
 
 		[Fact]
+		public void FlashWordWiderThan14BitsFailsTheVerifyAndStopsTheWrite()
+		{
+			GoReadyWithVerify();
+			string written = Path.Combine(m_folder, "card.hex");
+			// Flash word 1 is 0xFFFF (as a file padded with 0xFF bytes has it): the PIC's 14-bit
+			// program word reads it back as 0x3FFF. The data EEPROM bytes at 0x4200 come after.
+			File.WriteAllLines(written, new[] { new byte[] { 0x00, 0x30, 0xFF, 0xFF }, new byte[] { 0x12, 0x00, 0x34, 0x00 } }
+				.Select((data, i) => new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, i == 0 ? 0x0000u : 0x4200u, data).ToString()).Concat(new[] { ":00000001FF" }));
+			PICCardsFormInterface cards = Open(Key.Cards_PIC_PIC16F84A_BlueCard, s =>
+			{
+				s.WriteFlash = true;
+				s.WriteFilePath_Flash = written;
+			});
+			int verifyReads = Count("ReadDevice PIC16F84A Flash 0x0 4 bytes"), eepromWrites = Count("WriteDevice PIC16F84A Eeprom");
+			Assert.Equal(UIState.Stopped_WriteFailed, Run(cards, f => f.WriteButton, DialogResult.Cancel));
+			Assert.Equal(string.Format(AppStartTests.Text("text_CardOperation_MsgFailure", Config.Language),
+				AppStartTests.Text("text_CardOperation_VerificationFailure", Config.Language)), m_messages[0]);
+			Assert.True(m_app.Device.WaitForLog("ReadDevice PIC16F84A Flash 0x0 4 bytes", verifyReads + 1));
+			Assert.Equal(eepromWrites, Count("WriteDevice PIC16F84A Eeprom"));
+		}
+
+		[Fact]
 		public void RefusingTheCpuEraseCancelsTheExternalEepromRead()
 		{
 			m_app.GoReady();

@@ -85,7 +85,9 @@ namespace TiProg.Tests
 			foreach (MemoryType type in new[] { MemoryType.Flash, MemoryType.Eeprom, MemoryType.Signature, MemoryType.FuseBits })
 			{
 				AddressRange range = pic.Device.GetAddressRange(type);
-				byte[] data = Pattern((int)Math.Min(range.Count * pic.Device.GetNativeWordSize(type), 200), (int)type);
+				uint wordSize = pic.Device.GetNativeWordSize(type);
+				// Program, ID and configuration words are 14 bits wide: their high bytes hold 6 bits.
+				byte[] data = Pattern((int)Math.Min(range.Count * wordSize, 200), (int)type).Select((b, i) => wordSize == 2 && i % 2 == 1 ? (byte)(b & 0x3F) : b).ToArray();
 				Assert.Equal(data, WriteThenRead(pic, type, 0, data));
 			}
 		}
