@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Brivovo.HW.Shared.CommonLib;
 using TiProgApp;
 using Xunit;
 
@@ -171,6 +174,32 @@ namespace TiProg.Tests
 		{
 			StatusBarUI statusBar = Main.StatusBarInterface.StatusBarControl;
 			return (Control)typeof(StatusBarUI).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(statusBar);
+		}
+
+		/// <summary>The bytes of an Intel HEX file by address, read with 002's reader.</summary>
+		public static SortedDictionary<uint, byte> ReadHex(string path)
+		{
+			SortedDictionary<uint, byte> content = new SortedDictionary<uint, byte>();
+			using (IntelHexReader reader = new IntelHexReader(File.OpenRead(path)))
+			{
+				uint extended = 0;
+				for (IntelHexRecord record = reader.ReadRecord(); record.RecordType != IntelHexRecord.TypeOfRecord.EndOfFile; record = reader.ReadRecord())
+				{
+					if (record.RecordType == IntelHexRecord.TypeOfRecord.ExtendedLinearAddress)
+					{
+						extended = record.ExtendedAddress << 16;
+					}
+					else if (record.RecordType == IntelHexRecord.TypeOfRecord.DataRecord)
+					{
+						byte[] data = record.GetData();
+						for (uint i = 0; i < data.Length; i++)
+						{
+							content.Add(extended + record.Address + i, data[i]);
+						}
+					}
+				}
+			}
+			return content;
 		}
 
 		public void Dispose()

@@ -108,19 +108,7 @@ namespace TiProg.Tests
 		/// <summary>The data of an Intel HEX file as one image from address 0.</summary>
 		static byte[] ReadHex(string path)
 		{
-			var bytes = new SortedDictionary<uint, byte>();
-			using (var reader = new IntelHexReader(File.OpenRead(path)))
-			{
-				uint extended = 0;
-				for (IntelHexRecord record = reader.ReadRecord(); record.RecordType != IntelHexRecord.TypeOfRecord.EndOfFile; record = reader.ReadRecord())
-				{
-					if (record.RecordType == IntelHexRecord.TypeOfRecord.ExtendedLinearAddress)
-						extended = record.ExtendedAddress << 16;
-					else
-						for (int i = 0; i < record.GetData().Length; i++)
-							bytes.Add(extended + record.Address + (uint)i, record.GetData()[i]);
-				}
-			}
+			SortedDictionary<uint, byte> bytes = AppFixture.ReadHex(path);
 			Assert.Equal(Enumerable.Range(0, bytes.Count).Select(i => (uint)i), bytes.Keys);
 			return bytes.Values.ToArray();
 		}

@@ -155,31 +155,6 @@ namespace TiProg.Tests
 		}
 
 		/// <summary>The bytes of a hex file by address.</summary>
-		private static Dictionary<uint, byte> ReadHex(string path)
-		{
-			Dictionary<uint, byte> content = new Dictionary<uint, byte>();
-			using (IntelHexReader reader = new IntelHexReader(File.OpenRead(path)))
-			{
-				uint extended = 0;
-				for (IntelHexRecord record = reader.ReadRecord(); record.RecordType != IntelHexRecord.TypeOfRecord.EndOfFile; record = reader.ReadRecord())
-				{
-					if (record.RecordType == IntelHexRecord.TypeOfRecord.ExtendedLinearAddress)
-					{
-						extended = record.ExtendedAddress << 16;
-					}
-					else if (record.RecordType == IntelHexRecord.TypeOfRecord.DataRecord)
-					{
-						byte[] data = record.GetData();
-						for (uint i = 0; i < data.Length; i++)
-						{
-							content[extended + record.Address + i] = data[i];
-						}
-					}
-				}
-			}
-			return content;
-		}
-
 		[Theory]
 		[InlineData(Key.Cards_PIC_PIC16F84A_GoldCard)]
 		[InlineData(Key.Cards_PIC_PIC16F84A_BlueCard)]
@@ -203,7 +178,7 @@ namespace TiProg.Tests
 			Assert.Equal(100u, cards.Progress.Percent);
 			Assert.Equal(UIState.Stopped_ReadOK, Run(cards, f => f.ReadButton));
 
-			Dictionary<uint, byte> readBack = ReadHex(read);
+			SortedDictionary<uint, byte> readBack = AppFixture.ReadHex(read);
 			Assert.All(content, pair => Assert.Equal(pair.Value, readBack[pair.Key]));
 		}
 
@@ -227,7 +202,7 @@ namespace TiProg.Tests
 			Assert.Equal(UIState.Stopped_LockOK, Run(cards, f => f.LockButton));
 			Assert.Equal(UIState.Stopped_ReadOK, Run(cards, f => f.ReadButton));
 
-			Dictionary<uint, byte> readBack = ReadHex(read);
+			SortedDictionary<uint, byte> readBack = AppFixture.ReadHex(read);
 			int locked = readBack[0x400E] | readBack[0x400F] << 8;
 			Assert.NotEqual(0x3FFF, locked);
 			Assert.Equal(locked, locked & 0x3FFF);
