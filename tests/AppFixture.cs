@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Brivovo.HW.Shared.CommonLib;
 using TiProgApp;
+using TiProgApp.ModeForms;
 using Xunit;
 
 // The program's state is static: all tests run one after another, on one running program.
@@ -53,6 +54,11 @@ namespace TiProg.Tests
 		public static object Call(string method, params object[] args)
 		{
 			return ProgramType.GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, args);
+		}
+
+		public static AppConfigSection Config
+		{
+			get { return (AppConfigSection)Get("Config"); }
 		}
 
 		public TransportState.TypeOfConnectionState State
@@ -139,14 +145,30 @@ namespace TiProg.Tests
 			WaitFor(() => State == TransportState.TypeOfConnectionState.Ready);
 		}
 
+		/// <summary>The first visible window that matches (a dialog or message box), once it is up.</summary>
+		public Form WaitForForm(Func<Form, bool> match, int milliseconds = 15000)
+		{
+			Form found = null;
+			WaitFor(() => (found = OnUI(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f)))) != null, milliseconds);
+			return found;
+		}
+
+		/// <summary>Closes a mode's tab as its close button does.</summary>
+		public void CloseTab(ModeTabPage page)
+		{
+			OnUI(() =>
+			{
+				page.Selected = true;
+				typeof(MainFormUI).GetMethod("TabControl_ClosePressed", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Form, new object[] { null, EventArgs.Empty });
+			});
+		}
+
 		static readonly Type MessageBoxForm = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm");
 
 		/// <summary>The program's message box (Mono's MessageBoxForm), once it is on the screen.</summary>
 		public Form WaitForMessageBox(int milliseconds = 15000)
 		{
-			Form box = null;
-			WaitFor(() => (box = OnUI(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType() == MessageBoxForm && f.Visible))) != null, milliseconds);
-			return box;
+			return WaitForForm(f => f.GetType() == MessageBoxForm, milliseconds);
 		}
 
 		/// <summary>
@@ -175,6 +197,8 @@ namespace TiProg.Tests
 			StatusBarUI statusBar = Main.StatusBarInterface.StatusBarControl;
 			return (Control)typeof(StatusBarUI).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(statusBar);
 		}
+
+		public static byte[] Pattern(int length, int seed) => Enumerable.Range(0, length).Select(i => (byte)(i * 7 + seed)).ToArray();
 
 		/// <summary>The bytes of an Intel HEX file by address, read with 002's reader.</summary>
 		public static SortedDictionary<uint, byte> ReadHex(string path)

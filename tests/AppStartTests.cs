@@ -27,11 +27,6 @@ namespace TiProg.Tests
 			return Texts.GetString(key, new CultureInfo(language));
 		}
 
-		private static AppConfigSection Config
-		{
-			get { return (AppConfigSection)AppFixture.Get("Config"); }
-		}
-
 		[Fact]
 		public void StartShowsModeTreeTabAreaMenuAndStatusBar()
 		{
@@ -59,7 +54,7 @@ namespace TiProg.Tests
 			m_app.PickPort(AppFixture.PortPath);
 			AppFixture.WaitFor(() => m_app.State == State.Ready);
 			AppFixture.WaitFor(() => m_app.StatusText == AppFixture.PortPath.ToUpper() + ": " + Text("StatusText_ConnectionOK"));
-			Assert.Equal(AppFixture.PortPath.ToUpper(), Config.COMPortName);
+			Assert.Equal(AppFixture.PortPath.ToUpper(), AppFixture.Config.COMPortName);
 
 			// Settings > COM Port > Online/Offline
 			m_app.ClickMenu(2, 0, 0);
@@ -132,14 +127,14 @@ namespace TiProg.Tests
 		public void ExitSavesPortLanguageAndSettingsForTheNextStart()
 		{
 			m_app.GoReady();
-			bool skip = Config.Programming_SkipInvalidBlocks, verify = Config.Programming_VerifyBlocks;
+			bool skip = AppFixture.Config.Programming_SkipInvalidBlocks, verify = AppFixture.Config.Programming_VerifyBlocks;
 			m_app.ClickMenu(2, 1);
 			m_app.ClickMenu(2, 2);
 			m_app.ClickMenu(1, 0, 1);
 			Assert.Equal(!skip, m_app.OnUI(() => m_app.Menu(2, 1).Checked));
 			m_app.OnUI(m_app.CloseMenus);
-			Assert.Equal(!skip, Config.Programming_SkipInvalidBlocks);
-			Assert.Equal(!verify, Config.Programming_VerifyBlocks);
+			Assert.Equal(!skip, AppFixture.Config.Programming_SkipInvalidBlocks);
+			Assert.Equal(!verify, AppFixture.Config.Programming_VerifyBlocks);
 
 			// What Main does on exit, then at the next start
 			AppFixture.Call("SaveApplicationConfig");
@@ -148,10 +143,10 @@ namespace TiProg.Tests
 				AppFixture.Call("PrepareApplicationConfig");
 				AppFixture.Call("LoadApplicationConfig");
 			});
-			Assert.Equal(AppFixture.PortPath.ToUpper(), Config.COMPortName);
-			Assert.Equal("ru", Config.Language);
-			Assert.Equal(!skip, Config.Programming_SkipInvalidBlocks);
-			Assert.Equal(!verify, Config.Programming_VerifyBlocks);
+			Assert.Equal(AppFixture.PortPath.ToUpper(), AppFixture.Config.COMPortName);
+			Assert.Equal("ru", AppFixture.Config.Language);
+			Assert.Equal(!skip, AppFixture.Config.Programming_SkipInvalidBlocks);
+			Assert.Equal(!verify, AppFixture.Config.Programming_VerifyBlocks);
 			m_app.ClickMenu(1, 0, 0);
 		}
 	}

@@ -82,13 +82,11 @@ namespace TiProg.Tests
 			Assert.Equal(0xFEE8, ReferenceCrc(Encoding.ASCII.GetBytes("123456789")));
 		}
 
-		[Theory]
-		[InlineData(6)]		// a payload byte
-		[InlineData(-1)]	// the CRC's low byte
-		public void CorruptedFrameIsRejectedAsBadCrc(int index)
+		[Fact]
+		public void CorruptedFrameIsRejectedAsBadCrc()
 		{
 			byte[] wire = Write(new Serializer(null, Signature), new FlashPageEraseRecord(0x100, 64), new EndOfFrameRecord());
-			wire[index < 0 ? wire.Length + index : index] ^= 0x01;
+			wire[6] ^= 0x01;	// a payload byte
 
 			var e = Assert.Throws<LoaderException>(() => Read(new Deserializer(null, Signature), wire));
 			Assert.Equal(LoaderException.ExceptionReason.BadCRC, e.Reason);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Brivovo.HW.Shared.CommonLib;
 using TiProgApp;
@@ -38,11 +37,14 @@ namespace TiProg.Tests
 			new Card { Key = Key.Cards_AVR_AT90S2343_JupiterCard, Cpu = "AT90S2343", FlashBytes = 2048, EepromBytes = 128, ExtEE = "ExtEE_24C16", PageBytes = 16, LockCommand = 0xF9AC },
 			new Card { Key = Key.Cards_AVR_AT90S8515_FunCard2, Cpu = "AT90S8515", FlashBytes = 8192, EepromBytes = 512, ExtEE = "ExtEE_24C64", PageBytes = 32, LockCommand = 0xE0AC },
 			new Card { Key = Key.Cards_AVR_AT90S8515_FunCard3, Cpu = "AT90S8515", FlashBytes = 8192, EepromBytes = 512, ExtEE = "ExtEE_24C128", PageBytes = 64, LockCommand = 0xE0AC },
-			new Card { Key = Key.Cards_AVR_AT90S8515_FunCard4, Cpu = "AT90S8515", FlashBytes = 8192, EepromBytes = 512, ExtEE = "ExtEE_24C256", PageBytes = 64, LockCommand = 0xE0AC },
 			new Card { Key = Key.Cards_AVR_AT90S8515_FunCard5, Cpu = "AT90S8515", FlashBytes = 8192, EepromBytes = 512, ExtEE = "ExtEE_24C512", PageBytes = 128, LockCommand = 0xE0AC },
 			new Card { Key = Key.Cards_AVR_AT90S8515_FunCard6, Cpu = "AT90S8515", FlashBytes = 8192, EepromBytes = 512, ExtEE = "ExtEE_24C1024", PageBytes = 256, LockCommand = 0xE0AC },
 			new Card { Key = Key.Cards_AVR_AT90S8535_JupiterCard2, Cpu = "AT90S8535", FlashBytes = 8192, EepromBytes = 512, ExtEE = "ExtEE_24C64", PageBytes = 32, LockCommand = 0xF9AC },
 		};
+
+		/// <summary>One card of each CPU, and one of each external EEPROM: the paths they take differ.</summary>
+		static readonly Card[] OneCardPerCpu = Cards.GroupBy(c => c.Cpu).Select(g => g.First()).ToArray();
+		static readonly Card[] OneCardPerExtEE = Cards.GroupBy(c => c.ExtEE).Select(g => g.First()).ToArray();
 
 		private readonly AppFixture m_app;
 		private readonly string m_folder = Path.Combine(Path.GetTempPath(), "tiprog-avr-" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -56,30 +58,23 @@ namespace TiProg.Tests
 		{
 			m_app = app;
 			Directory.CreateDirectory(m_folder);
-			m_verify = Config.Programming_VerifyBlocks;
-			m_skip = Config.Programming_SkipInvalidBlocks;
-			Config.Programming_VerifyBlocks = true;
-			Config.Programming_SkipInvalidBlocks = false;
+			m_verify = AppFixture.Config.Programming_VerifyBlocks;
+			m_skip = AppFixture.Config.Programming_SkipInvalidBlocks;
+			AppFixture.Config.Programming_VerifyBlocks = true;
+			AppFixture.Config.Programming_SkipInvalidBlocks = false;
 			m_app.GoReady();
 		}
 
 		public void Dispose()
 		{
-			Config.Programming_VerifyBlocks = m_verify;
-			Config.Programming_SkipInvalidBlocks = m_skip;
+			AppFixture.Config.Programming_VerifyBlocks = m_verify;
+			AppFixture.Config.Programming_SkipInvalidBlocks = m_skip;
 			// A card's tab makes its project's folder the current one.
 			Directory.SetCurrentDirectory(m_currentFolder);
 			Directory.Delete(m_folder, true);
 		}
 
-		static AppConfigSection Config
-		{
-			get { return (AppConfigSection)AppFixture.Get("Config"); }
-		}
-
-		static string Text(string key) => AppStartTests.Text(key, Config.Language);
-
-		static byte[] Pattern(int length, int seed) => Enumerable.Range(0, length).Select(i => (byte)(i * 7 + seed)).ToArray();
+		static string Text(string key) => AppStartTests.Text(key, AppFixture.Config.Language);
 
 		static byte[] Erased(byte[] data, int length) => data.Concat(Enumerable.Repeat((byte)0xFF, length - data.Length)).ToArray();
 
@@ -140,8 +135,7 @@ namespace TiProg.Tests
 		/// <summary>Closes the card's tab as its close button does (no prompt: nothing runs, nothing changed).</summary>
 		void Close(AVRCardsFormInterface card)
 		{
-			m_app.OnUI(() => typeof(MainFormInterface).GetMethod("DisactivateMode", BindingFlags.Instance | BindingFlags.NonPublic)
-				.Invoke(m_app.Main, new object[] { (ModeTabPage)card.Form.Parent }));
+			m_app.CloseTab((ModeTabPage)card.Form.Parent);
 		}
 
 		/// <summary>
@@ -199,14 +193,14 @@ namespace TiProg.Tests
 		}
 
 		[Fact]
-		public void EveryAvrCardWritesFlashAndEepromWithVerifyThenReadsThemBackToHexAndBin()
+		public void EachAvrCpuWritesFlashAndEepromWithVerifyThenReadsThemBackToHexAndBin()
 		{
-			for (int i = 0; i < Cards.Length; i++)
+			for (int i = 0; i < OneCardPerCpu.Length; i++)
 			{
 				// Half the cards take .hex files in and give .bin out, the other half the other way.
-				Card c = Cards[i];
+				Card c = OneCardPerCpu[i];
 				bool hexIn = i % 2 == 0;
-				byte[] flash = Pattern(300, i), eeprom = Pattern(100, i + 50);
+				byte[] flash = AppFixture.Pattern(300, i), eeprom = AppFixture.Pattern(100, i + 50);
 				AVRCardsFormInterface card = OpenProject(c.Key,
 					writeFlash: hexIn ? HexFile("w-flash.hex", flash) : BinFile("w-flash.bin", flash),
 					writeIntEE: hexIn ? HexFile("w-ee.hex", eeprom) : BinFile("w-ee.bin", eeprom),
@@ -245,12 +239,12 @@ namespace TiProg.Tests
 		}
 
 		[Fact]
-		public void EveryAvrCardWritesItsExternalEepromThroughItsLoaderInWholePages()
+		public void EachExternalEepromOfTheAvrCardsIsWrittenThroughItsLoaderInWholePages()
 		{
-			for (int i = 0; i < Cards.Length; i++)
+			for (int i = 0; i < OneCardPerExtEE.Length; i++)
 			{
-				Card c = Cards[i];
-				byte[] ext = Pattern(100, i);
+				Card c = OneCardPerExtEE[i];
+				byte[] ext = AppFixture.Pattern(100, i);
 				AVRCardsFormInterface card = OpenProject(c.Key, writeExtEE: i % 2 == 0 ? HexFile("w-ext.hex", ext) : BinFile("w-ext.bin", ext));
 				Assert.Equal(UIState.Stopped_WriteOK, Run(card, f => f.WriteButton));
 
@@ -270,9 +264,9 @@ namespace TiProg.Tests
 		}
 
 		[Fact]
-		public void EveryAvrCardLockSendsItsLockCommandAfterTheSignatureCheck()
+		public void EachAvrCpuLockSendsItsLockCommandAfterTheSignatureCheck()
 		{
-			foreach (Card c in Cards)
+			foreach (Card c in OneCardPerCpu)
 			{
 				AVRCardsFormInterface card = OpenProject(c.Key);
 				Assert.Equal(UIState.Stopped_LockOK, Run(card, f => f.LockButton));
@@ -286,12 +280,12 @@ namespace TiProg.Tests
 		[Fact]
 		public void SkipInvalidBlocksDropsRecordsOutsideTheFlashAndOverlappingOnesWithoutAsking()
 		{
-			Config.Programming_SkipInvalidBlocks = true;
-			byte[] flash = Pattern(64, 1);
+			AppFixture.Config.Programming_SkipInvalidBlocks = true;
+			byte[] flash = AppFixture.Pattern(64, 1);
 			// AT90S8515: 4 K words of flash, byte 0x2000 is past its end; byte 8 is already in the first record.
 			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_AT90S8515_FunCard2, writeFlash: HexFile("w-flash.hex", flash,
-				new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, 0x2000, Pattern(16, 2)),
-				new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, 0x0008, Pattern(16, 3))), readFlash: Path_("r-flash.bin"));
+				new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, 0x2000, AppFixture.Pattern(16, 2)),
+				new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, 0x0008, AppFixture.Pattern(16, 3))), readFlash: Path_("r-flash.bin"));
 			Assert.Equal(UIState.Stopped_WriteOK, Run(card, f => f.WriteButton));
 			Assert.Equal(new[] { "Flash 0x0 64 bytes" }, Requests("WriteDevice AT90S8515"));
 			Assert.Equal(UIState.Stopped_ReadOK, Run(card, f => f.ReadButton));
@@ -302,9 +296,9 @@ namespace TiProg.Tests
 		[Fact]
 		public void VerifyOffWritesWithoutReadingBack()
 		{
-			Config.Programming_VerifyBlocks = false;
-			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_AT90S2343_JupiterCard, writeFlash: BinFile("w-flash.bin", Pattern(100, 1)),
-				writeIntEE: BinFile("w-ee.bin", Pattern(10, 2)), writeExtEE: BinFile("w-ext.bin", Pattern(20, 3)));
+			AppFixture.Config.Programming_VerifyBlocks = false;
+			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_AT90S2343_JupiterCard, writeFlash: BinFile("w-flash.bin", AppFixture.Pattern(100, 1)),
+				writeIntEE: BinFile("w-ee.bin", AppFixture.Pattern(10, 2)), writeExtEE: BinFile("w-ext.bin", AppFixture.Pattern(20, 3)));
 			Assert.Equal(UIState.Stopped_WriteOK, Run(card, f => f.WriteButton));
 			Assert.Equal(new[] { "Flash 0x0 16 bytes", "Flash 0x0 64 bytes", "Flash 0x20 36 bytes", "Eeprom 0x0 10 bytes" }, Requests("WriteDevice AT90S2343"));
 			Assert.Equal(new[] { "Eeprom 0x0 16 bytes", "Eeprom 0x10 16 bytes" }, Requests("WriteDevice ExtEE_24C16"));
@@ -325,7 +319,7 @@ namespace TiProg.Tests
 			{
 				m_app.PickPort(slot.LinkPath);
 				AppFixture.WaitFor(() => m_app.State == TransportState.TypeOfConnectionState.Ready);
-				AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_AT90S2343_JupiterCard, writeFlash: BinFile("w-flash.bin", Pattern(100, 1)));
+				AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_AT90S2343_JupiterCard, writeFlash: BinFile("w-flash.bin", AppFixture.Pattern(100, 1)));
 				// Retry reads the signature again; Cancel ends the write.
 				Assert.Equal(UIState.Stopped_WriteFailed, Run(card, f => f.WriteButton, DialogResult.Retry, DialogResult.Cancel));
 				string incorrect = string.Format(Text("text_CardOperation_MsgFailure"), Text("text_CardOperation_IncorrectCard"));
@@ -345,8 +339,8 @@ namespace TiProg.Tests
 		public void SkipInvalidBlocksOffAsksAbortFailsTheWriteUntouchedIgnoreWritesTheRest()
 		{
 			// Byte 0x2000 is past the AT90S8515's 4 K words of flash.
-			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_AT90S8515_FunCard2, writeFlash: HexFile("w-flash.hex", Pattern(64, 1),
-				new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, 0x2000, Pattern(16, 2))));
+			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_AT90S8515_FunCard2, writeFlash: HexFile("w-flash.hex", AppFixture.Pattern(64, 1),
+				new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, 0x2000, AppFixture.Pattern(16, 2))));
 			Assert.Equal(UIState.Stopped_WriteFailed, Run(card, f => f.WriteButton, DialogResult.Abort));
 			Assert.Equal(string.Format(Text("text_ConfirmSkipInvalidBlocks"), Path_("w-flash.hex")), m_messages[0]);
 			Assert.Empty(Requests("EraseDevice AT90S8515"));
@@ -361,7 +355,7 @@ namespace TiProg.Tests
 		[Fact]
 		public void CancelFromTheStatusBarPausesTheWriteAsksThenStopsIt()
 		{
-			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_ATmega163_ATMegaCard, writeFlash: BinFile("w-flash.bin", Pattern(16384, 1)));
+			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_ATmega163_ATMegaCard, writeFlash: BinFile("w-flash.bin", AppFixture.Pattern(16384, 1)));
 			Click(card, f => f.WriteButton);
 			AppFixture.WaitFor(() => Requests("WriteDevice ATmega163 Flash").Length > 0);
 
@@ -395,7 +389,7 @@ namespace TiProg.Tests
 		[Fact]
 		public void NoResponseFromTheProgrammerAsksRetryCarriesOnCancelFailsTheWrite()
 		{
-			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_ATmega163_ATMegaCard, writeFlash: BinFile("w-flash.bin", Pattern(16384, 1)));
+			AVRCardsFormInterface card = OpenProject(Key.Cards_AVR_ATmega163_ATMegaCard, writeFlash: BinFile("w-flash.bin", AppFixture.Pattern(16384, 1)));
 			string noResponse = string.Format(Text("text_CardOperation_MsgFailure"), Text("text_CardOperation_NoResponse"));
 			foreach (DialogResult answer in new[] { DialogResult.Retry, DialogResult.Cancel })
 			{

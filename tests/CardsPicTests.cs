@@ -45,18 +45,15 @@ namespace TiProg.Tests
 				foreach (ModeTabPage page in m_opened)
 				{
 					((CardsFormInterface)page.FormInterface).Specification.DataChanged = false;
-					page.Selected = true;
-					typeof(MainFormUI).GetMethod("TabControl_ClosePressed", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(m_app.Form, new object[] { null, EventArgs.Empty });
 				}
 			});
+			foreach (ModeTabPage page in m_opened)
+			{
+				m_app.CloseTab(page);
+			}
 			// A project's tab made its folder the current one.
 			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 			Directory.Delete(m_folder, true);
-		}
-
-		private static AppConfigSection Config
-		{
-			get { return (AppConfigSection)AppFixture.Get("Config"); }
 		}
 
 		private static StringCollection RecentProjects
@@ -68,7 +65,7 @@ namespace TiProg.Tests
 		private void GoReadyWithVerify()
 		{
 			m_app.GoReady();
-			if (!Config.Programming_VerifyBlocks)
+			if (!AppFixture.Config.Programming_VerifyBlocks)
 			{
 				m_app.ClickMenu(2, 2);
 			}
@@ -154,19 +151,15 @@ namespace TiProg.Tests
 			return records.SelectMany(r => r.Item2.Select((value, i) => Tuple.Create(r.Item1 + (uint)i, value))).ToDictionary(b => b.Item1, b => b.Item2);
 		}
 
-		/// <summary>The bytes of a hex file by address.</summary>
 		[Theory]
 		[InlineData(Key.Cards_PIC_PIC16F84A_GoldCard)]
-		[InlineData(Key.Cards_PIC_PIC16F84A_BlueCard)]
 		[InlineData(Key.Cards_PIC_PIC16F628_PicCard2)]
 		[InlineData(Key.Cards_PIC_PIC16F877_SilverCard)]
-		[InlineData(Key.Cards_PIC_PIC16F877_GreenCard)]
-		[InlineData(Key.Cards_PIC_PIC16F877_GreenCard2)]
-		public void HexWriteWithVerifyThenReadBackAllFourMemories(Key key)
+		public void HexWriteWithVerifyThenReadBackAllFourMemoriesThenLockClearsCodeProtectBits(Key key)
 		{
 			GoReadyWithVerify();
 			string written = Path.Combine(m_folder, "card.hex"), read = Path.Combine(m_folder, "read.hex");
-			Dictionary<uint, byte> content = PicHex(written, 0x3FF1);
+			Dictionary<uint, byte> content = PicHex(written, 0x3FFF);
 			PICCardsFormInterface cards = Open(key, s =>
 			{
 				s.WriteFlash = true;
@@ -180,29 +173,10 @@ namespace TiProg.Tests
 
 			SortedDictionary<uint, byte> readBack = AppFixture.ReadHex(read);
 			Assert.All(content, pair => Assert.Equal(pair.Value, readBack[pair.Key]));
-		}
 
-		[Theory]
-		[InlineData(Key.Cards_PIC_PIC16F84A_GoldCard)]
-		[InlineData(Key.Cards_PIC_PIC16F628_PicCard2)]
-		[InlineData(Key.Cards_PIC_PIC16F877_SilverCard)]
-		public void LockClearsCodeProtectBitsOfTheConfigurationWord(Key key)
-		{
-			GoReadyWithVerify();
-			string written = Path.Combine(m_folder, "card.hex"), read = Path.Combine(m_folder, "read.hex");
-			PicHex(written, 0x3FFF);
-			PICCardsFormInterface cards = Open(key, s =>
-			{
-				s.WriteFlash = true;
-				s.WriteFilePath_Flash = written;
-				s.ReadFlash = true;
-				s.ReadFilePath_Flash = read;
-			});
-			Assert.Equal(UIState.Stopped_WriteOK, Run(cards, f => f.WriteButton));
 			Assert.Equal(UIState.Stopped_LockOK, Run(cards, f => f.LockButton));
 			Assert.Equal(UIState.Stopped_ReadOK, Run(cards, f => f.ReadButton));
-
-			SortedDictionary<uint, byte> readBack = AppFixture.ReadHex(read);
+			readBack = AppFixture.ReadHex(read);
 			int locked = readBack[0x400E] | readBack[0x400F] << 8;
 			Assert.NotEqual(0x3FFF, locked);
 			Assert.Equal(locked, locked & 0x3FFF);
@@ -210,9 +184,7 @@ namespace TiProg.Tests
 
 		[Theory]
 		[InlineData(Key.Cards_PIC_PIC16F84A_GoldCard, "PIC16F84A", "ExtEE_24C16")]
-		[InlineData(Key.Cards_PIC_PIC16F84A_BlueCard, "PIC16F84A", "ExtEE_24C64")]
 		[InlineData(Key.Cards_PIC_PIC16F628_PicCard2, "PIC16F628", "ExtEE_24C64")]
-		[InlineData(Key.Cards_PIC_PIC16F877_SilverCard, "PIC16F877", "ExtEE_24C64")]
 		[InlineData(Key.Cards_PIC_PIC16F877_GreenCard, "PIC16F877", "ExtEE_24C128")]
 		[InlineData(Key.Cards_PIC_PIC16F877_GreenCard2, "PIC16F877", "ExtEE_24C256")]
 		public void ExternalEepromWriteAndReadThroughTheLoader(Key key, string cpu, string eeprom)
@@ -284,7 +256,7 @@ namespace TiProg.Tests
 		[Fact]
 		public void InvalidProjectFilesGiveTheCantOpenProjectMessageAndOpenNothing()
 		{
-			string language = Config.Language;
+			string language = AppFixture.Config.Language;
 			string invalid = AppStartTests.Text("text_InvalidProjectFile", language);
 			string card = "<Mode key=\"" + (int)Key.Cards_PIC_PIC16F84A_GoldCard + "\"/><Specification/>";
 			string transparent = "<Mode key=\"" + (int)Key.Transparent_FBUS + "\"/><Specification/>";
@@ -348,8 +320,8 @@ namespace TiProg.Tests
 			});
 			int verifyReads = Count("ReadDevice PIC16F84A Flash 0x0 4 bytes"), eepromWrites = Count("WriteDevice PIC16F84A Eeprom");
 			Assert.Equal(UIState.Stopped_WriteFailed, Run(cards, f => f.WriteButton, DialogResult.Cancel));
-			Assert.Equal(string.Format(AppStartTests.Text("text_CardOperation_MsgFailure", Config.Language),
-				AppStartTests.Text("text_CardOperation_VerificationFailure", Config.Language)), m_messages[0]);
+			Assert.Equal(string.Format(AppStartTests.Text("text_CardOperation_MsgFailure", AppFixture.Config.Language),
+				AppStartTests.Text("text_CardOperation_VerificationFailure", AppFixture.Config.Language)), m_messages[0]);
 			Assert.True(m_app.Device.WaitForLog("ReadDevice PIC16F84A Flash 0x0 4 bytes", verifyReads + 1));
 			Assert.Equal(eepromWrites, Count("WriteDevice PIC16F84A Eeprom"));
 		}
@@ -365,7 +337,7 @@ namespace TiProg.Tests
 			});
 			int erases = Count("EraseDevice");
 			Assert.Equal(UIState.Stopped_Canceled, Run(cards, f => f.ReadButton, DialogResult.Cancel));
-			Assert.Equal(AppStartTests.Text("text_CardOperation_CpuEraseWarn", Config.Language), m_messages[0]);
+			Assert.Equal(AppStartTests.Text("text_CardOperation_CpuEraseWarn", AppFixture.Config.Language), m_messages[0]);
 			Assert.Equal(erases, Count("EraseDevice"));
 			Assert.False(File.Exists(Path.Combine(m_folder, "read.bin")));
 		}

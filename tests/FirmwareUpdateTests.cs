@@ -37,14 +37,6 @@ namespace TiProg.Tests
 			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 		}
 
-		/// <summary>The first open window that matches, once it is there.</summary>
-		private Form WaitForForm(Func<Form, bool> match)
-		{
-			Form form = null;
-			AppFixture.WaitFor(() => (form = m_app.OnUI(() => Application.OpenForms.Cast<Form>().FirstOrDefault(match))) != null);
-			return form;
-		}
-
 		/// <summary>Next, then Start, on the wizard's one button, as the user clicks it.</summary>
 		private void NextThenStart(UpdateWizard wizard)
 		{
@@ -96,7 +88,7 @@ namespace TiProg.Tests
 						m_app.CloseMenus();
 						update.PerformClick();
 					}));
-					UpdateWizard wizard = (UpdateWizard)WaitForForm(f => f is UpdateWizard && f.Visible);
+					UpdateWizard wizard = (UpdateWizard)m_app.WaitForForm(f => f is UpdateWizard);
 					Assert.Equal(string.Format(Text("text_UpdateWizard_FirmwareUpgrade"), "0.9.0", "0.9.4"),
 						m_app.OnUI(() => Field<Label>(wizard, "m_textLabel").Text));
 
@@ -138,10 +130,10 @@ namespace TiProg.Tests
 					// OK on the prompt opens the update wizard.
 					m_app.Form.BeginInvoke((Action)(() => write.PerformClick()));
 					m_app.AnswerMessageBox(DialogResult.OK);
-					WaitForForm(f => f is UpdateWizard && f.Visible);
+					m_app.WaitForForm(f => f is UpdateWizard);
 					CloseWizards();
 					Assert.Equal(ProgressData.TypeOfOperation.None, m_app.OnUI(() => card.Progress.Operation));
-					// The tab stays: a closed card tab keeps its connection-state handler, whose next call fails on the disposed form.
+					m_app.CloseTab(tab);
 				}
 			}
 			finally

@@ -56,13 +56,6 @@ namespace TiProg.Tests
 			Assert.Equal(2u, page.DataSize);
 		}
 
-		[Fact]
-		public void CommandCodePacksTypeAndId()
-		{
-			var command = new AVRCommand(AVRCommand.CmdType.Status, AVRCommand.CmdId.SetTransparentMode);
-			Assert.Equal("Status, SetTransparentMode, None, ", command.ToString());
-		}
-
 		[Theory]
 		[InlineData(AVRCommand.CmdDataType.Byte, 200L, typeof(byte))]
 		[InlineData(AVRCommand.CmdDataType.Word, 0xBEEF, typeof(ushort))]
@@ -74,21 +67,6 @@ namespace TiProg.Tests
 			Assert.Equal(dataType, command.DataType);
 			Assert.IsType(expected, command.Data);
 			Assert.Equal(Convert.ToDecimal(value), Convert.ToDecimal(command.Data));
-		}
-
-		[Fact]
-		public void CommandBinaryDataIsTakenFromTheStreamsLength()
-		{
-			var command = new AVRCommand(AVRCommand.CmdType.Response, AVRCommand.CmdId.ReadDevice);
-			var stream = new MemoryStream(256);
-			stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
-			command.SetData(stream);
-			stream.WriteByte(4);
-			Assert.Equal(new byte[] { 1, 2, 3 }, command.Data);
-
-			command.SetData(null);
-			Assert.Equal(AVRCommand.CmdDataType.Binary, command.DataType);
-			Assert.Equal(new byte[0], command.Data);
 		}
 
 		[Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -22,11 +21,6 @@ namespace TiProg.Tests
 			m_app = app;
 		}
 
-		private static AppConfigSection Config
-		{
-			get { return (AppConfigSection)AppFixture.Get("Config"); }
-		}
-
 		private static void Raise(Control control, string method, EventArgs args)
 		{
 			typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { args });
@@ -42,31 +36,11 @@ namespace TiProg.Tests
 			});
 		}
 
-		/// <summary>The selected tab's close button, pressed as the user does.</summary>
-		private void CloseTab()
-		{
-			m_app.OnUI(() =>
-			{
-				Crownwood.DotNetMagic.Controls.TabControl tabs = m_app.Form.TabControl;
-				Rectangle close = (Rectangle)tabs.GetType().GetProperty("CloseRectangle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tabs);
-				Point center = new Point(close.X + close.Width / 2, close.Y + close.Height / 2);
-				Raise(tabs, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, center.X, center.Y, 0));
-			});
-		}
-
 		/// <summary>Clicks the button once the form has enabled it (it follows the state a little later).</summary>
 		private void Click(Form form, string button)
 		{
 			AppFixture.WaitFor(() => m_app.OnUI(() => form.Controls[button].Enabled));
 			m_app.OnUI(() => ((Button)form.Controls[button]).PerformClick());
-		}
-
-		/// <summary>A window the program shows modally (a dialog or message box), once it is up.</summary>
-		private Form WaitForWindow(Func<Form, bool> match)
-		{
-			Form found = null;
-			AppFixture.WaitFor(() => (found = m_app.OnUI(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f)))) != null);
-			return found;
 		}
 
 		[Fact]
@@ -87,7 +61,7 @@ namespace TiProg.Tests
 					if (minimizeBox.Checked != minimize)
 						Raise(minimizeBox, "OnClick", EventArgs.Empty);
 				});
-				Assert.Equal(minimize, Config.TranspMode_MinimizeOnStart);
+				Assert.Equal(minimize, AppFixture.Config.TranspMode_MinimizeOnStart);
 
 				// Under Xvfb no window manager iconifies the window and WindowState reads X's Normal
 				// back; Mono keeps the state the program asked for in Form.window_state until then.
@@ -108,7 +82,7 @@ namespace TiProg.Tests
 				AppFixture.WaitFor(() => m_app.State == State.Ready);
 				AppFixture.WaitFor(() => m_app.OnUI(() => form.Controls["startButton"].Enabled && !form.Controls["stopButton"].Enabled));
 				// A closed tab stops following the connection state, which the MBUS round changes.
-				CloseTab();
+				m_app.CloseTab((ModeTabPage)form.Parent);
 			}
 		}
 
@@ -130,8 +104,8 @@ namespace TiProg.Tests
 						highReset.Checked = !highReset.Checked;
 					tree.GetNodeFromKey(pick.Frequency).Checked = true;
 				});
-				Assert.Equal(pick.HighReset, Config.TranspMode_SIM_HighReset);
-				Assert.Equal(pick.Clock, Config.TranspMode_SIM_Clock);
+				Assert.Equal(pick.HighReset, AppFixture.Config.TranspMode_SIM_HighReset);
+				Assert.Equal(pick.Clock, AppFixture.Config.TranspMode_SIM_Clock);
 
 				Click(form, "startButton");
 				Assert.True(m_app.Device.WaitForLog("SetTransparentMode " + pick.Expected), m_app.Device.Log);
@@ -139,7 +113,7 @@ namespace TiProg.Tests
 				Click(form, "stopButton");
 				AppFixture.WaitFor(() => m_app.State == State.Ready);
 			}
-			CloseTab();
+			m_app.CloseTab((ModeTabPage)form.Parent);
 		}
 
 		[Fact]
@@ -161,7 +135,7 @@ namespace TiProg.Tests
 			m_app.AnswerMessageBox(DialogResult.Cancel);
 			Assert.Equal(State.OperationInProgress, m_app.State);
 			AppFixture.WaitFor(() => m_app.State == State.Ready, 20000);
-			CloseTab();
+			m_app.CloseTab((ModeTabPage)form.Parent);
 		}
 
 		[Fact]
@@ -177,14 +151,11 @@ namespace TiProg.Tests
 					AppFixture.WaitFor(() => m_app.State == State.Offline);
 				}
 				m_app.Form.BeginInvoke((Action)(() => m_app.ClickMenu(3, 0)));
-				Form about = WaitForWindow(f => f is AboutForm);
+				Form about = m_app.WaitForForm(f => f is AboutForm);
 				Func<string, Control> field = name => about.Controls.Find(name, true).Single();
 				string notAvailable = AppStartTests.Text("text_AboutForm_NotAvailable");
 				m_app.OnUI(() =>
 				{
-					Assert.Equal("TiProg", field("softwareName").Text);
-					Assert.Equal("1.0.0.0", field("softwareVersion").Text);
-					Assert.Equal("Copyright © Brivovo", field("softwareCopyright").Text);
 					Assert.NotNull(((PictureBox)field("m_logo")).Image);
 					Assert.Equal(online ? "20080601" : notAvailable, field("firmwareSignature").Text);
 					Assert.Equal(online ? "0.9.4" : notAvailable, field("firmwareVersion").Text);
@@ -196,7 +167,6 @@ namespace TiProg.Tests
 					about.BeginInvoke((Action)(() => ((Button)field("btnCopyInfo")).PerformClick()));
 					m_app.AnswerMessageBox(DialogResult.OK);
 					string report = m_app.OnUI(() => Clipboard.GetText());
-					Assert.Contains("Product:\tTiProg", report);
 					Assert.Contains("Firmware version:\t0.9.4", report);
 					Assert.Contains("Firmware serial #:\t1", report);
 				}

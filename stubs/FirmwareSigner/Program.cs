@@ -87,22 +87,13 @@ namespace FirmwareSigner
 			return 0;
 		}
 
-		//! Branding's text_FirmwareFileName, or TiProgFirmware.xml while Branding.resx does not exist.
+		//! Branding's text_FirmwareFileName.
 		static string FirmwareFileName(string app)
 		{
-			string resx = Path.Combine(app, "src", "Branding.resx");
-			if (File.Exists(resx))
-			{
-				XmlDocument doc = new XmlDocument();
-				doc.XmlResolver = null;
-				doc.Load(resx);
-				XmlNode value = doc.SelectSingleNode("/root/data[@name='text_FirmwareFileName']/value");
-				if (value != null && value.InnerText.Trim().Length > 0)
-				{
-					return value.InnerText.Trim();
-				}
-			}
-			return "TiProgFirmware.xml";
+			XmlDocument doc = new XmlDocument();
+			doc.XmlResolver = null;
+			doc.Load(Path.Combine(app, "src", "Branding.resx"));
+			return doc.SelectSingleNode("/root/data[@name='text_FirmwareFileName']/value").InnerText.Trim();
 		}
 
 		//! AVR placeholder: eight program words at flash byte address 0 (cli, six nops, rjmp .).

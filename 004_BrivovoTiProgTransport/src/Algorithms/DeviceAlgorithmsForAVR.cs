@@ -121,7 +121,7 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 		}
 
 		/// <summary>
-		/// Sends the command word itself as the address of a zero-length CommandTransport write, so
+		/// Sends the command word itself as the address of a zero-length LockBits write, so
 		/// a count of 0 means success.
 		/// </summary>
 		private void WriteLockBits(IControl control, uint lockCommandAndBits) {

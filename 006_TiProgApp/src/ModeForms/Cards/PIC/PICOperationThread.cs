@@ -42,7 +42,7 @@ namespace TiProgApp.ModeForms.Cards.PIC
 				if (!ReadCard_CheckFilePaths())
 				{
 					// A bad file path counts as a cancel, so the final state becomes
-					// Canceled_ReadFailed rather than Aborted_ReadFailed.
+					// Stopped_Canceled rather than Stopped_ReadFailed.
 					Cancel();
 					goto exitLabel;
 				}
@@ -244,8 +244,8 @@ namespace TiProgApp.ModeForms.Cards.PIC
 				{
 					lock(FormInterface)
 					{
-						// A cancelled write reports Canceled_ReadFailed, not a write-specific
-						// state.
+						// A cancelled write reports Stopped_Canceled, any other failure
+						// Stopped_WriteFailed.
 						FormInterface.Progress.State = IsCanceled() ? 
 							ProgressData.TypeOfUIState.Stopped_Canceled : 
 							ProgressData.TypeOfUIState.Stopped_WriteFailed;
