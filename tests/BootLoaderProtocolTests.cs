@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -135,6 +136,62 @@ namespace TiProg.Tests
 			Frame frame = Read(deserializer, wire);
 			Assert.Equal(new[] { "EepromSectionData(32,4)", "EndOfFrame" }, frame.Records.Select(r => r.ToString()));
 			Assert.Equal(data, ((EepromSectionDataRecord)frame.Records[0]).GetData());
+		}
+
+		// The programmer's side of the link: each frame written gets the next of the given answers.
+		sealed class AnsweringStream : Stream
+		{
+			private readonly Queue<byte[]> m_answers;
+			private MemoryStream m_answer = new MemoryStream();
+
+			public AnsweringStream(params byte[][] answers) { m_answers = new Queue<byte[]>(answers); }
+
+			public override int Read(byte[] buffer, int offset, int count)
+			{
+				int read = m_answer.Read(buffer, offset, count);
+				if (read == 0)
+					throw new TimeoutException();
+				return read;
+			}
+			public override void Write(byte[] buffer, int offset, int count) { m_answer = new MemoryStream(m_answers.Dequeue()); }
+			public override int ReadTimeout { get; set; }
+			public override bool CanRead => true;
+			public override bool CanWrite => true;
+			public override bool CanSeek => false;
+			public override void Flush() { }
+			public override long Length => throw new NotSupportedException();
+			public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+			public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+			public override void SetLength(long value) => throw new NotSupportedException();
+		}
+
+		static byte[] Answer(params object[] parts)
+		{
+			var stream = new MemoryStream();
+			foreach (object part in parts)
+			{
+				if (part is Formatter.ResponseCode code)
+					stream.WriteByte((byte)code);
+				else
+					Serializer.SerializeResponseData(stream, (byte[])part);
+			}
+			return stream.ToArray();
+		}
+
+		[Fact]
+		public void FrameResentAfterABadDataAnswerGivesItsDataOnce()
+		{
+			byte[] first = { 1, 2, 3, 4 }, second = { 5, 6, 7, 8 };
+			byte[] corrupted = Answer(Formatter.ResponseCode.Data, first, Formatter.ResponseCode.Data, second);
+			corrupted[corrupted.Length - 1] ^= 0x01;
+			var link = new AnsweringStream(corrupted,
+				Answer(Formatter.ResponseCode.Data, first, Formatter.ResponseCode.Data, second, Formatter.ResponseCode.Ok),
+				Answer(Formatter.ResponseCode.Ok));	// the reset
+
+			var output = new MemoryStream();
+			using (IDownloaderControl downloader = Factory.CreateDownloader(new Serializer(null, Signature), link))
+				downloader.Download(output, 0, 0, 8, true);
+			Assert.Equal(first.Concat(second), output.ToArray());
 		}
 
 		[Fact]

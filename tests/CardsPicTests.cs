@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 using Brivovo.HW.Shared.CommonLib;
@@ -251,6 +252,21 @@ namespace TiProg.Tests
 						specification.ProjectFilePath, specification.OnceSaved, specification.DataChanged });
 			}
 			Assert.Equal(project, RecentProjects[0]);
+
+			// A project that cannot be written is reported, and stays unsaved and out of the list.
+			string unwritable = Path.Combine(m_folder, "missing", "silver.xml");
+			m_app.OnUI(() =>
+			{
+				recent.Specification.ProjectFilePath = unwritable;
+				recent.Specification.WriteFlash = false;
+			});
+			bool saved = true;
+			m_app.Form.BeginInvoke((Action)(() => saved = recent.Save(false)));
+			Assert.Contains(unwritable, m_app.AnswerMessageBox(DialogResult.OK));
+			Assert.False(m_app.OnUI(() => saved));
+			Assert.True(recent.Specification.DataChanged);
+			Assert.Equal(project, RecentProjects[0]);
+			m_app.OnUI(() => recent.Specification.ProjectFilePath = project);	// its tab makes the project's folder the current one
 		}
 
 		[Fact]
@@ -340,6 +356,24 @@ namespace TiProg.Tests
 			Assert.Equal(AppStartTests.Text("text_CardOperation_CpuEraseWarn", AppFixture.Config.Language), m_messages[0]);
 			Assert.Equal(erases, Count("EraseDevice"));
 			Assert.False(File.Exists(Path.Combine(m_folder, "read.bin")));
+		}
+
+		[Fact]
+		public async Task ReadWithNoFlashPathAsksForTheFileAndClosingTheDialogCancels()
+		{
+			m_app.GoReady();
+			// The Wafer Card's CPU has no device of its own.
+			PICCardsFormInterface cards = Open(Key.Cards_PIC_PIC16F84_WaferCard, s =>
+			{
+				s.ReadFlash = true;
+				s.ReadFilePath_Flash = "";
+				s.ReadExtEE = false;
+			});
+			Task<UIState> run = Task.Run(() => Run(cards, f => f.ReadButton));
+			string title = AppStartTests.Text("text_OpenFileDialog_TitleFlash", AppFixture.Config.Language);
+			Form dialog = m_app.WaitForForm(f => f.Text == title);
+			m_app.OnUI(() => dialog.DialogResult = DialogResult.Cancel);
+			Assert.Equal(UIState.Stopped_Canceled, await run);
 		}
 	}
 }

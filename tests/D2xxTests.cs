@@ -64,6 +64,42 @@ namespace TiProg.Tests
 		}
 
 		[Fact]
+		public void AnOpenedDeviceIsListedAsOpened()
+		{
+			using (new DeviceStandIn(LinkPath))
+			{
+				D2xxComPort port = ListOfD2xxDeviceInfos.ListDevices(true)[0].OpenComPortBySerialNumber(115200, Parity.None, 8, StopBits.Two);
+				try
+				{
+					Assert.True(Assert.Single(ListOfD2xxDeviceInfos.ListDevices(false)).IsAlreadyOpened);
+					Assert.Empty(ListOfD2xxDeviceInfos.ListDevices(true));
+				}
+				finally { port.Close(); }
+			}
+		}
+
+		[Fact]
+		public void StreamRefusesACountPastTheBufferAndThrowsWhenItsTimeoutsEnd()
+		{
+			using (var device = new DeviceStandIn(LinkPath))
+			{
+				D2xxComPort port = ListOfD2xxDeviceInfos.ListDevices(true)[0].OpenComPortBySerialNumber(115200, Parity.None, 8, StopBits.Two);
+				try
+				{
+					Assert.Throws<ArgumentException>(() => port.BaseStream.Write(new byte[8], 4, 8));
+					Assert.Throws<ArgumentException>(() => port.BaseStream.Read(new byte[8], 4, 8));
+					port.ReadTimeout = 100;
+					Assert.Throws<TimeoutException>(() => port.BaseStream.Read(new byte[8], 0, 8));
+					// A paused device reads nothing, so the line's buffer fills before all is sent.
+					Process.Start("kill", "-STOP " + device.ProcessId).WaitForExit();
+					port.WriteTimeout = 100;
+					Assert.Throws<TimeoutException>(() => port.BaseStream.Write(new byte[1 << 20], 0, 1 << 20));
+				}
+				finally { port.Close(); }
+			}
+		}
+
+		[Fact]
 		public void OpeningAnUnknownSerialNumberFails()
 		{
 			var port = new D2xxComPort("TP2X0002", 115200, Parity.None, 8, StopBits.Two);

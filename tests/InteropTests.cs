@@ -34,6 +34,36 @@ namespace TiProg.Tests
 			Assert.Equal(wire.Skip(8), read.GetBuffer());
 		}
 
+		// A serial port's stream, which hands over what has come so far: here at most 8 bytes a read.
+		sealed class TrickleStream : MemoryStream
+		{
+			public TrickleStream(byte[] data) : base(data) { }
+			public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 8));
+		}
+
+		[Fact]
+		public void PageReadsWholeFromAStreamThatDeliversItInPieces()
+		{
+			var stream = new MemoryStream();
+			FilledPage().Serialize(new BinaryWriter(stream), true);
+			var trickle = new TrickleStream(stream.ToArray());
+			var reader = new BinaryReader(trickle);
+
+			var read = new ProgramMemoryPage(MemoryType.None, 0, ProgramMemoryPage.PageOptions.None);
+			read.Deserialize(reader);
+			Assert.Equal(FilledPage().GetBuffer(), read.GetBuffer());
+			Assert.Equal(72L, trickle.Position);
+		}
+
+		[Fact]
+		public void CommandDataIsTakenFromAStreamOverPartOfAnArray()
+		{
+			var command = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.SetClock);
+			command.SetData(new MemoryStream(new byte[] { 1, 2, 3, 4, 5 }, 1, 3));
+			Assert.Equal(AVRCommand.CmdDataType.Binary, command.DataType);
+			Assert.Equal(new byte[] { 2, 3, 4 }, command.Data);
+		}
+
 		[Fact]
 		public void PageHeaderAloneIsWrittenWithoutTheBuffer()
 		{

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -84,6 +85,27 @@ namespace TiProg.Tests
 				// A closed tab stops following the connection state, which the MBUS round changes.
 				m_app.CloseTab((ModeTabPage)form.Parent);
 			}
+		}
+
+		[Fact]
+		public void StartOnAStoppedDeviceSaysSoAndStaysOnline()
+		{
+			m_app.GoReady();
+			Form form = Open(Key.Transparent_FBUS);
+			AppFixture.WaitFor(() => m_app.OnUI(() => form.Controls["startButton"].Enabled));
+			Process.Start("kill", "-STOP " + m_app.Device.ProcessId).WaitForExit();
+			try
+			{
+				m_app.Form.BeginInvoke((Action)(() => ((Button)form.Controls["startButton"]).PerformClick()));
+				Assert.Equal(AppStartTests.Text("text_CardOperation_NoResponse", AppFixture.Config.Language), m_app.AnswerMessageBox(DialogResult.OK, 60000));
+				Assert.NotEqual(State.Offline, m_app.State);
+			}
+			finally
+			{
+				Process.Start("kill", "-CONT " + m_app.Device.ProcessId).WaitForExit();
+			}
+			AppFixture.WaitFor(() => m_app.State == State.Ready, 30000);
+			m_app.CloseTab((ModeTabPage)form.Parent);
 		}
 
 		[Fact]

@@ -241,11 +241,17 @@ namespace Brivovo.HW.BootLoader.Engine
 
             MemoryStream memoryStreamFrame = new MemoryStream();
 
+            // This attempt's response data; it reaches the output only once the frame ends in Ok,
+            // so a resent frame's data is not written twice.
+            MemoryStream memoryStreamData = new MemoryStream();
+
             while (maxRetryNumber-- > 0)
             {
                 CheckForLoadAbort();
 
                 SkipAnyReceivedBytes();
+
+                memoryStreamData.SetLength(0);
 
 
                 if (toSendFrame)
@@ -284,6 +290,10 @@ namespace Brivovo.HW.BootLoader.Engine
 
 
                         case Formatter.ResponseCode.Ok:
+                            if (outputStream != null)
+                            {
+                                memoryStreamData.WriteTo(outputStream);
+                            }
                             return;
 
 
@@ -296,10 +306,7 @@ namespace Brivovo.HW.BootLoader.Engine
                                 // the Data code.
                                 byte[] dataBytes = Deserializer.DeserializeResponseData(this.BaseStream);
 
-                                if (outputStream != null)
-                                {
-                                    outputStream.Write(dataBytes, 0, dataBytes.Length);
-                                }
+                                memoryStreamData.Write(dataBytes, 0, dataBytes.Length);
 
                                 toReraise = false;
                                 // After good data, another response code is awaited without

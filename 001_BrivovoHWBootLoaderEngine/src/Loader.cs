@@ -34,7 +34,7 @@ namespace Brivovo.HW.BootLoader.Engine
          if(disposing)
          {
             if(! m_bIsUserStream)
-               _streamPort.Close();
+               _streamPort?.Close();
             _streamPort = null;
          }
       }

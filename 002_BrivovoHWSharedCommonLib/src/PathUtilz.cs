@@ -194,7 +194,7 @@ namespace Brivovo.HW.Shared.CommonLib
 					if(shortenHighIndex < lastDir)
 					{
 						shortenHighIndex += 1;
-						workLen -= dirs[shortenHighIndex].Length - 1;
+						workLen -= dirs[shortenHighIndex - 1].Length - 1;
 					}
 
 					// Stops once every directory is inside the ellipse, even if the result is

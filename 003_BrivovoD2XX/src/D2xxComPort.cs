@@ -130,27 +130,38 @@ namespace Brivovo.D2XX
                 }
             }
 
-            //create stream
-            m_stream = new D2xxStream(m_hPort);
-            // Setting either timeout on the stream pushes both values to the driver, so the stream
-            // must already hold the handle.
-            m_stream.ReadTimeout = ReadTimeout;
-            m_stream.WriteTimeout = WriteTimeout;
-
-            //configure
-            SetBaudRate(BaudRate);
-            // Configuration comes before the purge, so bytes received under earlier settings are
-            // thrown away.
-            SetFlowControl(Handshake);
-            SetDataCharacteristics(DataBits, StopBits, Parity);
-
-            //purge buffer
-            status = D2xxInterop.FT_Purge(m_hPort, D2xxInterop.FT_PURGE_RX | D2xxInterop.FT_PURGE_TX);
-            // If the purge or any setup step fails, the exception leaves the handle open and
-            // IsOpen true; a later Close still releases it.
-            if (status != D2xxInterop.FT_STATUS.FT_OK)
+            try
             {
-                throw new D2xxException("FT_Purge", status);
+                //create stream
+                m_stream = new D2xxStream(m_hPort);
+                // Setting either timeout on the stream pushes both values to the driver, so the stream
+                // must already hold the handle.
+                m_stream.ReadTimeout = ReadTimeout;
+                m_stream.WriteTimeout = WriteTimeout;
+
+                //configure
+                SetBaudRate(BaudRate);
+                // Configuration comes before the purge, so bytes received under earlier settings are
+                // thrown away.
+                SetFlowControl(Handshake);
+                SetDataCharacteristics(DataBits, StopBits, Parity);
+                // -1 means never set: the driver keeps its own latency timer.
+                if (LatencyTimer != -1)
+                    SetLatencyTimer(LatencyTimer);
+
+                //purge buffer
+                status = D2xxInterop.FT_Purge(m_hPort, D2xxInterop.FT_PURGE_RX | D2xxInterop.FT_PURGE_TX);
+                if (status != D2xxInterop.FT_STATUS.FT_OK)
+                {
+                    throw new D2xxException("FT_Purge", status);
+                }
+            }
+            catch
+            {
+                // If the purge or any setup step fails, the handle is closed again before the
+                // exception goes on.
+                Close();
+                throw;
             }
         }
 
@@ -204,19 +215,20 @@ namespace Brivovo.D2XX
         /// </summary>
         void SetFlowControl(Handshake handshake)
         {
-            // The driver takes a 16-bit flow code, which is why the value is carried in a char.
-            char flowControl = (char)D2xxInterop.FT_FLOW_NONE;
+            // The driver takes a 16-bit flow code.
+            ushort flowControl = D2xxInterop.FT_FLOW_NONE;
             switch (handshake)
             {
-                case Handshake.XOnXOff: flowControl = (char)D2xxInterop.FT_FLOW_XON_XOFF; break;
-                case Handshake.RequestToSend: flowControl = (char)D2xxInterop.FT_FLOW_RTS_CTS; break;
-                // This combined mode is mapped to the DTR/DSR code, not to an XOn/XOff mode.
-                case Handshake.RequestToSendXOnXOff: flowControl = (char)D2xxInterop.FT_FLOW_DTR_DSR; break;
+                case Handshake.XOnXOff: flowControl = D2xxInterop.FT_FLOW_XON_XOFF; break;
+                case Handshake.RequestToSend: flowControl = D2xxInterop.FT_FLOW_RTS_CTS; break;
+                // The driver takes one mode at a time, so this combined mode gets the RTS/CTS lines
+                // it names.
+                case Handshake.RequestToSendXOnXOff: flowControl = D2xxInterop.FT_FLOW_RTS_CTS; break;
             }
 
-            // Zero is passed for both XOn and XOff characters; the driver reads them only in
+            // The standard XOn (DC1) and XOff (DC3) characters; the driver reads them only in
             // XOn/XOff mode.
-            D2xxInterop.FT_STATUS status = D2xxInterop.FT_SetFlowControl(m_hPort, flowControl, 0, 0);
+            D2xxInterop.FT_STATUS status = D2xxInterop.FT_SetFlowControl(m_hPort, flowControl, 0x11, 0x13);
             if (status != D2xxInterop.FT_STATUS.FT_OK)
             {
                 throw new D2xxException("FT_SetFlowControl", status);
@@ -426,8 +438,8 @@ namespace Brivovo.D2XX
             }
         }
         /// <summary>
-        /// The latency timer is sent only when this property changes while open; Open does not send
-        /// it, and the stored value is not reapplied after a reopen.
+        /// The latency timer is sent when this property changes while open, and again on each Open
+        /// once it has been set.
         /// </summary>
         public int LatencyTimer
         {

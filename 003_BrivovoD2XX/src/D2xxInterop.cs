@@ -24,6 +24,11 @@ namespace Brivovo.D2XX
         internal const byte FT_PURGE_TX = 2;
 
         /// <summary>
+        /// Bit of the FT_GetDeviceInfoDetail flags that is set while the device is opened.
+        /// </summary>
+        internal const uint FT_FLAGS_OPENED = 1;
+
+        /// <summary>
         /// Flow control codes passed to FT_SetFlowControl.
         /// </summary>
         public const ushort FT_FLOW_NONE = 0x0000;
@@ -394,7 +399,7 @@ namespace Brivovo.D2XX
         @retval FT_IO_ERROR unexpected error – failed to set flow control
         */
         [DllImport("FTD2XX.dll")]
-        internal static extern FT_STATUS FT_SetFlowControl(uint ftHandle, char usFlowControl, byte uXon, byte uXoff);
+        internal static extern FT_STATUS FT_SetFlowControl(uint ftHandle, ushort usFlowControl, byte uXon, byte uXoff);
 
         /*
         @fn FT_STATUS FT_SetDataCharacteristics(FT_HANDLE ftHandle, UCHAR uWordLength, UCHAR uStopBits, UCHAR uParity)

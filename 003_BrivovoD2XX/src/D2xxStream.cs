@@ -116,10 +116,13 @@ namespace Brivovo.D2XX
         /// <exception cref="D2xxException">
         /// Thrown on error from D2xx Driver.<br>
         /// </exception>
+        /// <exception cref="TimeoutException">Nothing came within the read timeout.</exception>
         public unsafe override int Read(byte[] buffer, int offset, int count)
         {
-            // Taking the address of buffer[offset] checks that offset is in range, but count is
-            // not checked against the buffer length.
+            // Taking the address of buffer[offset] checks that offset is in range; count is checked
+            // against the space left after it.
+            if (count > buffer.Length - offset)
+                throw new ArgumentException("count is larger than the space left in the buffer.");
             fixed (byte* pWrite = &buffer[offset])
             {
                 uint bytesRead = 0;
@@ -131,7 +134,9 @@ namespace Brivovo.D2XX
                     throw new D2xxException("FT_Read", status);
                 }
 
-                // A return of zero means a timeout, not end of stream.
+                // Nothing read means the read timeout ended, as on a serial port, not end of stream.
+                if (bytesRead == 0 && count > 0)
+                    throw new TimeoutException("The read timed out.");
                 return (int)bytesRead;
             }
         }
@@ -155,18 +160,22 @@ namespace Brivovo.D2XX
         /// <exception cref="D2xxException">
         /// Thrown on error from D2xx Driver.
         /// </exception>
+        /// <exception cref="TimeoutException">Not all bytes were sent within the write timeout.</exception>
         public override unsafe void Write(byte[] buffer, int offset, int count)
         {
+            if (count > buffer.Length - offset)
+                throw new ArgumentException("count is larger than the bytes left in the buffer.");
             fixed (byte* pWrite = &buffer[offset])
             {
                 uint bytesWritten = 0;
-                // The number of bytes actually written is not checked, so a short write caused by
-                // a timeout passes silently.
                 var status = D2xxInterop.FT_Write(m_hPort, pWrite, (uint)count, ref bytesWritten);
                 if (status != D2xxInterop.FT_STATUS.FT_OK)
                 {
                     throw new D2xxException("FT_Write", status);
                 }
+                // A short write means the write timeout ended before all bytes were sent.
+                if (bytesWritten < count)
+                    throw new TimeoutException("The write timed out.");
             }
         }
         #endregion

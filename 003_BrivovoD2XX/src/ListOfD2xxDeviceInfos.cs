@@ -55,7 +55,7 @@ namespace Brivovo.D2XX
 
 
                     // check if the device is already opened, our App will just skip it
-                    bool isAlreadyOpened = devType == 0;
+                    bool isAlreadyOpened = (flags & D2xxInterop.FT_FLAGS_OPENED) != 0;
                     if (skipAlreadyOpened && isAlreadyOpened)
                     {
                         // Already opened devices are dropped before their strings are read.
@@ -133,9 +133,9 @@ namespace Brivovo.D2XX
                         using (RegistryKey rk = rkFT.OpenSubKey(name + @"\Device Parameters"))
                         {
                             // Sometimes the wrong value might appears in registry (dirt left).
-                            string blah = (string)rk.GetValue("PortName");
-                            // Null or empty values are skipped and the next subkey is tried; the
-                            // first non-empty one is kept.
+                            string blah = (string)rk?.GetValue("PortName");
+                            // Missing keys, null or empty values are skipped and the next subkey is
+                            // tried; the first non-empty one is kept.
                             if (blah != null && blah.Length > 0)
                             {
                                 comName = blah;

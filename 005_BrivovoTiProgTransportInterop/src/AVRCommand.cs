@@ -192,12 +192,9 @@ namespace Brivovo.TiProg.Transport.Interop
 		public void SetData(MemoryStream dataStream)
 		{
 			if (dataStream != null) {
-				// Only Length bytes are taken, since GetBuffer can return a larger backing array.
-				byte[] buffer = new byte[dataStream.Length];
-
-				// This copy is what later reads see, so further writes to the stream don't change
-				// the command.
-				Array.Copy(dataStream.GetBuffer(), buffer, buffer.Length);
+				// ToArray copies the Length bytes from the stream's origin. This copy is what later
+				// reads see, so further writes to the stream don't change the command.
+				byte[] buffer = dataStream.ToArray();
 
 				SetData(CmdDataType.Binary, buffer);
 			}

@@ -157,9 +157,11 @@ namespace Brivovo.TiProg.Transport.Interop
 			m_options = (PageOptions)binaryReader.ReadByte();
 			// The size read here is not range-checked against MaxDataSize.
 			m_dataSize = binaryReader.ReadUInt16();
-			// The byte count actually read is not checked; on a short stream the buffer tail keeps
-			// old data.
-			binaryReader.Read(m_buffer, 0, (int)MaxDataSize);
+			// A port's stream hands over what has come so far, so reading goes on until the buffer is
+			// full; a header alone (a read request) ends the stream with the buffer as it was.
+			int countRead = 0, count;
+			while (countRead < MaxDataSize && (count = binaryReader.Read(m_buffer, countRead, (int)MaxDataSize - countRead)) > 0)
+				countRead += count;
 		}
 
 		#endregion

@@ -48,7 +48,8 @@ namespace TiProgApp
 		    //--- get firmware
 		    const String firmwareBodyXPath = "firmware/body";
 		    XmlNode firmwareBodyNode = xmlDoc.SelectSingleNode(firmwareBodyXPath);
-		    String hexBody = firmwareBodyNode.InnerText;
+		    // Whitespace around the body (a body on lines of its own) is no part of the firmware.
+		    String hexBody = firmwareBodyNode.InnerText.Trim();
             return new FirmwareUpdate(firmwareVersion, hexBody);
         }
 

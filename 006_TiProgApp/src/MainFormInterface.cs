@@ -496,6 +496,7 @@ namespace TiProgApp
 						// User has selected "CANCEL"
 						//
 						t.Verbose("'OpenFile' dialog canceled.");
+						fileDialog.Dispose();
 						return;
 					}
 
@@ -503,6 +504,7 @@ namespace TiProgApp
 					// Project file selected succesfully
 					//
 					projectFilePath = fileDialog.FileName;
+					fileDialog.Dispose();
 				}
 
 				t.Verbose("Selected '{0}' project file.", projectFilePath);

@@ -789,10 +789,12 @@ namespace TiProgApp
         {
             using (var l_tracer = new SscContextTracer(Program.Tracer))
             {
-                Form aboutForm = new AboutForm();
-                // Shown modally over the main form, so the menu is not usable until the dialog
-                // closes.
-                aboutForm.ShowDialog(m_mainFormInterface.Form);
+                using (Form aboutForm = new AboutForm())
+                {
+                    // Shown modally over the main form, so the menu is not usable until the dialog
+                    // closes.
+                    aboutForm.ShowDialog(m_mainFormInterface.Form);
+                }
             }
         }
 

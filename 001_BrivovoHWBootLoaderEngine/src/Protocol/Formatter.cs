@@ -169,19 +169,21 @@ namespace Brivovo.HW.BootLoader.Engine.Protocol
 		public static ICryptoTransform GetCryptoTransform(bool isDecryptor, 
 			byte[] bytesOfKey, byte[] bytesOfInitialVector)
 		{
-			//	Create an instance
-			TripleDESCryptoServiceProvider tripleDes = new TripleDESCryptoServiceProvider();
-			//	Specify cryptographic mode. Cipher-block Chaining:
-			//	plaintext blocks are XORed with the prior ciphertext block before beiing encrypted
-			//	This mode doesn't require any data padding.
-			tripleDes.Mode = CipherMode.CBC;
-			//	No padding at all. Data size is supposed to be equal to crypto-block size.
-			//	This is not the safest mode, but it's implemented at the levels above.
-			tripleDes.Padding = PaddingMode.None;
+			//	Create an instance; the transform it creates stays usable after it is disposed.
+			using (TripleDESCryptoServiceProvider tripleDes = new TripleDESCryptoServiceProvider())
+			{
+				//	Specify cryptographic mode. Cipher-block Chaining:
+				//	plaintext blocks are XORed with the prior ciphertext block before beiing encrypted
+				//	This mode doesn't require any data padding.
+				tripleDes.Mode = CipherMode.CBC;
+				//	No padding at all. Data size is supposed to be equal to crypto-block size.
+				//	This is not the safest mode, but it's implemented at the levels above.
+				tripleDes.Padding = PaddingMode.None;
 
-			return (isDecryptor)
-				? tripleDes.CreateDecryptor(bytesOfKey, bytesOfInitialVector)
-				: tripleDes.CreateEncryptor(bytesOfKey, bytesOfInitialVector);
+				return (isDecryptor)
+					? tripleDes.CreateDecryptor(bytesOfKey, bytesOfInitialVector)
+					: tripleDes.CreateEncryptor(bytesOfKey, bytesOfInitialVector);
+			}
 		}
 	}
 }

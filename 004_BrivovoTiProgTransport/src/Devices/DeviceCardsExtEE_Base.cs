@@ -131,13 +131,12 @@ namespace Brivovo.TiProg.Transport.Devices
             if (buffer.Length < 10)
                 return false;
 
-            // ReadChar uses UTF-8 by default, so each marker character takes one byte only while
-            // it is ASCII.
+            // Each marker character is one byte, whatever its value.
             System.IO.BinaryReader reader = new System.IO.BinaryReader(new System.IO.MemoryStream(buffer));
 
-            char ch1 = reader.ReadChar();
-            char ch2 = reader.ReadChar();
-            char ch3 = reader.ReadChar();
+            char ch1 = (char)reader.ReadByte();
+            char ch2 = (char)reader.ReadByte();
+            char ch3 = (char)reader.ReadByte();
             // Skips the padding byte that comes before the size field.
             reader.ReadByte();
 

@@ -111,14 +111,13 @@ namespace TiProgApp.ModeForms
                     // приостанавливаем секундомер, чтобы реальное время не перескакивало
                     PauseStopwatches();
 
-                    // если была пауза - ждём её окончания
-                    m_notPausedEvent.WaitOne(-1, false);
+                    // если была пауза - ждём её окончания (или отмены)
+                    WaitHandle.WaitAny(new WaitHandle[] { m_notPausedEvent, m_abortEvent });
 
                     // продолжаем счёт секундомера
                     ResumeStopwatches();
                 }
-                // A cancel does not wake a paused thread; after Cancel it stays blocked until
-                // Resume, or until Stop aborts it.
+                // A cancel also ends the wait, so the caller sees it at its next IsCanceled.
                 return false;
             }
             // In non-waiting mode this only reports whether a pause is in effect.

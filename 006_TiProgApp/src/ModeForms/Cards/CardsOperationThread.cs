@@ -1554,8 +1554,9 @@ namespace TiProgApp.ModeForms.Cards
 				(FormInterface.Specification.ReadFilePath_Flash.Length == 0))
 			{
 				string strFilter = Resources.text_FileDialog_Filter_CardsFlashPIC;
-				// The PIC filter is the default for any family other than AVR.
-				switch (DeviceOfCPU.DeviceType.Family)
+				// The PIC filter is the default for any family other than AVR, and for a card with
+				// no CPU device.
+				switch (DeviceOfCPU?.DeviceType.Family)
 				{
 					case ProgramDevice.DeviceFamily.AVR:
 						strFilter = Resources.text_FileDialog_Filter_CardsFlashAVR;

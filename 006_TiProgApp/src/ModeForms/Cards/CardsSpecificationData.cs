@@ -408,6 +408,8 @@ namespace TiProgApp.ModeForms.Cards
 			}
 			catch (Exception)
 			{
+				// The caller tells the user; the data changed flag stays set.
+				throw;
 			}
 		} // SaveToFile()
 

@@ -103,14 +103,25 @@ namespace TiProgApp.ModeForms.Transp
                                 Program.MainFormControl.Minimize();
                         }
                 }
-                catch (ControlErrorException)
+                // The user is told why the programmer did not switch; the app stays as it was.
+                catch (ControlErrorException ex)
                 {
+                    Program.Tracer.Error("{0}", ex);
+                    MessageBox.Show(m_form, String.Format(Resources.text_CardOperation_FirmwareError, ex.Error),
+                        Program.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
-                catch (ControlException)
+                catch (ControlException ex)
                 {
+                    Program.Tracer.Error("{0}", ex);
+                    MessageBox.Show(m_form, ex.Reason == ControlException.ReasonType.NoResponse ?
+                                                Resources.text_CardOperation_NoResponse :
+                                                String.Format(Resources.text_CardOperation_CommErrorWithFirmware, ex.Reason),
+                        Program.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Program.Tracer.Error("{0}", ex);
+                    MessageBox.Show(m_form, ex.Message, Program.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
         }

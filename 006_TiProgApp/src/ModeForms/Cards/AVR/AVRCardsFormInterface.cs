@@ -80,15 +80,28 @@ namespace TiProgApp.ModeForms.Cards.AVR
                 }
 
                 if (DialogResult.OK != resDialog)
+                {
+                    saveFileDialog.Dispose();
                     return false;
+                }
 
                 Specification.ProjectFilePath = saveFileDialog.FileName;
+                saveFileDialog.Dispose();
                 Specification.OnceSaved = true;
 
                 Program.MainFormControl.UpdateTitle();
             }
 
-            Specification.SaveToFile();
+            try
+            {
+                Specification.SaveToFile();
+            }
+            catch (Exception x)
+            {
+                // The project stays unsaved, and the form stays open when it was closing.
+                MessageBox.Show(Form, x.Message, Program.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                return false;
+            }
 
             Program.AddProjectToRecent(Specification.ProjectFilePath);
 

@@ -82,15 +82,26 @@ namespace TiProgApp.ModeForms.Cards.PIC
 				}
 				if (dlgResult != DialogResult.OK)
                 {
+					saveDialog.Dispose();
                     return false;
                 }
                 //---
 				Specification.ProjectFilePath = saveDialog.FileName;
+				saveDialog.Dispose();
 				Specification.OnceSaved = true;
                 Program.MainFormControl.UpdateTitle();
 			}
 
-			Specification.SaveToFile();
+			try
+			{
+				Specification.SaveToFile();
+			}
+			catch (Exception x)
+			{
+				// The project stays unsaved, and the form stays open when it was closing.
+				MessageBox.Show(Form, x.Message, Program.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				return false;
+			}
 			Program.AddProjectToRecent(Specification.ProjectFilePath);
 			return true;
 		}
