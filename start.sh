@@ -11,4 +11,4 @@ mono stubs/TiProgDevice/bin/Debug/net48/TiProgDevice.exe "${TIPROG_PORT:-/dev/tt
 trap 'kill $!' EXIT
 export MONO_IOMAP=all LD_PRELOAD="$PWD/stubs/ptyserial/libptyserial.so" LD_LIBRARY_PATH="$PWD/stubs/ftd2xx"
 if [ -n "${DISPLAY:-}" ]; then x=(); else x=(xvfb-run -a); fi
-"${x[@]}" mono 006_TiProgApp/bin/Debug/net48/TiProgApp.exe "$@"
+"${x[@]}" mono TiProgApp/bin/Debug/net48/TiProgApp.exe "$@"

@@ -200,7 +200,7 @@ namespace TiProg.Tests
 
 		public static byte[] Pattern(int length, int seed) => Enumerable.Range(0, length).Select(i => (byte)(i * 7 + seed)).ToArray();
 
-		/// <summary>The bytes of an Intel HEX file by address, read with 002's reader.</summary>
+		/// <summary>The bytes of an Intel HEX file by address, read with the common library's reader.</summary>
 		public static SortedDictionary<uint, byte> ReadHex(string path)
 		{
 			SortedDictionary<uint, byte> content = new SortedDictionary<uint, byte>();

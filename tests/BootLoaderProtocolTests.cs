@@ -10,7 +10,7 @@ using Record = Brivovo.HW.BootLoader.Engine.Protocol.Record;
 
 namespace TiProg.Tests
 {
-	// 001: bootloader frames written by Serializer and read back by Deserializer.
+	// Bootloader engine: bootloader frames written by Serializer and read back by Deserializer.
 	public class BootLoaderProtocolTests
 	{
 		const long Signature = 0x12345678;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TiProg.Tests
 {
-	// 002: Intel HEX records, PathUtilz and SscTracer.
+	// Common library: Intel HEX records, PathUtilz and SscTracer.
 	public class CommonLibTests
 	{
 		// The sample file of the Intel HEX format description: four 16-byte data records at 0x0100 and an end-of-file record.

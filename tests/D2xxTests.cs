@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TiProg.Tests
 {
-	// 003 over the FTDI driver stand-in (stubs/ftd2xx): it lists the one device its environment names
+	// The D2XX wrapper over the FTDI driver stand-in (stubs/ftd2xx): it lists the one device its environment names
 	// and carries that device's data to the programmer stand-in's pty.
 	public class D2xxTests
 	{

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TiProg.Tests
 {
-	// 005: memory pages and command payloads as the transport carries them.
+	// Transport interop: memory pages and command payloads as the transport carries them.
 	public class InteropTests
 	{
 		static ProgramMemoryPage FilledPage()

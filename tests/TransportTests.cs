@@ -10,7 +10,7 @@ using Record = Brivovo.HW.BootLoader.Engine.Protocol.Record;
 
 namespace TiProg.Tests
 {
-	// 004 through ControlUSART and 001 through Factory, against the programmer stand-in on a pty.
+	// The transport through ControlUSART and the bootloader engine through Factory, against the programmer stand-in on a pty.
 	public sealed class TransportTests : IDisposable
 	{
 		const long FrameSignature = 0x54695067;

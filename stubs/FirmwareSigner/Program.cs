@@ -58,7 +58,7 @@ namespace FirmwareSigner
 		public static int Main(string[] args)
 		{
 			string root = Path.GetFullPath(args.Length > 0 ? args[0] : ".");
-			string app = Path.Combine(root, "006_TiProgApp");
+			string app = Path.Combine(root, "TiProgApp");
 			string resources = Path.Combine(app, "src", "Resources");
 			string loaders = Path.Combine(app, "Firmware", "24CX_Loaders");
 			Directory.CreateDirectory(resources);

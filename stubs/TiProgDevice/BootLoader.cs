@@ -1,7 +1,7 @@
-// TiProgDevice: stand-in for the programmer's bootloader. A frame is what 001's Serializer writes:
+// TiProgDevice: stand-in for the programmer's bootloader. A frame is what the bootloader engine's Serializer writes:
 // 2-byte big-endian size (payload + 2), payload, 2-byte CRC; the payload is not encrypted and starts
 // with the frame signature 0x54695067 ("TiPg", as stubs/FirmwareSigner writes the firmware file).
-// It is read with 001's Deserializer. A frame with a bad size, CRC or signature is answered with
+// It is read with the bootloader engine's Deserializer. A frame with a bad size, CRC or signature is answered with
 // BadCRC (0x22) and changes nothing. Otherwise its records are applied in order to the storage, a
 // 24-bit address space whose unwritten bytes read 0xFF (storage type in bits 16..23, as Downloader
 // sends it; type 0 is the firmware flash, type 1 the EEPROM):

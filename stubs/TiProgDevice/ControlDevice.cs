@@ -1,17 +1,17 @@
-// TiProgDevice: stand-in for the programmer firmware's control protocol (version 1 of 004's
+// TiProgDevice: stand-in for the programmer firmware's control protocol (version 1 of the transport's
 // AVRCommandFormatter). Each request gets one answer with its id:
 //   GetHeader     Binary: uint32 serial number, uint32 combined version, 8-byte date text.
 //   GetStatus     Binary: uint32 state bits (DeviceCreated), byte clock, byte mode, uint16 device code.
-//   SelectDevice  Word device code; a code without a device class in 004 gets BadDevice.
+//   SelectDevice  Word device code; a code without a device class in the transport gets BadDevice.
 //   CreateDevice, EraseDevice (every memory of the device back to 0xFF), CloseDevice (deselects).
 //   ReadDevice / WriteDevice  Binary ProgramMemoryPage; the address counts device words, and a page
 //                 with AddressContinue carries on from where the last page ended. A read answers the
 //                 page with its data; a write answers error code 0.
 //   SetClock, SetMode (Word), SetTransparentMode (Word: mode << 8 | clock): kept, logged and shown
 //                 by GetStatus.
-// Memory is kept per device code and memory type, sized by 004's device classes, erased = 0xFF.
+// Memory is kept per device code and memory type, sized by the transport's device classes, erased = 0xFF.
 // AVR signature reads take the byte address from the serial-programming command (0x30, 0, address,
-// 0) sent as the page address and answer the signature of 004's device class, or of the chip in
+// 0) sent as the page address and answer the signature of the transport's device class, or of the chip in
 // the card slot when the --card option names one (see Program.cs). An AVR lock write is a
 // zero-length LockBits page whose address is the lock command (first byte 0xAC); it is recorded. The
 // 24Cxx devices answer a Signature read with the 10-byte "S&D" block: 'S', '&', 'D', 0, uint32 size

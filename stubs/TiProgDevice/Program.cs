@@ -6,8 +6,8 @@
 // Every request and what it changed is printed on
 // stdout, one line each; the line "Listening on <link path> ..." says the device is ready.
 //
-// A message whose first byte is 0x01 is a control request, version 1 of 004's AVRCommandFormatter
-// (ControlDevice.cs). A message whose first byte is 0x00 is a bootloader frame as 001's Serializer
+// A message whose first byte is 0x01 is a control request, version 1 of the transport's AVRCommandFormatter
+// (ControlDevice.cs). A message whose first byte is 0x00 is a bootloader frame as the bootloader engine's Serializer
 // writes it (BootLoader.cs); so a frame must stay under 256 bytes. Other bytes are dropped.
 //
 // Firmware version rule: GetHeader answers the combined version (major<<24 | minor<<16 | build). It

@@ -1,6 +1,6 @@
 /* Stand-in for the FTDI D2XX driver (FTD2XX.dll), which is not here.
  *
- * It has only the FT_* calls that 003_BrivovoD2XX/src/D2xxInterop.cs imports, with the types that file
+ * It has only the FT_* calls that Brivovo.D2XX/src/D2xxInterop.cs imports, with the types that file
  * declares (handles are 32-bit unsigned values). It lists one device, an FT232R, when its environment
  * names one, and carries that device's data to and from a serial device path:
  *   TIPROG_D2XX_SERIAL       serial number (no device is listed when unset or empty)
