@@ -52,7 +52,7 @@ namespace Brivovo.HW.BootLoader.Engine
             MemoryStream streamFirmwarePart = CopyToMemStream(streamFirmware);
             // GetBuffer returns the underlying array, which can be longer than the data, so the
             // loop is bounded by the stream Length.
-            byte[] buffer1 = streamFirmwarePart.GetBuffer();
+            byte[] firmwareBytes = streamFirmwarePart.GetBuffer();
 
             int retryCount = 0;
             int firmwareOffset = 0;
@@ -64,11 +64,11 @@ namespace Brivovo.HW.BootLoader.Engine
 
                 // Big-endian length prefix plus its own two bytes: a prefix of 0x00 0x10 sends 18
                 // bytes.
-                short commandLen = Convert.ToInt16(1 + 1 + (buffer1[firmwareOffset] << 8) + buffer1[firmwareOffset + 1]);
-                Write(buffer1, firmwareOffset, commandLen);
+                short commandLen = Convert.ToInt16(1 + 1 + (firmwareBytes[firmwareOffset] << 8) + firmwareBytes[firmwareOffset + 1]);
+                Write(firmwareBytes, firmwareOffset, commandLen);
 
-                ResponseCode num6 = (ResponseCode)ReadByte();
-                switch (num6)
+                ResponseCode responseCode = (ResponseCode)ReadByte();
+                switch (responseCode)
                 {
                     case ResponseCode.Ok:
                         retryCount = 0;
@@ -94,7 +94,7 @@ namespace Brivovo.HW.BootLoader.Engine
             }
 
             // With no data the loop never reports, so completion is reported here.
-            if (buffer1.Length == 0)
+            if (firmwareBytes.Length == 0)
             {
                 ForwardProgressEvent(new LoaderProgressEventArgs(100));
             }
