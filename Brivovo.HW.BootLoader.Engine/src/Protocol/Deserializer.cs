@@ -28,8 +28,8 @@ namespace Brivovo.HW.BootLoader.Engine.Protocol
 				throw new ArgumentNullException("inputStream");
 
 			// Reads the payload size
-			int framePayloadSize = ((int) inputStream.ReadByte()) << 8;
-			framePayloadSize += (int) inputStream.ReadByte();
+			int framePayloadSize = inputStream.ReadByte() << 8;
+			framePayloadSize += inputStream.ReadByte();
 			framePayloadSize -= 2;
 
 			if((framePayloadSize < MinSizeOfFramePayload)
@@ -231,8 +231,8 @@ namespace Brivovo.HW.BootLoader.Engine.Protocol
 				throw new ArgumentNullException("inputStream");
 
 			// Reads the response size, which includes crc word in the last two bytes
-			int framePayloadSize = ((int) inputStream.ReadByte()) << 8;
-			framePayloadSize += (int) inputStream.ReadByte();
+			int framePayloadSize = inputStream.ReadByte() << 8;
+			framePayloadSize += inputStream.ReadByte();
 			framePayloadSize -= 2;
 
 			if(framePayloadSize < 0)
@@ -275,11 +275,11 @@ namespace Brivovo.HW.BootLoader.Engine.Protocol
 		private static void _DeserializeAddressLength(System.IO.Stream inputStream, 
 			out int address, out int length)
 		{
-			address = ((int) _ReadByte(inputStream)) << 16;
-			address += ((int) _ReadByte(inputStream)) << 8;
-			address += (int) _ReadByte(inputStream);
-			length = ((int) _ReadByte(inputStream)) << 8;
-			length += (int) _ReadByte(inputStream);
+			address = _ReadByte(inputStream) << 16;
+			address += _ReadByte(inputStream) << 8;
+			address += _ReadByte(inputStream);
+			length = _ReadByte(inputStream) << 8;
+			length += _ReadByte(inputStream);
 		}
 
 		private static byte _ReadByte(System.IO.Stream inputStream)
