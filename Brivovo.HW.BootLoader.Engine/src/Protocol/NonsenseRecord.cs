@@ -43,7 +43,7 @@ namespace Brivovo.HW.BootLoader.Engine.Protocol
         {
             if (random == null) random = new System.Random();
             // Yields types 16 to 255, so filler never takes a type value below 16.
-            return (RecordType) (16 + random.Next(240));
+            return RecordType.NonsenseBegin + random.Next(240);
         }
 
 
