@@ -81,7 +81,7 @@ namespace Brivovo.HW.BootLoader.Engine.Protocol
 			// Null the CRC
 			UInt16 crc = 0;
 			// Buffer that contains the signiture bytes and records
-			byte[] Buffer = frameBody.GetBuffer();
+			byte[] frameBytes = frameBody.GetBuffer();
 			// Length of the data with signiture bytes and with diferent 
 			// records
 			int frameBodySize = (int) frameBody.Length;
@@ -102,30 +102,30 @@ namespace Brivovo.HW.BootLoader.Engine.Protocol
 						_WriteByte(frameBody, (byte) this.Random.Next(256));
 
 					// Recalculate to get the actual value
-					Buffer = frameBody.GetBuffer();
+					frameBytes = frameBody.GetBuffer();
 					frameBodySize = (int) frameBody.Length;
 				}
 
 				// Encrypt the frame body
 				if(null != outputStream)
 				{
-					Buffer = new byte[frameBodySize];
+					frameBytes = new byte[frameBodySize];
 					this.CryptoTransform.TransformBlock(
 						frameBody.GetBuffer(), 0, frameBodySize, 
-						Buffer, 0);
+						frameBytes, 0);
 				}
 			}
 			// else indifferent content of frameBody will be stored into the final stream.
 
 			for(int cgBytes = 0; cgBytes < frameBodySize; cgBytes++)
-				crc = Formatter.CRC(Buffer[cgBytes], crc);
+				crc = Formatter.CRC(frameBytes[cgBytes], crc);
 
 			// Tricky but this is the standard CRC calculation procedure
 			// to affect crc by lenght field with corresponding value
 			crc = Formatter.CRC(0x00, crc);
 			crc = Formatter.CRC(0x00, crc);
 
-			EncryptedFrame rawFrame = new EncryptedFrame(Buffer, 0, frameBodySize, crc);
+			EncryptedFrame rawFrame = new EncryptedFrame(frameBytes, 0, frameBodySize, crc);
 
 			return Serialize(outputStream, rawFrame);
 		}
