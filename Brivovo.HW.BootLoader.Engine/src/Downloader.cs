@@ -70,7 +70,7 @@ namespace Brivovo.HW.BootLoader.Engine
             }
 
 
-//  0)  outer try-catch: Do not catch and do not wrap LoaderExceptions! They are going to be handled outside the Engine.
+//  Outer try-catch: Do not catch and do not wrap LoaderExceptions! They are going to be handled outside the Engine.
                 catch (LoaderException)
                 {
                     // LoaderExceptions pass through unchanged so their reason is kept; everything
@@ -79,7 +79,7 @@ namespace Brivovo.HW.BootLoader.Engine
                 }
             catch (Exception ex)
                 {
-                    // 3)  If any other exception is caught: wrap into LoaderExceptions and throw
+                    // If any other exception is caught: wrap into LoaderExceptions and throw
                     throw new LoaderException(LoaderException.ExceptionReason.UnexpectedException, ex);
                 }
         }
