@@ -194,9 +194,7 @@ namespace Brivovo.TiProg.Transport.Interop
 			if (dataStream != null) {
 				// ToArray copies the Length bytes from the stream's origin. This copy is what later
 				// reads see, so further writes to the stream don't change the command.
-				byte[] buffer = dataStream.ToArray();
-
-				SetData(CmdDataType.Binary, buffer);
+				SetData(CmdDataType.Binary, dataStream.ToArray());
 			}
 			else {
 				SetData(CmdDataType.Binary, null);
