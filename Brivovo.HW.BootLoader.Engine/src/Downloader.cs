@@ -298,7 +298,7 @@ namespace Brivovo.HW.BootLoader.Engine
 
 
                         case Formatter.ResponseCode.Data:
-                            bool toReraise = true;
+                            bool isDataReadFailed = true;
 
                             try
                             {
@@ -308,7 +308,7 @@ namespace Brivovo.HW.BootLoader.Engine
 
                                 memoryStreamData.Write(dataBytes, 0, dataBytes.Length);
 
-                                toReraise = false;
+                                isDataReadFailed = false;
                                 // After good data, another response code is awaited without
                                 // resending the frame.
                                 isOneMoreIteration = true;
@@ -323,7 +323,7 @@ namespace Brivovo.HW.BootLoader.Engine
 
                             // Failed data reads mark the frame to be reserialized; reading then
                             // falls to the next attempt.
-                            if (toReraise)
+                            if (isDataReadFailed)
                             {
                                 toSendFrame = true;
                             }
