@@ -43,10 +43,10 @@ namespace Brivovo.HW.BootLoader.Engine
         /// <summary>
         /// This method performs downloading of memory from the device - from bootloader.
         /// </summary>
-        /// <exception cref="BootLoader.LoaderException">An exception that is thrown when the operation(s) have failed.</exception>
+        /// <exception cref="LoaderException">An exception that is thrown when the operation(s) have failed.</exception>
         /// <exception cref="System.IO.IOException">An I/O error occurs.</exception>
         /// <exception cref="System.ObjectDisposedException">The underlying serial port stream is closed.</exception>
-        /// <exception cref="System.InvalidOperation">The specified port is already open.</exception>
+        /// <exception cref="System.InvalidOperationException">The specified port is already open.</exception>
         /// <exception cref="System.ArgumentOutOfRangeException">The "baudrate" parameter value is outside the valid range.-or- The BaudRate property was set to a value that is outside the valid range.</exception>
         /// <exception cref="System.ArgumentException">The specified port on the current instance of the SerialPort is invalid.</exception>
         /// <exception cref="System.UnauthorizedAccessException">The port is in an invalid state.-or- An attempt to set the state of the underlying port failed. </exception>
@@ -166,10 +166,10 @@ namespace Brivovo.HW.BootLoader.Engine
         /// <summary>
         /// This method performs resetting of the device - from bootloader.
         /// </summary>
-        /// <exception cref="BootLoader.LoaderException">An exception that is thrown when the operation(s) have failed.</exception>
+        /// <exception cref="LoaderException">An exception that is thrown when the operation(s) have failed.</exception>
         /// <exception cref="System.IO.IOException">An I/O error occurs.</exception>
         /// <exception cref="System.ObjectDisposedException">The underlying serial port stream is closed.</exception>
-        /// <exception cref="System.InvalidOperation">The specified port is already open.</exception>
+        /// <exception cref="System.InvalidOperationException">The specified port is already open.</exception>
         /// <exception cref="System.ArgumentOutOfRangeException">The "baudrate" parameter value is outside the valid range.-or- The BaudRate property was set to a value that is outside the valid range.</exception>
         /// <exception cref="System.ArgumentException">The specified port on the current instance of the SerialPort is invalid.</exception>
         /// <exception cref="System.UnauthorizedAccessException">The port is in an invalid state.-or- An attempt to set the state of the underlying port failed. </exception>
@@ -221,10 +221,10 @@ namespace Brivovo.HW.BootLoader.Engine
         /// <summary>
         /// This method performs sending of a frame to bootloader with appropriate waiting for a response.
         /// </summary>
-        /// <exception cref="BootLoader.LoaderException">An exception that is thrown when the operation(s) have failed.</exception>
+        /// <exception cref="LoaderException">An exception that is thrown when the operation(s) have failed.</exception>
         /// <exception cref="System.IO.IOException">An I/O error occurs.</exception>
         /// <exception cref="System.ObjectDisposedException">The underlying serial port stream is closed.</exception>
-        /// <exception cref="System.InvalidOperation">The specified port is already open.</exception>
+        /// <exception cref="System.InvalidOperationException">The specified port is already open.</exception>
         /// <exception cref="System.ArgumentOutOfRangeException">The "baudrate" parameter value is outside the valid range.-or- The BaudRate property was set to a value that is outside the valid range.</exception>
         /// <exception cref="System.ArgumentException">The specified port on the current instance of the SerialPort is invalid.</exception>
         /// <exception cref="System.UnauthorizedAccessException">The port is in an invalid state.-or- An attempt to set the state of the underlying port failed. </exception>

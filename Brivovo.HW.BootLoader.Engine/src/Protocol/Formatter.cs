@@ -89,7 +89,7 @@ namespace Brivovo.HW.BootLoader.Engine.Protocol
 		{
 			// Frame is composed of a 4-byte signature and one or more records
 			//	Frame signature is 4 bytes
-			//	Each record can occupy no more 4 (header byte, 24 bits of address and
+			//	Each record can occupy no more 6 (header byte, 24 bits of address and
 			//	16 bits of length) + 256 bytes (maximum page size)
 			//	Frame should have at least a one end-of-frame record that occupies 1 byte.
 
