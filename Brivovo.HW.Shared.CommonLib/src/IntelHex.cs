@@ -159,16 +159,16 @@ namespace Brivovo.HW.Shared.CommonLib
 		private static ushort ReadWordWithCRC(string sourceText, int nPosition, ref uint nCRC)
 		{
 			// Get first byte
-			byte val1 = ReadByteWithCRC(sourceText, nPosition, ref nCRC);
+			byte highByte = ReadByteWithCRC(sourceText, nPosition, ref nCRC);
  
 			// Second
-			byte val2 = ReadByteWithCRC(sourceText, nPosition + 2, ref nCRC);
+			byte lowByte = ReadByteWithCRC(sourceText, nPosition + 2, ref nCRC);
  
 			//Word
-			ushort val3 = (ushort)(val1 << 8);
-			val3 += val2;
+			ushort word = (ushort)(highByte << 8);
+			word += lowByte;
  
-			return val3;
+			return word;
 		} // ReadWordWithCRC
 
 		private static void WriteByteWithCRC(StringBuilder stringBuilder,byte data,ref uint crc)
@@ -197,7 +197,7 @@ namespace Brivovo.HW.Shared.CommonLib
 			get { return m_nCurrentLine; }
 		}
 
-		public IntelHexReader(Stream destinationStream) : base(destinationStream)
+		public IntelHexReader(Stream sourceStream) : base(sourceStream)
 		{
 		}
 
