@@ -36,15 +36,15 @@ namespace Brivovo.HW.Shared.CommonLib
 			{
 				// The slot is shared by all tracers built with the same component name, so they
 				// share one indent level per thread.
-				ThreadSpecificData t = Thread.GetData(m_TLS) as ThreadSpecificData;
+				ThreadSpecificData data = Thread.GetData(m_TLS) as ThreadSpecificData;
 
-				if( t == null )
+				if( data == null )
 				{
-					t = new ThreadSpecificData();
-					Thread.SetData(m_TLS, t);
+					data = new ThreadSpecificData();
+					Thread.SetData(m_TLS, data);
 				}
 
-				return t;
+				return data;
 			}
 		}
 
@@ -206,8 +206,7 @@ namespace Brivovo.HW.Shared.CommonLib
 			strBuilder.Append(string.Format("M=\"{0}\" ", m_traceSwitch.DisplayName));
 
 			// I="2080"
-			ThreadSpecificData data = Data;
-			strBuilder.Append(string.Format("I=\"{0}\" ", data.IndentLevel));
+			strBuilder.Append(string.Format("I=\"{0}\" ", Data.IndentLevel));
 			
 			if( context != null && context.Length > 0)
 			{
