@@ -52,15 +52,15 @@ namespace Brivovo.D2XX
         /// <summary>
         /// Initializes a new instance of the <see cref="D2xxDeviceInfo"/> class.
         /// </summary>
-        /// <param name="decsription">The description of the device.</param>
+        /// <param name="description">The description of the device.</param>
         /// <param name="serial">The serial number of the device.</param>
         /// <param name="comPortName">The COM port name assigned to the device.</param>
         /// <param name="isAlreadyOpened">Indicates whether the device is already opened.</param>
-        internal D2xxDeviceInfo(string decsription, string serial, string comPortName, bool isAlreadyOpened)
+        internal D2xxDeviceInfo(string description, string serial, string comPortName, bool isAlreadyOpened)
         {
             // The values are stored as given, so an empty com port name stays empty when no
             // registry entry was found.
-            m_description = decsription;
+            m_description = description;
             m_serial = serial;
             m_comPortName = comPortName;
             m_isAlreadyOpened = isAlreadyOpened;
