@@ -133,12 +133,12 @@ namespace Brivovo.D2XX
                         using (RegistryKey rk = rkFT.OpenSubKey(name + @"\Device Parameters"))
                         {
                             // Sometimes the wrong value might appears in registry (dirt left).
-                            string blah = (string)rk?.GetValue("PortName");
+                            string portName = (string)rk?.GetValue("PortName");
                             // Missing keys, null or empty values are skipped and the next subkey is
                             // tried; the first non-empty one is kept.
-                            if (blah != null && blah.Length > 0)
+                            if (portName != null && portName.Length > 0)
                             {
-                                comName = blah;
+                                comName = portName;
                                 break;
                             }
                         }
