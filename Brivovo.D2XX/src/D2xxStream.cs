@@ -123,12 +123,12 @@ namespace Brivovo.D2XX
             // against the space left after it.
             if (count > buffer.Length - offset)
                 throw new ArgumentException("count is larger than the space left in the buffer.");
-            fixed (byte* pWrite = &buffer[offset])
+            fixed (byte* pBuffer = &buffer[offset])
             {
                 uint bytesRead = 0;
                 // The driver may return fewer bytes than requested when the read timeout ends, and
                 // zero when nothing arrived.
-                var status = D2xxInterop.FT_Read(m_hPort, pWrite, (uint)count, ref bytesRead);
+                var status = D2xxInterop.FT_Read(m_hPort, pBuffer, (uint)count, ref bytesRead);
                 if (status != D2xxInterop.FT_STATUS.FT_OK)
                 {
                     throw new D2xxException("FT_Read", status);
@@ -165,10 +165,10 @@ namespace Brivovo.D2XX
         {
             if (count > buffer.Length - offset)
                 throw new ArgumentException("count is larger than the bytes left in the buffer.");
-            fixed (byte* pWrite = &buffer[offset])
+            fixed (byte* pBuffer = &buffer[offset])
             {
                 uint bytesWritten = 0;
-                var status = D2xxInterop.FT_Write(m_hPort, pWrite, (uint)count, ref bytesWritten);
+                var status = D2xxInterop.FT_Write(m_hPort, pBuffer, (uint)count, ref bytesWritten);
                 if (status != D2xxInterop.FT_STATUS.FT_OK)
                 {
                     throw new D2xxException("FT_Write", status);
