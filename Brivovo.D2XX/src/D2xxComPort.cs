@@ -238,34 +238,34 @@ namespace Brivovo.D2XX
         void SetDataCharacteristics(int dataBits, StopBits stopBits, Parity parity)
         {
             // Any data bit count other than 5, 6 or 7 falls back to 8 bits.
-            byte databits = (byte)D2xxInterop.FT_BITS_8;
+            byte wordLength = D2xxInterop.FT_BITS_8;
             switch (dataBits)
             {
-                case 5: databits = D2xxInterop.FT_BITS_5; break;
-                case 6: databits = D2xxInterop.FT_BITS_6; break;
-                case 7: databits = D2xxInterop.FT_BITS_7; break;
+                case 5: wordLength = D2xxInterop.FT_BITS_5; break;
+                case 6: wordLength = D2xxInterop.FT_BITS_6; break;
+                case 7: wordLength = D2xxInterop.FT_BITS_7; break;
             }
             // StopBits.Two and every value without a case, including None, become two stop bits.
-            byte stopbits = D2xxInterop.FT_STOP_BITS_2;
+            byte stopBitsCode = D2xxInterop.FT_STOP_BITS_2;
             switch (stopBits)
             {
-                case StopBits.One: stopbits = D2xxInterop.FT_STOP_BITS_1; break;
-                case StopBits.OnePointFive: stopbits = D2xxInterop.FT_STOP_BITS_1_5; break;
+                case StopBits.One: stopBitsCode = D2xxInterop.FT_STOP_BITS_1; break;
+                case StopBits.OnePointFive: stopBitsCode = D2xxInterop.FT_STOP_BITS_1_5; break;
             }
 
             // Parity.None and unknown values become no parity.
-            byte p = (byte)D2xxInterop.FT_PARITY_NONE;
+            byte parityCode = D2xxInterop.FT_PARITY_NONE;
             switch (parity)
             {
-                case Parity.Odd: p = (byte)D2xxInterop.FT_PARITY_ODD; break;
-                case Parity.Even: p = (byte)D2xxInterop.FT_PARITY_EVEN; break;
-                case Parity.Mark: p = (byte)D2xxInterop.FT_PARITY_MARK; break;
-                case Parity.Space: p = (byte)D2xxInterop.FT_PARITY_SPACE; break;
+                case Parity.Odd: parityCode = D2xxInterop.FT_PARITY_ODD; break;
+                case Parity.Even: parityCode = D2xxInterop.FT_PARITY_EVEN; break;
+                case Parity.Mark: parityCode = D2xxInterop.FT_PARITY_MARK; break;
+                case Parity.Space: parityCode = D2xxInterop.FT_PARITY_SPACE; break;
             }
 
             // All three settings are sent together, so a change to one resends the other two as
             // they are stored.
-            D2xxInterop.FT_STATUS status = D2xxInterop.FT_SetDataCharacteristics(m_hPort, databits, stopbits, p);
+            D2xxInterop.FT_STATUS status = D2xxInterop.FT_SetDataCharacteristics(m_hPort, wordLength, stopBitsCode, parityCode);
             if (status != D2xxInterop.FT_STATUS.FT_OK)
             {
                 throw new D2xxException("FT_SetDataCharacteristics", status);
