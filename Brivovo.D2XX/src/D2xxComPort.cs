@@ -114,16 +114,16 @@ namespace Brivovo.D2XX
             var bytes = D2xxUtilz.TextToBytes(PortName);
             // The driver reads the serial number as a null-terminated string, so a zero byte is
             // appended after the encoded text.
-            var l = new System.Collections.Generic.List<byte>(bytes);
-            l.Add(0); //adds the padding to null-terminate it.
-            bytes = l.ToArray();
+            var byteList = new System.Collections.Generic.List<byte>(bytes);
+            byteList.Add(0); //adds the padding to null-terminate it.
+            bytes = byteList.ToArray();
 
             // The buffer stays pinned only inside the fixed block, which is enough because the
             // driver reads the string during the call alone.
             D2xxInterop.FT_STATUS status = D2xxInterop.FT_STATUS.FT_OK;
-            fixed (byte* pInvoke = bytes)
+            fixed (byte* pSerial = bytes)
             {
-                status = D2xxInterop.FT_OpenEx(pInvoke, D2xxInterop.FT_OPEN_BY_SERIAL_NUMBER, ref m_hPort);
+                status = D2xxInterop.FT_OpenEx(pSerial, D2xxInterop.FT_OPEN_BY_SERIAL_NUMBER, ref m_hPort);
                 if (status != D2xxInterop.FT_STATUS.FT_OK)
                 {
                     throw new D2xxException("FT_OpenEx", status);
