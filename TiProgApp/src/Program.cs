@@ -33,7 +33,7 @@ namespace TiProgApp
 		private static Configuration m_applicationConfig;
 		/// <summary>
 		/// Invoked by CancelCurrentOperation; handlers are added and removed through the
-		/// synchronized m_cancelEvent accessors or by SwitchOperationInProgress.
+		/// synchronized CancelEvent accessors or by SwitchOperationInProgress.
 		/// </summary>
 		private static EventHandler m_cancelEventHandler;
 
@@ -74,7 +74,7 @@ namespace TiProgApp
 		/// <summary>
 		/// Global event handler for cancelling of a long operation in a current task
 		/// </summary>
-		public static event EventHandler m_cancelEvent
+		public static event EventHandler CancelEvent
 		{
 			// Synchronized accessors lock on the type, so concurrent add and remove cannot lose a
 			// handler.
