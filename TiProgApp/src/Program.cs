@@ -780,9 +780,7 @@ namespace TiProgApp
 		private static SortedListOfPorts _GetListOfPortNames(string serialFilter)
 		{
 			// The filter argument is not used; both port lists return the same unfiltered list.
-			SortedListOfPorts list = SortedListOfPorts.BuildListOfPorts(false, "");
-
-			return list;
+			return SortedListOfPorts.BuildListOfPorts(false, "");
 		}
 
 		#endregion Interface
