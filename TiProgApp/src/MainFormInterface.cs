@@ -77,7 +77,7 @@ namespace TiProgApp
 				//
 				// Create docking manager
 				//
-				m_dockingManager = new DockingManager((ScrollableControl)m_mainForm, Program.VisualStyle);
+				m_dockingManager = new DockingManager(m_mainForm, Program.VisualStyle);
 				// Both handlers must be attached before LoadConfig runs, or the saved window
 				// position and size are not restored.
 				DockingManager.SaveCustomConfig += OnSaveCustomConfig;
