@@ -119,7 +119,7 @@ namespace TiProgApp
         public void StartTransport()
         {
             TransportExclusiveAccess transportAccess =
-                GetExclusiveAccess(Program.GlobalAbortEvent, -1);
+                GetExclusiveAccess(Program.GlobalAbortEvent, Timeout.Infinite);
             if (null != transportAccess)
                 using (transportAccess)
                     transportAccess.TransportState.Start();
@@ -492,7 +492,7 @@ namespace TiProgApp
             bool checkConnectionState = false;
 
             TransportExclusiveAccess transportAccess =
-                Program.TransportContainer.GetExclusiveAccess(Program.GlobalAbortEvent, -1);
+                Program.TransportContainer.GetExclusiveAccess(Program.GlobalAbortEvent, Timeout.Infinite);
             if (null != transportAccess)
                 using (transportAccess)
                 {

@@ -92,7 +92,7 @@ namespace TiProgApp
 			TransportExclusiveAccess transportAccess;
 			while (true)
 			{
-				transportAccess = Program.TransportContainer.GetExclusiveAccess(Program.GlobalAbortEvent, -1);
+				transportAccess = Program.TransportContainer.GetExclusiveAccess(Program.GlobalAbortEvent, Timeout.Infinite);
 				if (transportAccess == null || (transportAccess.TransportState.ConnectionState == TransportState.TypeOfConnectionState.Offline
 												&& transportAccess.TransportState.IControl == null))
 					break;
