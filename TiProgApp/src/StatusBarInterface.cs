@@ -97,8 +97,8 @@ namespace TiProgApp
 
                 Program.UpdateLanguage += OnUpdateLanguage;
 
-                TransportSharedAccess transportContainer = Program.TransportContainer.GetSharedAccess();
-                transportContainer.ConnectionStateChanged += OnUpdateConnectionState;
+                TransportSharedAccess sharedAccess = Program.TransportContainer.GetSharedAccess();
+                sharedAccess.ConnectionStateChanged += OnUpdateConnectionState;
 
                 //
                 // Prepare animation for OperationInProgress
