@@ -204,10 +204,10 @@ namespace TiProgApp
 			Crownwood.DotNetMagic.Controls.Node cardPic = CreateNode(ModeSelectorNodeKey.Cards_PIC);
 			cardPic.Image = Resources.Image_Microchip;
 
-			Crownwood.DotNetMagic.Controls.Node wafer = new Crownwood.DotNetMagic.Controls.Node("PIC16F84A");
-			wafer.Nodes.VC = new CustomCollectionVC(Color.LightGray, 0.0f);
-			wafer.Nodes.Add(CreateNode(ModeSelectorNodeKey.Cards_PIC_PIC16F84A_GoldCard, "Gold Card (+24C16)"));
-			wafer.Nodes.Add(CreateNode(ModeSelectorNodeKey.Cards_PIC_PIC16F84A_BlueCard, "Blue Card (+24C64)"));
+			Crownwood.DotNetMagic.Controls.Node pic16f84a = new Crownwood.DotNetMagic.Controls.Node("PIC16F84A");
+			pic16f84a.Nodes.VC = new CustomCollectionVC(Color.LightGray, 0.0f);
+			pic16f84a.Nodes.Add(CreateNode(ModeSelectorNodeKey.Cards_PIC_PIC16F84A_GoldCard, "Gold Card (+24C16)"));
+			pic16f84a.Nodes.Add(CreateNode(ModeSelectorNodeKey.Cards_PIC_PIC16F84A_BlueCard, "Blue Card (+24C64)"));
 
 			Crownwood.DotNetMagic.Controls.Node pic16f628 = new Crownwood.DotNetMagic.Controls.Node("PIC16F628");
 			pic16f628.Nodes.VC = new CustomCollectionVC(Color.LightGray, 0.0f);
@@ -222,7 +222,7 @@ namespace TiProgApp
 				);
 
 			cardPic.Nodes.AddRange(
-				wafer
+				pic16f84a
 				, pic16f628
 				, pic16f877
 				);
