@@ -99,23 +99,23 @@ namespace TiProgApp
 	    public virtual Stream GetStream()
 	    {
 		    UTF8Encoding utf8 = new UTF8Encoding();
-		    Stream binaryStream = new MemoryStream(utf8.GetBytes(m_hexBody));
+		    Stream hexStream = new MemoryStream(utf8.GetBytes(m_hexBody));
 
 		    // A body starting with ':' goes out as Intel HEX text; anything else is converted to
 		    // binary. An empty body throws IndexOutOfRange here.
 		    if (m_hexBody[0] == ':')
 		    {
 			    // return hex-file stream
-			    return binaryStream;
+			    return hexStream;
 		    }
 		    else
 		    {
 			    // return bin-file stream
-                using (binaryStream)
+                using (hexStream)
                 {
 			        // The using block disposes the source stream once conversion returns, so only
 			        // the converted stream reaches the caller.
-			        return MiscUtils.ConvertFirmwareHexToBinary(binaryStream);
+			        return MiscUtils.ConvertFirmwareHexToBinary(hexStream);
                 }
 		    }
 	    }
