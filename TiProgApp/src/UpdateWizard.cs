@@ -32,11 +32,11 @@ namespace TiProgApp
 			m_firmware = firmware;
 			m_comPortName = comPortName;
 
-			string text = Resources.text_UpdateWizard_FirmwareUpdate;
+			string messageFormat = Resources.text_UpdateWizard_FirmwareUpdate;
 			if (current != null && newVersion.Combined > current.Version.Combined)
-				text = Resources.text_UpdateWizard_FirmwareUpgrade;
+				messageFormat = Resources.text_UpdateWizard_FirmwareUpgrade;
 			else if (current != null && newVersion.Combined < current.Version.Combined)
-				text = Resources.text_UpdateWizard_FirmwareDowngrade;
+				messageFormat = Resources.text_UpdateWizard_FirmwareDowngrade;
 			string currentText = current != null ? current.Version.ToString() : Resources.text_AboutForm_NotAvailable;
 
 			Text = Program.ProductName;
@@ -51,7 +51,7 @@ namespace TiProgApp
 			picture.Image = Resources.Image_Update;
 			picture.SetBounds(12, 12, 48, 48);
 			m_textLabel.SetBounds(72, 12, 356, 60);
-			m_textLabel.Text = String.Format(text, currentText, newVersion);
+			m_textLabel.Text = String.Format(messageFormat, currentText, newVersion);
 			m_progressBar.SetBounds(72, 78, 356, 20);
 			m_statusLabel.SetBounds(72, 104, 356, 18);
 			m_timeLabel.SetBounds(72, 124, 260, 36);
