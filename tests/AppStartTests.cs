@@ -36,7 +36,7 @@ namespace TiProg.Tests
 				Assert.True(form.TabControl.Visible);
 				Assert.Equal(4, form.MenuControl.Items.Count);
 				foreach (Key key in new[] { Key.Cards_AVR_AT90S8515_FunCard2, Key.Cards_PIC_PIC16F84A_GoldCard, Key.Transparent_FBUS,
-					Key.Transparent_MBUS, Key.Transparent_SIM_HighReset, Key.Transparent_SIM_Frequency_3576 })
+					Key.Transparent_MBUS, Key.Transparent_SIM_HighReset, Key.Transparent_SIM_Frequency_3579 })
 				{
 					Assert.NotNull(form.ModeSelectorTreeControl.GetNodeFromKey(key));
 				}

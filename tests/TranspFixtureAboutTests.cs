@@ -116,7 +116,7 @@ namespace TiProg.Tests
 			m_app.OnUI(() => ((CheckBox)form.Controls["checkBoxMinimize"]).Checked = false);
 			TreeControl tree = m_app.Form.ModeSelectorTreeControl;
 			foreach (var pick in new[] { new { HighReset = true, Frequency = Key.Transparent_SIM_Frequency_12000, Clock = 4, Expected = "HighReset, clock Frequency12000KHz" },
-				new { HighReset = false, Frequency = Key.Transparent_SIM_Frequency_3576, Clock = 1, Expected = "LowReset, clock Frequency3579KHz" } })
+				new { HighReset = false, Frequency = Key.Transparent_SIM_Frequency_3579, Clock = 1, Expected = "LowReset, clock Frequency3579KHz" } })
 			{
 				// As a click in the tree does: the high-reset box toggles, the frequency radio is picked.
 				m_app.OnUI(() =>

@@ -292,7 +292,7 @@ namespace TiProgApp
 			nodeSim.Nodes.Add(nodeSimFrequency);
 
 			object[] freqData = new object[]{
-				ModeSelectorNodeKey.Transparent_SIM_Frequency_3576, "  3.579 MHz"
+				ModeSelectorNodeKey.Transparent_SIM_Frequency_3579, "  3.579 MHz"
 				, ModeSelectorNodeKey.Transparent_SIM_Frequency_6000, "  6.000 MHz"
 				, ModeSelectorNodeKey.Transparent_SIM_Frequency_7159, "  7.159 MHz"
 				, ModeSelectorNodeKey.Transparent_SIM_Frequency_12000, "12.000 MHz"
@@ -351,7 +351,7 @@ namespace TiProgApp
 			{
 				switch ((ModeSelectorNodeKey)node.Key)
 				{
-					case ModeSelectorNodeKey.Transparent_SIM_Frequency_3576:
+					case ModeSelectorNodeKey.Transparent_SIM_Frequency_3579:
 						m_transparent_SIM_Clock = AVRStatus.Clock.Frequency3579KHz;
 						break;
 					case ModeSelectorNodeKey.Transparent_SIM_Frequency_6000:
@@ -415,7 +415,7 @@ namespace TiProgApp
 			Transparent_SIM,
 			Transparent_SIM_HighReset,
 			Transparent_SIM_Frequency,
-			Transparent_SIM_Frequency_3576,
+			Transparent_SIM_Frequency_3579,
 			Transparent_SIM_Frequency_6000,
 			Transparent_SIM_Frequency_7159,
 			Transparent_SIM_Frequency_12000,
