@@ -204,10 +204,10 @@ namespace TiProgApp
 			Crownwood.DotNetMagic.Controls.Node cardPic = CreateNode(ModeSelectorNodeKey.Cards_PIC);
 			cardPic.Image = Resources.Image_Microchip;
 
-			Crownwood.DotNetMagic.Controls.Node wafer = new Crownwood.DotNetMagic.Controls.Node("PIC16F84A");
-			wafer.Nodes.VC = new CustomCollectionVC(Color.LightGray, 0.0f);
-			wafer.Nodes.Add(CreateNode(ModeSelectorNodeKey.Cards_PIC_PIC16F84A_GoldCard, "Gold Card (+24C16)"));
-			wafer.Nodes.Add(CreateNode(ModeSelectorNodeKey.Cards_PIC_PIC16F84A_BlueCard, "Blue Card (+24C64)"));
+			Crownwood.DotNetMagic.Controls.Node pic16f84a = new Crownwood.DotNetMagic.Controls.Node("PIC16F84A");
+			pic16f84a.Nodes.VC = new CustomCollectionVC(Color.LightGray, 0.0f);
+			pic16f84a.Nodes.Add(CreateNode(ModeSelectorNodeKey.Cards_PIC_PIC16F84A_GoldCard, "Gold Card (+24C16)"));
+			pic16f84a.Nodes.Add(CreateNode(ModeSelectorNodeKey.Cards_PIC_PIC16F84A_BlueCard, "Blue Card (+24C64)"));
 
 			Crownwood.DotNetMagic.Controls.Node pic16f628 = new Crownwood.DotNetMagic.Controls.Node("PIC16F628");
 			pic16f628.Nodes.VC = new CustomCollectionVC(Color.LightGray, 0.0f);
@@ -222,7 +222,7 @@ namespace TiProgApp
 				);
 
 			cardPic.Nodes.AddRange(
-				wafer
+				pic16f84a
 				, pic16f628
 				, pic16f877
 				);
@@ -292,7 +292,7 @@ namespace TiProgApp
 			nodeSim.Nodes.Add(nodeSimFrequency);
 
 			object[] freqData = new object[]{
-				ModeSelectorNodeKey.Transparent_SIM_Frequency_3576, "  3.579 MHz"
+				ModeSelectorNodeKey.Transparent_SIM_Frequency_3579, "  3.579 MHz"
 				, ModeSelectorNodeKey.Transparent_SIM_Frequency_6000, "  6.000 MHz"
 				, ModeSelectorNodeKey.Transparent_SIM_Frequency_7159, "  7.159 MHz"
 				, ModeSelectorNodeKey.Transparent_SIM_Frequency_12000, "12.000 MHz"
@@ -351,7 +351,7 @@ namespace TiProgApp
 			{
 				switch ((ModeSelectorNodeKey)node.Key)
 				{
-					case ModeSelectorNodeKey.Transparent_SIM_Frequency_3576:
+					case ModeSelectorNodeKey.Transparent_SIM_Frequency_3579:
 						m_transparent_SIM_Clock = AVRStatus.Clock.Frequency3579KHz;
 						break;
 					case ModeSelectorNodeKey.Transparent_SIM_Frequency_6000:
@@ -415,7 +415,7 @@ namespace TiProgApp
 			Transparent_SIM,
 			Transparent_SIM_HighReset,
 			Transparent_SIM_Frequency,
-			Transparent_SIM_Frequency_3576,
+			Transparent_SIM_Frequency_3579,
 			Transparent_SIM_Frequency_6000,
 			Transparent_SIM_Frequency_7159,
 			Transparent_SIM_Frequency_12000,
