@@ -265,7 +265,7 @@ namespace TiProgApp.ModeForms.Cards
 
 		private void ThreadCancelHandler(object sender, EventArgs e)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (new SscContextTracer(Program.Tracer))
 			{
 				if (FormInterface.AllowCancelCurrentOperation())
 				{
@@ -276,7 +276,7 @@ namespace TiProgApp.ModeForms.Cards
 
 		protected override void ThreadProc()
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (new SscContextTracer(Program.Tracer))
 			{
 				m_transportAccess = Program.TransportContainer.GetExclusiveAccess(m_abortEvent, Timeout.Infinite);
 
@@ -301,7 +301,7 @@ namespace TiProgApp.ModeForms.Cards
 							transportControl.CancelEvent += IControl_CancelEventHandler;
 							transportControl.ProgressEvent += IControl_ProgressEventHandler;
 
-							DoOpeartion();
+							DoOperation();
 						}
 						catch (ThreadAbortException)
 						{
@@ -320,9 +320,9 @@ namespace TiProgApp.ModeForms.Cards
 			}
 		}
 
-		private void DoOpeartion()
+		private void DoOperation()
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (new SscContextTracer(Program.Tracer))
 			{
 				m_wholeOperationStopwatch = Stopwatch.StartNew();
 				StatusBarInterface.ProgressPanel_Value = 0;
@@ -523,7 +523,7 @@ namespace TiProgApp.ModeForms.Cards
 
 		protected bool DoAction(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				m_diagnosticRealTimeStopwatch = Stopwatch.StartNew();
 				bool actionResult = false;
@@ -573,7 +573,7 @@ namespace TiProgApp.ModeForms.Cards
 							action.m_actionType));
 				}
 				m_diagnosticRealTimeStopwatch.Stop();
-				cd000.Verbose("{0} execution time = {1} secs.", action.m_uiState,
+				tracer.Verbose("{0} execution time = {1} secs.", action.m_uiState,
 					m_diagnosticRealTimeStopwatch.Elapsed.TotalMilliseconds / 1000);
 
 				return actionResult;
@@ -582,11 +582,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Write_ExtEE(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfExtEE == null)
 				{
-					cd000.Error("There is no ExtEE device.");
+					tracer.Error("There is no ExtEE device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfExtEE);
@@ -623,11 +623,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Write_IntEE(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfCPU == null)
 				{
-					cd000.Error("There is no CPU device.");
+					tracer.Error("There is no CPU device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfCPU);
@@ -668,11 +668,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Write_Flash(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfCPU == null)
 				{
-					cd000.Error("There is no CPU device.");
+					tracer.Error("There is no CPU device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfCPU);
@@ -711,11 +711,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Write_Signature(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfCPU == null)
 				{
-					cd000.Error("There is no CPU device.");
+					tracer.Error("There is no CPU device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfCPU);
@@ -754,11 +754,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Write_Fuses(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfCPU == null)
 				{
-					cd000.Error("There is no CPU device.");
+					tracer.Error("There is no CPU device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfCPU);
@@ -782,11 +782,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Lock(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfCPU == null)
 				{
-					cd000.Error("There is no CPU device.");
+					tracer.Error("There is no CPU device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfCPU);
@@ -805,11 +805,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Read_Flash(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfCPU == null)
 				{
-					cd000.Error("There is no CPU device.");
+					tracer.Error("There is no CPU device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfCPU);
@@ -831,11 +831,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Read_IntEE(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfCPU == null)
 				{
-					cd000.Error("There is no CPU device.");
+					tracer.Error("There is no CPU device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfCPU);
@@ -855,11 +855,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Read_Signature(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfCPU == null)
 				{
-					cd000.Error("There is no CPU device.");
+					tracer.Error("There is no CPU device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfCPU);
@@ -879,11 +879,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Read_Fuses(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfCPU == null)
 				{
-					cd000.Error("There is no CPU device.");
+					tracer.Error("There is no CPU device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfCPU);
@@ -903,11 +903,11 @@ namespace TiProgApp.ModeForms.Cards
 
 		private bool DoAction_Read_ExtEE(Action action)
 		{
-			using (SscContextTracer cd000 = new SscContextTracer(Program.Tracer))
+			using (SscContextTracer tracer = new SscContextTracer(Program.Tracer))
 			{
 				if (DeviceOfExtEE == null)
 				{
-					cd000.Error("There is no ExtEE device.");
+					tracer.Error("There is no ExtEE device.");
 					return false;
 				}
 				DeviceAlgorithms deviceAlgorithms = DeviceAlgorithms.Create(DeviceOfExtEE);

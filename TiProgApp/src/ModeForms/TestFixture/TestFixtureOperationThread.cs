@@ -35,7 +35,7 @@ namespace TiProgApp.ModeForms.TestFixture
 					// This registers the cancel handler for the running operation, and the finally
 					// block removes it on every exit path, abort included.
 					Program.SwitchOperationInProgress( true, null, m_delegateOfCancelHandler );
-                    DoOpeartion();
+                    DoOperation();
 				}
 				catch (ThreadAbortException)
 				{
@@ -47,7 +47,7 @@ namespace TiProgApp.ModeForms.TestFixture
 			}
 		}
 
-		private void DoOpeartion()
+		private void DoOperation()
 		{
 			using (new SscContextTracer(Program.Tracer))
 			{

@@ -18,7 +18,7 @@ namespace TiProgApp.ModeForms.Cards.PIC
             DeviceBase device, string filePath, bool isSignedXml,
             ref ListOfMemoryBlocks flashBlocks, ref ListOfMemoryBlocks eepromBlocks, ref ListOfMemoryBlocks fuseBlocks, ref ListOfMemoryBlocks signatureBlocks)
         {
-            using ( SscContextTracer tracer = new SscContextTracer( Program.Tracer ) )
+            using ( new SscContextTracer( Program.Tracer ) )
             {
                 if (device.DeviceType.Family != ProgramDevice.DeviceFamily.PIC)
                 {
