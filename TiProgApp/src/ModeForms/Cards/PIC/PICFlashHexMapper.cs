@@ -116,10 +116,10 @@ namespace TiProgApp.ModeForms.Cards.PIC
             
             bool eof = false;
             
-            IntelHexReader hexContent = new IntelHexReader(intelHexStream);
+            IntelHexReader hexReader = new IntelHexReader(intelHexStream);
             while (!eof)
             {
-                IntelHexRecord rec = hexContent.ReadRecord();
+                IntelHexRecord rec = hexReader.ReadRecord();
                 switch (rec.RecordType)
                 {
                     case IntelHexRecord.TypeOfRecord.DataRecord:
@@ -133,7 +133,7 @@ namespace TiProgApp.ModeForms.Cards.PIC
                                 // HEX bytes become word addresses by halving. For example, a
                                 // config record at 0x4004 with 4 bytes gives a block at word 2
                                 // with 2 words.
-                                MemoryBlock block = new MemoryBlock((uint)((rec.Address - MapMemoryTypeToPic16Offset(memType)) / 2), (uint)data.Length / 2);
+                                MemoryBlock block = new MemoryBlock((rec.Address - MapMemoryTypeToPic16Offset(memType)) / 2, (uint)data.Length / 2);
                                 block.AttachBuffer(data);
                                 switch (memType)
                                 {
@@ -157,10 +157,9 @@ namespace TiProgApp.ModeForms.Cards.PIC
                                 {
                                     dstData[i] = srcData[i * 2];
                                 }
-                                MemoryBlock flashBlock = new MemoryBlock((uint)((rec.Address - MapMemoryTypeToPic16Offset(memType)) / 2), count);
-                                flashBlock.AttachBuffer(dstData);
-                                // FlashROM data lands in eepromBlocks.
-                                eepromBlocks.Add(flashBlock);
+                                MemoryBlock eepromBlock = new MemoryBlock((rec.Address - MapMemoryTypeToPic16Offset(memType)) / 2, count);
+                                eepromBlock.AttachBuffer(dstData);
+                                eepromBlocks.Add(eepromBlock);
                                 break;
                         }
                         break;
@@ -202,7 +201,7 @@ namespace TiProgApp.ModeForms.Cards.PIC
 
                     uint recordLength = 0;
                     // Turns the block's word address into a byte address. For example, with a word
-                    // size of 2, FlashROM word 8 maps to 0x4200 + 16 = 0x4210.
+                    // size of 2, EEPROM word 8 maps to 0x4200 + 16 = 0x4210.
                     uint address = offset + block.Address.Begin * nativeWordSize;
                     for (uint position = 0; position < data.Length; position += recordLength)
                     {
@@ -212,14 +211,14 @@ namespace TiProgApp.ModeForms.Cards.PIC
                         if (upperAddress != address + position >> 16)
                         {
                             upperAddress = address + position >> 16;
-                            IntelHexRecord rec = new IntelHexRecord(IntelHexRecord.TypeOfRecord.ExtendedLinearAddress, 0x0000, new byte[] { (byte)( upperAddress >> 8 ), (byte)( upperAddress & 0xFF ) } );
-                            hexFileWriter.WriteRecord(rec);
+                            IntelHexRecord extendedAddressRecord = new IntelHexRecord(IntelHexRecord.TypeOfRecord.ExtendedLinearAddress, 0x0000, new byte[] { (byte)( upperAddress >> 8 ), (byte)( upperAddress & 0xFF ) } );
+                            hexFileWriter.WriteRecord(extendedAddressRecord);
                         }
                         // Records hold at most MaxDataLength bytes; the last record takes whatever
                         // is left.
                         recordLength = Math.Min((uint)data.Length - position, IntelHexRecord.MaxDataLength);
-                        IntelHexRecord rec1 = new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, (address + position) & 0xFFFF, data, position, recordLength);
-                        hexFileWriter.WriteRecord(rec1);
+                        IntelHexRecord dataRecord = new IntelHexRecord(IntelHexRecord.TypeOfRecord.DataRecord, (address + position) & 0xFFFF, data, position, recordLength);
+                        hexFileWriter.WriteRecord(dataRecord);
                     }
                 }
             }
