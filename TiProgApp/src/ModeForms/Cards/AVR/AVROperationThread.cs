@@ -155,7 +155,7 @@ namespace TiProgApp.ModeForms.Cards.AVR
                 bool isSuccess = false;
 
                 bool tryWriteExtEE = FormInterface.Specification.WriteExtEE;
-                bool firstFlashBlank = FormInterface.Specification.WriteFlash;
+                bool tryWriteFlash = FormInterface.Specification.WriteFlash;
                 bool tryWriteIntEE = FormInterface.Specification.WriteIntEE;
 
                 using (var actions = new ListOfActions())
@@ -189,7 +189,7 @@ namespace TiProgApp.ModeForms.Cards.AVR
 
                     // Skipped when no flash file is set, which leaves eraseBeforeWrite true for
                     // the internal EEPROM write.
-                    if (firstFlashBlank && FormInterface.Specification.WriteFilePath_Flash.Length > 0)
+                    if (tryWriteFlash && FormInterface.Specification.WriteFilePath_Flash.Length > 0)
                     {
                         if (!SubmitWriteAction(
                             actions, Action.TypeOfAction.Write_Flash, ProgressData.TypeOfUIState.Running_Writing_Flash_User,

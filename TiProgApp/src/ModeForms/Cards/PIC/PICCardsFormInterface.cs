@@ -35,12 +35,12 @@ namespace TiProgApp.ModeForms.Cards.PIC
 			}
 			// create specification data and form
 			m_specificationData = new CardsSpecificationData(ModeKey, projectFilePath, specificationNode);
-			PICCardsFormUI tempForm = new PICCardsFormUI(this, ModeSelector.ModeKeyToUIText(ModeKey));
-			m_form = tempForm;
+			PICCardsFormUI form = new PICCardsFormUI(this, ModeSelector.ModeKeyToUIText(ModeKey));
+			m_form = form;
 			// set handler
-			tempForm.WriteButton.Click += WriteButton_Click;
-			tempForm.LockButton.Click += LockButton_Click;
-			tempForm.ReadButton.Click += ReadButton_Click;
+			form.WriteButton.Click += WriteButton_Click;
+			form.LockButton.Click += LockButton_Click;
+			form.ReadButton.Click += ReadButton_Click;
 
 			Specification.Change += Specification_Change;
 

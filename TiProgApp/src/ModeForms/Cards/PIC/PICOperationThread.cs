@@ -97,7 +97,7 @@ namespace TiProgApp.ModeForms.Cards.PIC
 		/// plus a save action that all share one writer. The user may retry after an error, and
 		/// each retry reopens the file from scratch.
 		/// </summary>
-		private bool SubmitReadFlashActions(ListOfActions listOfActions, DeviceBase DeviceOfCPU, string hexFilePath)
+		private bool SubmitReadFlashActions(ListOfActions listOfActions, DeviceBase device, string hexFilePath)
 		{
 			using (new SscContextTracer(Program.Tracer))
 			{
@@ -121,17 +121,17 @@ namespace TiProgApp.ModeForms.Cards.PIC
 						System.IO.FileStream fileStream = System.IO.File.Open(hexFilePath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
 						intelHexWriter = new IntelHexWriter(fileStream);
 						bool ret;
-						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_Flash, ProgressData.TypeOfUIState.Running_Reading_Flash, DeviceOfCPU, intelHexWriter, MemoryType.Flash);
+						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_Flash, ProgressData.TypeOfUIState.Running_Reading_Flash, device, intelHexWriter, MemoryType.Flash);
 						// A break here leaves the writer open, and the close after the loop
 						// releases it.
 						if (!ret) break;
 						// The internal EEPROM, signature and fuse reads reuse the flash UI state,
 						// so the progress display shows one reading phase.
-						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_IntEE, ProgressData.TypeOfUIState.Running_Reading_Flash, DeviceOfCPU, intelHexWriter, MemoryType.Eeprom);
+						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_IntEE, ProgressData.TypeOfUIState.Running_Reading_Flash, device, intelHexWriter, MemoryType.Eeprom);
 						if (!ret) break;
-						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_Signature, ProgressData.TypeOfUIState.Running_Reading_Flash, DeviceOfCPU, intelHexWriter, MemoryType.Signature);
+						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_Signature, ProgressData.TypeOfUIState.Running_Reading_Flash, device, intelHexWriter, MemoryType.Signature);
 						if (!ret) break;
-						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_Fuses, ProgressData.TypeOfUIState.Running_Reading_Flash, DeviceOfCPU, intelHexWriter, MemoryType.FuseBits);
+						ret = SubmitReadAction(subActions, Action.TypeOfAction.Read_Fuses, ProgressData.TypeOfUIState.Running_Reading_Flash, device, intelHexWriter, MemoryType.FuseBits);
 						if (!ret) break;
 						//--- HEX file save
 						Action saveAction = new Action(Action.TypeOfAction.Save_HexFile, ProgressData.TypeOfUIState.Running_Reading_Flash, 0);
