@@ -1044,31 +1044,31 @@ namespace TiProgApp.ModeForms.Cards.AVR
 			{
 				// Write and lock share the write tab's progress controls, so either operation
 				// shows them.
-				bool updateWrite =
+				bool showWriteProgress =
 					(this.m_cachedProgressData.Operation == ProgressData.TypeOfOperation.WriteCard)
 					|| (this.m_cachedProgressData.Operation == ProgressData.TypeOfOperation.LockCard);
 
 				// Write progress
-				this.labelWriteProgressPercent.Visible = updateWrite;
-				this.labelWriteProgressTime.Visible = updateWrite;
-				this.labelWriteProgress.Visible = updateWrite;
-				this.progbarWrite.Enabled = updateWrite;
-				if (!updateWrite)
+				this.labelWriteProgressPercent.Visible = showWriteProgress;
+				this.labelWriteProgressTime.Visible = showWriteProgress;
+				this.labelWriteProgress.Visible = showWriteProgress;
+				this.progbarWrite.Enabled = showWriteProgress;
+				if (!showWriteProgress)
 				{
 					// Resets the bar when its operation ends so a stale value is not shown once
 					// the labels are hidden.
 					this.progbarWrite.Value = 0;
 				}
 
-				bool updateRead = (this.m_cachedProgressData.Operation == ProgressData.TypeOfOperation.ReadCard);
+				bool showReadProgress = (this.m_cachedProgressData.Operation == ProgressData.TypeOfOperation.ReadCard);
 
 				// Read progress
-				this.labelReadProgressPercent.Visible = updateRead;
-				this.labelReadProgressTime.Visible = updateRead;
-				this.labelReadProgress.Visible = updateRead;
-				this.progbarRead.Enabled = updateRead;
+				this.labelReadProgressPercent.Visible = showReadProgress;
+				this.labelReadProgressTime.Visible = showReadProgress;
+				this.labelReadProgress.Visible = showReadProgress;
+				this.progbarRead.Enabled = showReadProgress;
 
-				if (!updateRead)
+				if (!showReadProgress)
 				{
 					this.progbarRead.Value = 0;
 				}

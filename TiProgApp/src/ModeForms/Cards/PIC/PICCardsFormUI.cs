@@ -795,23 +795,23 @@ namespace TiProgApp.ModeForms.Cards.PIC
         {
             if ((updateFlags & UpdateFlags.ProgressOperation) != UpdateFlags.None)
             {
-                bool isWriteInProgress = (m_cachedProgressData.Operation == ProgressData.TypeOfOperation.WriteCard ||
+                bool showWriteProgress = (m_cachedProgressData.Operation == ProgressData.TypeOfOperation.WriteCard ||
                                             m_cachedProgressData.Operation == ProgressData.TypeOfOperation.LockCard);
-                labelWriteProgressPercent.Visible = isWriteInProgress;
-                labelWriteProgressTime.Visible = isWriteInProgress;
-                labelWriteProgress.Visible = isWriteInProgress;
-                progbarWrite.Enabled = isWriteInProgress;
+                labelWriteProgressPercent.Visible = showWriteProgress;
+                labelWriteProgressTime.Visible = showWriteProgress;
+                labelWriteProgress.Visible = showWriteProgress;
+                progbarWrite.Enabled = showWriteProgress;
                 // Leaving a write or lock resets the bar, so a finished run does not stay half
                 // full when the next one starts.
-                if (!isWriteInProgress) progbarWrite.Value = 0;
+                if (!showWriteProgress) progbarWrite.Value = 0;
 
-                bool isReadInProgress = (m_cachedProgressData.Operation == ProgressData.TypeOfOperation.ReadCard);
-                labelReadProgressPercent.Visible = isReadInProgress;
-                labelReadProgressTime.Visible = isReadInProgress;
-                labelReadProgress.Visible = isReadInProgress;
-                progbarRead.Enabled= isReadInProgress;
+                bool showReadProgress = (m_cachedProgressData.Operation == ProgressData.TypeOfOperation.ReadCard);
+                labelReadProgressPercent.Visible = showReadProgress;
+                labelReadProgressTime.Visible = showReadProgress;
+                labelReadProgress.Visible = showReadProgress;
+                progbarRead.Enabled= showReadProgress;
                 // The read bar is reset the same way when no read is running.
-                if (!isReadInProgress) progbarRead.Value = 0;
+                if (!showReadProgress) progbarRead.Value = 0;
             }
         }
 
@@ -987,19 +987,19 @@ namespace TiProgApp.ModeForms.Cards.PIC
 
         private void BrowseWriteFile_Flash_Click(object sender, System.EventArgs e)
         {
-            PICCardsFormInterface localInterface = (PICCardsFormInterface)m_formInterface;
-            string filePath = SafeShowFileDialog(true, Resources.text_OpenFileDialog_TitleFlash, Resources.text_FileDialog_Filter_CardsFlashPIC, localInterface.Specification.WriteFilePath_Flash);
+            PICCardsFormInterface formInterface = (PICCardsFormInterface)m_formInterface;
+            string filePath = SafeShowFileDialog(true, Resources.text_OpenFileDialog_TitleFlash, Resources.text_FileDialog_Filter_CardsFlashPIC, formInterface.Specification.WriteFilePath_Flash);
             // A null result leaves the stored path unchanged.
             if (filePath != null)
-                localInterface.Specification.WriteFilePath_Flash = filePath;
+                formInterface.Specification.WriteFilePath_Flash = filePath;
         }
 
         private void BrowseWriteFile_ExtEE_Click(object sender, System.EventArgs e)
         {
-            PICCardsFormInterface localInterface = (PICCardsFormInterface)m_formInterface;
-            string filePath = SafeShowFileDialog(true, Resources.text_OpenFileDialog_TitleExtEE, Resources.text_FileDialog_Filter_CardsEE, localInterface.Specification.WriteFilePath_ExtEE);
+            PICCardsFormInterface formInterface = (PICCardsFormInterface)m_formInterface;
+            string filePath = SafeShowFileDialog(true, Resources.text_OpenFileDialog_TitleExtEE, Resources.text_FileDialog_Filter_CardsEE, formInterface.Specification.WriteFilePath_ExtEE);
             if (filePath != null)
-                localInterface.Specification.WriteFilePath_ExtEE = filePath;
+                formInterface.Specification.WriteFilePath_ExtEE = filePath;
         }
 
         private void textBoxWriteFlash_TextChanged(object sender, System.EventArgs e)
@@ -1020,18 +1020,18 @@ namespace TiProgApp.ModeForms.Cards.PIC
 
         private void BrowseReadFile_Flash_Click(object sender, System.EventArgs e)
         {
-            PICCardsFormInterface localInterface = (PICCardsFormInterface)m_formInterface;
-            string filePath = SafeShowFileDialog(false, Resources.text_OpenFileDialog_TitleFlash, Resources.text_FileDialog_Filter_CardsFlashPIC, localInterface.Specification.ReadFilePath_Flash);
+            PICCardsFormInterface formInterface = (PICCardsFormInterface)m_formInterface;
+            string filePath = SafeShowFileDialog(false, Resources.text_OpenFileDialog_TitleFlash, Resources.text_FileDialog_Filter_CardsFlashPIC, formInterface.Specification.ReadFilePath_Flash);
             if (filePath != null)
-                localInterface.Specification.ReadFilePath_Flash = filePath;
+                formInterface.Specification.ReadFilePath_Flash = filePath;
         }
 
         private void BrowseReadFile_ExtEE_Click(object sender, System.EventArgs e)
         {
-            PICCardsFormInterface localInterface = (PICCardsFormInterface)m_formInterface;
-            string filePath = SafeShowFileDialog(false, Resources.text_OpenFileDialog_TitleExtEE, Resources.text_FileDialog_Filter_CardsEE, localInterface.Specification.ReadFilePath_ExtEE);
+            PICCardsFormInterface formInterface = (PICCardsFormInterface)m_formInterface;
+            string filePath = SafeShowFileDialog(false, Resources.text_OpenFileDialog_TitleExtEE, Resources.text_FileDialog_Filter_CardsEE, formInterface.Specification.ReadFilePath_ExtEE);
             if (filePath != null)
-                localInterface.Specification.ReadFilePath_ExtEE = filePath;
+                formInterface.Specification.ReadFilePath_ExtEE = filePath;
         }
 
         private void textBoxReadFlash_TextChanged(object sender, System.EventArgs e)
