@@ -107,7 +107,7 @@ namespace TiProgApp.ModeForms.Cards.PIC
             /// <summary>
             /// Sets every bit of a positive int, so every current and future flag is included.
             /// </summary>
-            All                        = 0x7FFFFFFF
+            All                        = int.MaxValue
         }
 
         #endregion
