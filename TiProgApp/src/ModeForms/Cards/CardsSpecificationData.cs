@@ -12,7 +12,7 @@ namespace TiProgApp.ModeForms.Cards
 	{
 		ModeSelector.ModeSelectorNodeKey _ModeKey;
 
-		string _ProjectFileName = "";
+		string _ProjectFilePath = "";
 
 		// write
 		string _WriteFilePath_Flash = "";
@@ -30,12 +30,12 @@ namespace TiProgApp.ModeForms.Cards
 		{
 			get
 			{
-				return _ProjectFileName;
+				return _ProjectFilePath;
 			}
 
 			set
 			{
-				_ProjectFileName = value;
+				_ProjectFilePath = value;
 			}
 		} // ProjectFilePath
 
@@ -90,7 +90,7 @@ namespace TiProgApp.ModeForms.Cards
 
 			// A null node means a new, never-saved project; a non-null node means the settings
 			// came from a file that was saved before.
-			this.OnceSaved = (specificationNode == null) ? false : true;
+			this.OnceSaved = specificationNode != null;
 
 			if (specificationNode != null)
 			{
