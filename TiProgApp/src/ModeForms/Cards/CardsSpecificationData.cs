@@ -362,8 +362,8 @@ namespace TiProgApp.ModeForms.Cards
 		#region XML save/read
 
 		/// <summary>
-		/// Any exception is swallowed, so a failed save leaves DataChanged set and the caller gets
-		/// no error; on success the flag is cleared.
+		/// Any exception is passed on to the caller, so a failed save leaves DataChanged set; on
+		/// success the flag is cleared.
 		/// </summary>
 		public void SaveToFile()
 		{
