@@ -993,10 +993,9 @@ namespace TiProgApp.ModeForms.Cards
 				text = ex.Message;
 			}
 
-			String title = Program.ProductName;
 			DialogResult answer = FormInterface.ShowMessage(
 				String.Format(Resources.text_CardOperation_MsgFailure, text),
-				title, MessageBoxButtons.RetryCancel, MessageBoxIcon.Hand);
+				Program.ProductName, MessageBoxButtons.RetryCancel, MessageBoxIcon.Hand);
 			// Retry is true only for DialogResult.Retry, so closing the dialog any other way
 			// counts as Cancel.
 			return (answer == DialogResult.Retry);
@@ -1004,10 +1003,8 @@ namespace TiProgApp.ModeForms.Cards
 
 		protected DialogResult ShowWarningMessage(string text, MessageBoxButtons buttons)
 		{
-			String title = Program.ProductName;
-			DialogResult answer = FormInterface.ShowMessage(text, title,
+			return FormInterface.ShowMessage(text, Program.ProductName,
 				buttons, MessageBoxIcon.Warning);
-			return answer;
 		}
 
 		protected DialogResult AskPermissionToEraseCpu()
