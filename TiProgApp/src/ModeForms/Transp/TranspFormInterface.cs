@@ -1,5 +1,6 @@
 using System;
 using Brivovo.HW.Shared.CommonLib;
+using System.Threading;
 using System.Windows.Forms;
 using Brivovo.TiProg.Transport.Control;
 using Brivovo.TiProg.Transport.Interop;
@@ -68,7 +69,7 @@ namespace TiProgApp.ModeForms.Transp
                 try
                 {
                     TransportExclusiveAccess transportAccess =
-                        Program.TransportContainer.GetExclusiveAccess(Program.GlobalAbortEvent, -1);
+                        Program.TransportContainer.GetExclusiveAccess(Program.GlobalAbortEvent, Timeout.Infinite);
                     if (null != transportAccess)
                         using (transportAccess)
                         {
