@@ -68,7 +68,7 @@ namespace TiProgApp.ModeForms.Cards
             // In this case, we try to open the same dialog withoud the file name. 
             //   
             DialogResult dialogResult = DialogResult.Cancel;
-            string str = "";
+            string filePath = "";
             // At most two attempts: first with initialPath, then with an empty file name if
             // showing the dialog threw. If both throw, the result stays Cancel.
             for (int i = 2; i > 0; i--)
@@ -81,7 +81,7 @@ namespace TiProgApp.ModeForms.Cards
                         m_openFileDialog.Filter = filter;
                         m_openFileDialog.FileName = initialPath;
                         dialogResult = m_openFileDialog.ShowDialog(this);
-                        str = m_openFileDialog.FileName;
+                        filePath = m_openFileDialog.FileName;
                     }
                     else
                     {
@@ -89,7 +89,7 @@ namespace TiProgApp.ModeForms.Cards
                         m_saveFileDialog.Filter = filter;
                         m_saveFileDialog.FileName = initialPath;
                         dialogResult = m_saveFileDialog.ShowDialog(this);
-                        str = m_saveFileDialog.FileName;
+                        filePath = m_saveFileDialog.FileName;
                     }
                 }
                 catch (Exception)
@@ -105,10 +105,10 @@ namespace TiProgApp.ModeForms.Cards
             // must check for null.
             if (dialogResult != DialogResult.OK)
             {
-                str = null;
+                filePath = null;
             }
 
-            return str;
+            return filePath;
         }
         #endregion
 
