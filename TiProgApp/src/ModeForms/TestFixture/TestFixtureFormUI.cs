@@ -25,8 +25,6 @@ namespace TiProgApp.ModeForms.TestFixture
         /// </summary>
         private void UpdateAllLanguageDependantTexts()
         {
-			ComponentResourceManager resManager = new ComponentResourceManager(typeof(TestFixtureFormUI));
-
             Text = ModeSelector.ModeKeyToUIText(m_formInterface.ModeKey);
         }
 		#endregion
