@@ -232,15 +232,15 @@ namespace Brivovo.TiProg.Transport.Algorithms
             // compare data as well
             if (compareDataAsWell)
             {
-                Byte[] buffer1 = GetBuffer();
-                Byte[] buffer2 = memoryBlock.GetBuffer();
+                Byte[] thisBuffer = GetBuffer();
+                Byte[] otherBuffer = memoryBlock.GetBuffer();
 
-                if (buffer1 != null && buffer2 != null)
+                if (thisBuffer != null && otherBuffer != null)
                 {
                     // A shorter buffer sorts first, before any byte is compared.
-                    if (buffer1.Length != buffer2.Length)
+                    if (thisBuffer.Length != otherBuffer.Length)
                     {
-                        if (buffer1.Length < buffer2.Length)
+                        if (thisBuffer.Length < otherBuffer.Length)
                         {
                             return -1;
                         }
@@ -250,11 +250,11 @@ namespace Brivovo.TiProg.Transport.Algorithms
                         }
                     }
 
-                    for (Int32 i = 0; i < buffer1.Length; i += 1)
+                    for (Int32 i = 0; i < thisBuffer.Length; i += 1)
                     {
-                        if (buffer1[i] != buffer2[i])
+                        if (thisBuffer[i] != otherBuffer[i])
                         {
-                            if (buffer1[i] < buffer2[i])
+                            if (thisBuffer[i] < otherBuffer[i])
                             {
                                 return -1;
                             }
@@ -265,11 +265,11 @@ namespace Brivovo.TiProg.Transport.Algorithms
                         }
                     }
                 }
-                else if (buffer1 != null || buffer2 != null)
+                else if (thisBuffer != null || otherBuffer != null)
                 {
                     // A block with data sorts after one without; two blocks without data compare
                     // equal.
-                    if (buffer1 != null)
+                    if (thisBuffer != null)
                     {
                         return +1;
                     }
@@ -395,7 +395,7 @@ namespace Brivovo.TiProg.Transport.Algorithms
                 foreach (MemoryBlock memoryBlock in this)
                 {
                     // The sum wraps silently if the total goes past UInt32.MaxValue.
-                    count += (UInt32)memoryBlock.Address.Count;
+                    count += memoryBlock.Address.Count;
                 }
 
                 return count;
