@@ -43,9 +43,9 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 		#endregion
 		#region Constructors
 		public AddressRange() {}
-		public AddressRange(AddressRange addresRangeToCopy) {
-			m_begin = addresRangeToCopy.Begin;
-			m_count = addresRangeToCopy.Count;
+		public AddressRange(AddressRange addressRangeToCopy) {
+			m_begin = addressRangeToCopy.Begin;
+			m_count = addressRangeToCopy.Count;
 		}
 		public AddressRange(uint begin, uint count) {
 			m_begin = begin;
