@@ -18,7 +18,7 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 			Read(control, Interop.MemoryType.FuseBits, memoryBlocks);
 
 			// The single block covers the whole ID range, so the buffer has at least 2 bytes.
-			byte[] buffer = (memoryBlocks[0] as MemoryBlock).GetBuffer();
+			byte[] buffer = memoryBlocks[0].GetBuffer();
 			switch ((Interop.ProgramDevice.DeviceIdPIC)Device.DeviceType.Id) {
 			case Interop.ProgramDevice.DeviceIdPIC.PIC16F628:
 				buffer[0] &= unchecked((byte)~0xF0);
