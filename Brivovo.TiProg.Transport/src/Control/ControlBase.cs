@@ -125,10 +125,10 @@ namespace Brivovo.TiProg.Transport.Control
                     try
                     {
                         BinaryReader reader = new BinaryReader(new MemoryStream((byte[])response.Data));
-                        // Version numbers are unsigned 32-bit fields on the wire and are cast to
-                        // int.
-                        int majorVersion = (int)reader.ReadUInt32();
-                        int minorVersion = (int)reader.ReadUInt32();
+                        // The serial number and the version are unsigned 32-bit fields on the wire
+                        // and are cast to int.
+                        int serialNumber = (int)reader.ReadUInt32();
+                        int version = (int)reader.ReadUInt32();
 
                         // The firmware date is a fixed 8-byte field. Any text after the first NUL
                         // byte is dropped.
@@ -141,9 +141,9 @@ namespace Brivovo.TiProg.Transport.Control
                             dateTimeStr = dateTimeStr.Substring(0, indexOfEndOfCString);
                         }
 
-                        // Minor is passed before major, which is the order the FirmwareInfo
-                        // constructor takes.
-                        return new FirmwareInfo(minorVersion, majorVersion, dateTimeStr);
+                        // The version is passed before the serial number, which is the order the
+                        // FirmwareInfo constructor takes.
+                        return new FirmwareInfo(version, serialNumber, dateTimeStr);
                     }
                     catch (Exception e)
                     {
