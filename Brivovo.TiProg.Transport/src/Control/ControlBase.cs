@@ -197,7 +197,7 @@ namespace Brivovo.TiProg.Transport.Control
                         AVRStatus.StateBits state = (AVRStatus.StateBits)reader.ReadUInt32();
                         AVRStatus.Clock clock = (AVRStatus.Clock)reader.ReadByte();
                         AVRStatus.Mode mode = (AVRStatus.Mode)reader.ReadByte();
-                        ProgramDevice device = new ProgramDevice((int)reader.ReadUInt16());
+                        ProgramDevice device = new ProgramDevice(reader.ReadUInt16());
                         return new StatusInfo(state, clock, mode, device);
                     }
                     catch (Exception e)
@@ -709,11 +709,11 @@ namespace Brivovo.TiProg.Transport.Control
         public bool TestTransport
         {
             // Version 255 marks the test transport state; any other value means normal operation.
-            get { return m_commandFormatter.CurrentVersion == 255; }
+            get { return m_commandFormatter.CurrentVersion == (int)AVRCommand.VersionOfFormat.Test; }
             set
             {
                 if (value)
-                    m_commandFormatter.CurrentVersion = 255;
+                    m_commandFormatter.CurrentVersion = (int)AVRCommand.VersionOfFormat.Test;
                 else
                     m_commandFormatter.CurrentVersion = AVRCommandFormatter.LatestVersion;
             }
@@ -806,7 +806,7 @@ namespace Brivovo.TiProg.Transport.Control
                     ControlErrorException.ErrorCode code = (ControlErrorException.ErrorCode)Convert.ToInt32(response.Data, CultureInfo.InvariantCulture);
                     // Error code 0 means success. When allowErrorException is false the caller
                     // gets the error response back and must check the code itself.
-                    if (allowErrorException && code != 0)
+                    if (allowErrorException && code != ControlErrorException.ErrorCode.None)
                         throw new ControlErrorException(code);
                 }
 
