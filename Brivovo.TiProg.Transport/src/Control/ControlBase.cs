@@ -728,9 +728,9 @@ namespace Brivovo.TiProg.Transport.Control
         /// Backing delegate for CancelEvent. The Synchronized accessors lock on the instance while
         /// handlers are added or removed.
         /// </summary>
-        private EventHandler<CancelEventArgs> CancelEvents;
+        private EventHandler<CancelEventArgs> m_cancelEvent;
 
-        private EventHandler<ProgressEventArgs> ProgressEvent_;
+        private EventHandler<ProgressEventArgs> m_progressEvent;
 
 
         /// <summary>
@@ -741,9 +741,9 @@ namespace Brivovo.TiProg.Transport.Control
             // Synchronized locks this instance so that concurrent add and remove calls do not lose
             // handlers.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { CancelEvents += value; }
+            add { m_cancelEvent += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { CancelEvents -= value; }
+            remove { m_cancelEvent -= value; }
         }
 
         
@@ -753,9 +753,9 @@ namespace Brivovo.TiProg.Transport.Control
         public event EventHandler<ProgressEventArgs> ProgressEvent
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { ProgressEvent_ += value; }
+            add { m_progressEvent += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { ProgressEvent_ -= value; }
+            remove { m_progressEvent -= value; }
         }
 
         #endregion
@@ -881,14 +881,14 @@ namespace Brivovo.TiProg.Transport.Control
         protected void CheckForCancel()
         {
             // if any handler is attached, let's try this handler
-            if (CancelEvents != null)
+            if (m_cancelEvent != null)
             {
                 // A new args object is used for each check, so a cancel request from one check
                 // does not carry over to the next.
                 CancelEventArgs args = new CancelEventArgs();
                 // Handlers run on the calling thread between pages, so cancellation only takes
                 // effect at a page boundary.
-                CancelEvents(this, args);
+                m_cancelEvent(this, args);
 
                 // if user request operation canceling, let's raise cancel error.
                 if (args.Cancel)
@@ -910,12 +910,12 @@ namespace Brivovo.TiProg.Transport.Control
         protected void PostProgressEvent(MemoryType memoryType, uint bytesProcessed)
         {
             // if any handler is attached, let's post the handler-event
-            if (ProgressEvent_ != null)
+            if (m_progressEvent != null)
             {
                 // The count passed is the size of this page only, not a running total, so
                 // listeners must add the values up themselves.
                 ProgressEventArgs args = new ProgressEventArgs(memoryType, bytesProcessed);
-                ProgressEvent_(this, args);
+                m_progressEvent(this, args);
             }
         }
 
