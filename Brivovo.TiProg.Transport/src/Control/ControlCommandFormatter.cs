@@ -41,13 +41,13 @@ namespace Brivovo.TiProg.Transport.Control
             }
             set
             {
-                Interop.AVRCommand.VersionOfFormat val = (Interop.AVRCommand.VersionOfFormat)value;
+                Interop.AVRCommand.VersionOfFormat version = (Interop.AVRCommand.VersionOfFormat)value;
 
                 // Only version 1, or the test version 255, is accepted; anything else throws and
                 // the current version is left as it was.
-                CheckVersion(val, Interop.AVRCommand.VersionOfFormat.Version1, true);
+                CheckVersion(version, Interop.AVRCommand.VersionOfFormat.Version1, true);
 
-                m_currentVersion = val;
+                m_currentVersion = version;
             }
         }
 
