@@ -7,7 +7,7 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 		}
 
 		/// <summary>
-		/// A read-modify-write of ID memory: only the listed bits are cleared and every other bit
+		/// A read-modify-write of FuseBits memory: only the listed bits are cleared and every other bit
 		/// is written back unchanged.
 		/// </summary>
 		public override void FullLock(IControl control) {
@@ -17,7 +17,7 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 
 			Read(control, Interop.MemoryType.FuseBits, memoryBlocks);
 
-			// The single block covers the whole ID range, so the buffer has at least 2 bytes.
+			// The single block covers the whole FuseBits range, so the buffer has at least 2 bytes.
 			byte[] buffer = memoryBlocks[0].GetBuffer();
 			switch ((Interop.ProgramDevice.DeviceIdPIC)Device.DeviceType.Id) {
 			case Interop.ProgramDevice.DeviceIdPIC.PIC16F628:

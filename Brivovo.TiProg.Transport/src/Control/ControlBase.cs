@@ -389,7 +389,7 @@ namespace Brivovo.TiProg.Transport.Control
                     // actually received.
                     offset += page.DataSize;
                     // The request address is never advanced here, so later pages depend on the
-                    // ContinuousRead option to move on.
+                    // AddressContinue option to move on.
                     bytesProcessed += page.DataSize;
 
                     // this is 'continuous read', so we add option
@@ -434,7 +434,7 @@ namespace Brivovo.TiProg.Transport.Control
             {
                 AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.WriteDevice);
                 // As with reads, only the first page honours continuousWrite; later pages always
-                // carry ContinuousWrite.
+                // carry AddressContinue.
                 ProgramMemoryPage page = new ProgramMemoryPage(memoryType, address, continuousWrite ?
                     ProgramMemoryPage.PageOptions.AddressContinue : ProgramMemoryPage.PageOptions.None);
                 MemoryStream dataStream = new MemoryStream((int)ProgramMemoryPage.SizeOf);
@@ -477,10 +477,10 @@ namespace Brivovo.TiProg.Transport.Control
 
                     // prepare for next data write
                     count -= dataSize;
-                    // The address is not changed between pages; the ContinuousWrite option is what
+                    // The address is not changed between pages; the AddressContinue option is what
                     // carries the write forward.
                     offset += dataSize;
-                    // Progress counts the bytes that were sent, since an ErrorCode response
+                    // Progress counts the bytes that were sent, since an Error response
                     // carries no length.
                     bytesProcessed += dataSize;
 

@@ -5,7 +5,7 @@ namespace Brivovo.TiProg.Transport.Devices {
 	using Brivovo.TiProg.Transport.Interop;
 
 	/// <summary>
-	/// On AVR chips, Application and EEProm can be read and written, while Signature can only be
+	/// On AVR chips, Flash and Eeprom can be read and written, while Signature can only be
 	/// read.
 	/// </summary>
 	public abstract class AVRDeviceBase : DeviceBase	{
@@ -27,7 +27,7 @@ namespace Brivovo.TiProg.Transport.Devices {
 		public override uint GetNativeWordSize(Interop.MemoryType memoryType) {
 			switch (memoryType) {
 			case Interop.MemoryType.Flash:
-				// Application memory is addressed in 2-byte words, while EEProm and Signature use
+				// Flash memory is addressed in 2-byte words, while Eeprom and Signature use
 				// single bytes.
 				return 2;
 			case Interop.MemoryType.Eeprom:
