@@ -125,10 +125,10 @@ namespace Brivovo.TiProg.Transport.Control
                     try
                     {
                         BinaryReader reader = new BinaryReader(new MemoryStream((byte[])response.Data));
-                        // Version numbers are unsigned 32-bit fields on the wire and are cast to
-                        // int.
-                        int majorVersion = (int)reader.ReadUInt32();
-                        int minorVersion = (int)reader.ReadUInt32();
+                        // The serial number and the version are unsigned 32-bit fields on the wire
+                        // and are cast to int.
+                        int serialNumber = (int)reader.ReadUInt32();
+                        int version = (int)reader.ReadUInt32();
 
                         // The firmware date is a fixed 8-byte field. Any text after the first NUL
                         // byte is dropped.
@@ -141,9 +141,9 @@ namespace Brivovo.TiProg.Transport.Control
                             dateTimeStr = dateTimeStr.Substring(0, indexOfEndOfCString);
                         }
 
-                        // Minor is passed before major, which is the order the FirmwareInfo
-                        // constructor takes.
-                        return new FirmwareInfo(minorVersion, majorVersion, dateTimeStr);
+                        // The version is passed before the serial number, which is the order the
+                        // FirmwareInfo constructor takes.
+                        return new FirmwareInfo(version, serialNumber, dateTimeStr);
                     }
                     catch (Exception e)
                     {
@@ -197,7 +197,7 @@ namespace Brivovo.TiProg.Transport.Control
                         AVRStatus.StateBits state = (AVRStatus.StateBits)reader.ReadUInt32();
                         AVRStatus.Clock clock = (AVRStatus.Clock)reader.ReadByte();
                         AVRStatus.Mode mode = (AVRStatus.Mode)reader.ReadByte();
-                        ProgramDevice device = new ProgramDevice((int)reader.ReadUInt16());
+                        ProgramDevice device = new ProgramDevice(reader.ReadUInt16());
                         return new StatusInfo(state, clock, mode, device);
                     }
                     catch (Exception e)
@@ -389,7 +389,7 @@ namespace Brivovo.TiProg.Transport.Control
                     // actually received.
                     offset += page.DataSize;
                     // The request address is never advanced here, so later pages depend on the
-                    // ContinuousRead option to move on.
+                    // AddressContinue option to move on.
                     bytesProcessed += page.DataSize;
 
                     // this is 'continuous read', so we add option
@@ -434,7 +434,7 @@ namespace Brivovo.TiProg.Transport.Control
             {
                 AVRCommand request = new AVRCommand(AVRCommand.CmdType.Request, AVRCommand.CmdId.WriteDevice);
                 // As with reads, only the first page honours continuousWrite; later pages always
-                // carry ContinuousWrite.
+                // carry AddressContinue.
                 ProgramMemoryPage page = new ProgramMemoryPage(memoryType, address, continuousWrite ?
                     ProgramMemoryPage.PageOptions.AddressContinue : ProgramMemoryPage.PageOptions.None);
                 MemoryStream dataStream = new MemoryStream((int)ProgramMemoryPage.SizeOf);
@@ -477,10 +477,10 @@ namespace Brivovo.TiProg.Transport.Control
 
                     // prepare for next data write
                     count -= dataSize;
-                    // The address is not changed between pages; the ContinuousWrite option is what
+                    // The address is not changed between pages; the AddressContinue option is what
                     // carries the write forward.
                     offset += dataSize;
-                    // Progress counts the bytes that were sent, since an ErrorCode response
+                    // Progress counts the bytes that were sent, since an Error response
                     // carries no length.
                     bytesProcessed += dataSize;
 
@@ -709,11 +709,11 @@ namespace Brivovo.TiProg.Transport.Control
         public bool TestTransport
         {
             // Version 255 marks the test transport state; any other value means normal operation.
-            get { return m_commandFormatter.CurrentVersion == 255; }
+            get { return m_commandFormatter.CurrentVersion == (int)AVRCommand.VersionOfFormat.Test; }
             set
             {
                 if (value)
-                    m_commandFormatter.CurrentVersion = 255;
+                    m_commandFormatter.CurrentVersion = (int)AVRCommand.VersionOfFormat.Test;
                 else
                     m_commandFormatter.CurrentVersion = AVRCommandFormatter.LatestVersion;
             }
@@ -728,9 +728,9 @@ namespace Brivovo.TiProg.Transport.Control
         /// Backing delegate for CancelEvent. The Synchronized accessors lock on the instance while
         /// handlers are added or removed.
         /// </summary>
-        private EventHandler<CancelEventArgs> CancelEvents;
+        private EventHandler<CancelEventArgs> m_cancelEvent;
 
-        private EventHandler<ProgressEventArgs> ProgressEvent_;
+        private EventHandler<ProgressEventArgs> m_progressEvent;
 
 
         /// <summary>
@@ -741,9 +741,9 @@ namespace Brivovo.TiProg.Transport.Control
             // Synchronized locks this instance so that concurrent add and remove calls do not lose
             // handlers.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { CancelEvents += value; }
+            add { m_cancelEvent += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { CancelEvents -= value; }
+            remove { m_cancelEvent -= value; }
         }
 
         
@@ -753,9 +753,9 @@ namespace Brivovo.TiProg.Transport.Control
         public event EventHandler<ProgressEventArgs> ProgressEvent
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add { ProgressEvent_ += value; }
+            add { m_progressEvent += value; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove { ProgressEvent_ -= value; }
+            remove { m_progressEvent -= value; }
         }
 
         #endregion
@@ -806,7 +806,7 @@ namespace Brivovo.TiProg.Transport.Control
                     ControlErrorException.ErrorCode code = (ControlErrorException.ErrorCode)Convert.ToInt32(response.Data, CultureInfo.InvariantCulture);
                     // Error code 0 means success. When allowErrorException is false the caller
                     // gets the error response back and must check the code itself.
-                    if (allowErrorException && code != 0)
+                    if (allowErrorException && code != ControlErrorException.ErrorCode.None)
                         throw new ControlErrorException(code);
                 }
 
@@ -881,14 +881,14 @@ namespace Brivovo.TiProg.Transport.Control
         protected void CheckForCancel()
         {
             // if any handler is attached, let's try this handler
-            if (CancelEvents != null)
+            if (m_cancelEvent != null)
             {
                 // A new args object is used for each check, so a cancel request from one check
                 // does not carry over to the next.
                 CancelEventArgs args = new CancelEventArgs();
                 // Handlers run on the calling thread between pages, so cancellation only takes
                 // effect at a page boundary.
-                CancelEvents(this, args);
+                m_cancelEvent(this, args);
 
                 // if user request operation canceling, let's raise cancel error.
                 if (args.Cancel)
@@ -910,12 +910,12 @@ namespace Brivovo.TiProg.Transport.Control
         protected void PostProgressEvent(MemoryType memoryType, uint bytesProcessed)
         {
             // if any handler is attached, let's post the handler-event
-            if (ProgressEvent_ != null)
+            if (m_progressEvent != null)
             {
                 // The count passed is the size of this page only, not a running total, so
                 // listeners must add the values up themselves.
                 ProgressEventArgs args = new ProgressEventArgs(memoryType, bytesProcessed);
-                ProgressEvent_(this, args);
+                m_progressEvent(this, args);
             }
         }
 
