@@ -768,7 +768,7 @@ namespace Brivovo.TiProg.Transport.Control
         /// </summary>
         /// <param name="request">Request to send.</param>
         /// <exception cref="TimeoutException">Operation timeout.</exception>
-        /// <exception cref="CommunicationException">General communication error.</exception>
+        /// <exception cref="ControlException">General communication error.</exception>
         protected virtual void SendRequest(AVRCommand request)
         {
             // 1. Skip any data received.
@@ -787,7 +787,7 @@ namespace Brivovo.TiProg.Transport.Control
         /// <param name="allowErrorException">If specified a ControlErrorException will be thrown if response has error.</param>
         /// <returns>Received response.</returns>
         /// <exception cref="TimeoutException">Operation timeout.</exception>
-        /// <exception cref="CommunicationException">General communication error.</exception>
+        /// <exception cref="ControlException">General communication error.</exception>
         protected virtual AVRCommand ReceiveResponse(bool allowErrorException)
         {
             // A stream that ends before a full response is read is reported as NoResponse.
