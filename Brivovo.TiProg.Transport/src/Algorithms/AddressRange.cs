@@ -73,7 +73,7 @@ namespace Brivovo.TiProg.Transport.Algorithms {
 			//subRange
 			//		[----]
 			//	[----] or  [----]
-			return ((addressRange.Begin >= End) || (Begin >= addressRange.End)) ? false : true;
+			return !((addressRange.Begin >= End) || (Begin >= addressRange.End));
 		}
 
 		/// <summary>
