@@ -44,6 +44,16 @@ namespace TiProg.Tests
 			m_app.OnUI(() => ((Button)form.Controls[button]).PerformClick());
 		}
 
+		/// <summary>
+		/// Waits until the program is Ready and the tab's buttons show it (Start on, Stop off), so that
+		/// the ping thread has handed the change to the tab and the tab may be closed.
+		/// </summary>
+		private void WaitForReady(Form form)
+		{
+			AppFixture.WaitFor(() => m_app.State == State.Ready);
+			AppFixture.WaitFor(() => m_app.OnUI(() => form.Controls["startButton"].Enabled && !form.Controls["stopButton"].Enabled));
+		}
+
 		[Fact]
 		public void FbusAndMbusOpenTheirTabOnceStartPassesThroughOfflineAndStopGoesOnline()
 		{
@@ -80,8 +90,7 @@ namespace TiProg.Tests
 				AppFixture.WaitFor(() => m_app.OnUI(() => !form.Controls["startButton"].Enabled && form.Controls["stopButton"].Enabled));
 
 				Click(form, "stopButton");
-				AppFixture.WaitFor(() => m_app.State == State.Ready);
-				AppFixture.WaitFor(() => m_app.OnUI(() => form.Controls["startButton"].Enabled && !form.Controls["stopButton"].Enabled));
+				WaitForReady(form);
 				// A closed tab stops following the connection state, which the MBUS round changes.
 				m_app.CloseTab((ModeTabPage)form.Parent);
 			}
@@ -93,6 +102,8 @@ namespace TiProg.Tests
 			m_app.GoReady();
 			Form form = Open(Key.Transparent_FBUS);
 			AppFixture.WaitFor(() => m_app.OnUI(() => form.Controls["startButton"].Enabled));
+			const string start = "SetTransparentMode FBUS, clock Frequency6000KHz";
+			int starts = m_app.Device.Log.Split(new[] { start }, StringSplitOptions.None).Length - 1;
 			Process.Start("kill", "-STOP " + m_app.Device.ProcessId).WaitForExit();
 			try
 			{
@@ -104,7 +115,13 @@ namespace TiProg.Tests
 			{
 				Process.Start("kill", "-CONT " + m_app.Device.ProcessId).WaitForExit();
 			}
-			AppFixture.WaitFor(() => m_app.State == State.Ready, 30000);
+			// A ping that was waiting reads the held answer to Start as unexpected, and Error stays until
+			// a new command: once the stand-in has answered, the user goes offline and picks the port again.
+			Assert.True(m_app.Device.WaitForLog(start, starts + 1), m_app.Device.Log);
+			m_app.OnUI(() => AppFixture.Call("SwitchOnOffLine", false, ""));
+			AppFixture.WaitFor(() => m_app.State == State.Offline);
+			m_app.GoReady();
+			WaitForReady(form);
 			m_app.CloseTab((ModeTabPage)form.Parent);
 		}
 
@@ -133,7 +150,7 @@ namespace TiProg.Tests
 				Assert.True(m_app.Device.WaitForLog("SetTransparentMode " + pick.Expected), m_app.Device.Log);
 				AppFixture.WaitFor(() => m_app.State == State.Offline);
 				Click(form, "stopButton");
-				AppFixture.WaitFor(() => m_app.State == State.Ready);
+				WaitForReady(form);
 			}
 			m_app.CloseTab((ModeTabPage)form.Parent);
 		}
